@@ -1,0 +1,7 @@
+/// <summary>
+/// Gives the upper bound of a value range.
+/// </summary>
+public interface IMaxVal
+{
+	float MaxVal();
+}

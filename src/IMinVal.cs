@@ -1,0 +1,7 @@
+/// <summary>
+/// Gives the lower bound of a value range.
+/// </summary>
+public interface IMinVal
+{
+	float MinVal();
+}

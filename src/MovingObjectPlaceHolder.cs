@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class MovingObjectPlaceHolder : BasePlaceHolder
+{
+    public override void CustomStartup(GameObject instance)
+    {
+    }
+}

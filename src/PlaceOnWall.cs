@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members, so nothing runs in edit mode.
+/// </summary>
+[ExecuteInEditMode]
+public class PlaceOnWall : MonoBehaviour 
+{
+}

@@ -1,0 +1,96 @@
+using System;
+
+/// <summary>
+/// Enum-keyed states with optional enter, update and exit callbacks.
+/// </summary>
+public class StateMachine<TState> where TState : struct
+{
+    public StateMachine()
+    {
+    }
+
+    public void AddState(TState state, Action enter, Action update, Action exit)
+    {
+        State newState;
+        newState.enter = enter;
+        newState.update = update;
+        newState.exit = exit;
+        newState.enteredThisFrame = false;
+        // Add throws on a duplicate state.
+        m_states.Add(state, newState);
+    }
+
+    public void Update()
+    {
+        if (m_states.ContainsKey(m_currentState) == false)
+        {
+            throw new Exception("State " + m_currentState + " doesn't exist.");
+        }
+
+        State state = m_states[m_currentState];
+        if (state.update != null)
+        {
+            state.update();
+        }
+    }
+
+    public TState CurrentState
+    {
+        set
+        {
+            // The current state must be registered before the first set, since the default value's
+            // exit runs first.
+            if (m_states.ContainsKey(m_currentState) == false)
+            {
+                throw new Exception("State " + m_currentState + " doesn't exist.");
+            }
+
+            State prevState = m_states[m_currentState];
+
+            if (prevState.exit != null)
+            {
+                prevState.exit();
+            }
+
+            m_currentState = value;
+
+            if (m_states.ContainsKey(m_currentState) == false)
+            {
+                throw new Exception("State " + m_currentState + " doesn't exist.");
+            }
+
+            State currentState = m_states[m_currentState];
+
+            if (currentState.enter != null)
+            {
+                currentState.enter();
+            }
+
+            // State is a struct and this is a copy, so the stored flag never changes and
+            // JustStateChanged stays false.
+            currentState.enteredThisFrame = true;
+        }
+
+        get { return m_currentState; }
+    }
+
+    public bool JustStateChanged
+    {
+        get
+        {
+            State currentState = m_states[m_currentState];
+            return currentState.enteredThisFrame;
+        }
+    }
+
+    struct State
+    {
+        public Action enter;
+        public Action update;
+        public Action exit;
+        public bool enteredThisFrame;
+    }
+
+    TState m_currentState;
+    System.Collections.Generic.Dictionary<TState, State> m_states = new System.Collections.Generic.Dictionary<TState, State>();
+}
