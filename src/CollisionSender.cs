@@ -1,6 +1,5 @@
 using UnityEngine;
 
-public enum CollisionAction { Enter, Exit, Stay };
 
 /// <summary>
 /// Forwards this object's physics callbacks to a CollisionReceiver on another object, along with

@@ -11,9 +11,6 @@ using DarkTonic.MasterAudio;
 /// </summary>
 public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
 {	
-	[SerializeField]
-	bool m_isStationary;
-	
 	public void SetPatrolRoute (PatrolRoute route, bool startOnWaypoint)
 	{
 		m_patrol = route;
@@ -611,7 +608,7 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
 		return retVal;
 	}
 
-	void GetNextWaypoint (bool centreOnWaypoint)
+	void GetNextWaypoint (bool centreOnWaypoint = false)
 	{
 		//Get the next waypoint
 		if (m_currentWaypointIdx == -1) {

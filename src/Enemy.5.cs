@@ -83,7 +83,7 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
 			Noise noise = other.GetComponent<Noise>();
 			if (noise.Source != gameObject && m_movementState.CurrentState != AIState.Sleep) {
 				ChangeAlertLevel(AIAlertLevel.AIAlertLevels.ALERT);
-				if (noise.Priority == Noise.PriorityLevel.Passive) {
+				if (noise.Priority == Noise.PriorityLevel.Normal) {
 					if (CanRespondToSound(m_movementState.CurrentState)) {
 						List<GameObject> blockedPieces = null;
 

@@ -782,7 +782,7 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
                         m_model.m_animator.SetTrigger("Reload");
                         if (OnReloadWeapon != null)
                         {
-                            OnReloadWeapon();
+                            OnReloadWeapon.Invoke();
                         }
 
                         StartCoroutine(SetReloadLength());

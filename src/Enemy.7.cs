@@ -48,6 +48,7 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
 		Patrol,
 		StandCasual,
 		StandAiming,
+		Aware,
 	}
 
 	public enum SearchMode
@@ -117,7 +118,7 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
 		[NonSerialized]
 		public List<GameObject> m_wallsHitEffected = new List<GameObject>();
 		[NonSerialized]
-		public DeathEffectType.DeathEffect m_deathType = null;
+		public DeathEffectType.DeathEffect m_deathType;
 		[NonSerialized]
 		public Vector3 m_lastHitForce = Vector3.zero;
 		[NonSerialized]

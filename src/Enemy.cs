@@ -27,7 +27,7 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
 	FirstWaypointBehaviour m_firstWaypointBehaviour = FirstWaypointBehaviour.StandCasual;
 
 	[SerializeField, HideConditional("m_patrol")]
-	SearchMode m_searchMode = SearchMode.Default;
+	SearchMode m_searchMode = SearchMode.Aggressive;
 
 	[SerializeField]
 	bool m_startSleeping = false;
@@ -521,34 +521,6 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
 			return;
 		}
 		UnityEngine.Debug.LogWarning("WeaponThrow Function Missing");
-	}
-
-	public enum AIState
-	{
-		StationaryFiring,
-		Lost,
-		Patrol,
-		Stun,
-		MoveToInvestigate,//Move to where something was heard.
-		Investigate,
-		Approach,
-		StandAndFire,
-		ApproachAndFire,
-		RetreatAndFire,
-		Dodge,
-		Chase,
-		RunFromObject,
-		DashWindup,
-		Dash,
-		DashCooldown,
-		SpinToLook,
-		PressButton,
-		Sleep,
-		Kamikaze,
-		Retreat,
-		JustStandThere,
-		StandForceAiming,
-		Dead,
 	}
 
 	#region debug

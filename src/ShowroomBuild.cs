@@ -92,7 +92,7 @@ public class ShowroomBuild : MonoBehaviour
 
             // From the pause menu, only m_onInactive fires and the stage stays loaded.
             if(gameInst.UIController.CurrentState != UIController.State.MainMenu && 
-               gameInst.UIController.CurrentState != UIController.State.PauseMenu)
+               gameInst.UIController.CurrentState != UIController.State.Pause)
             {
                 gameInst.UIController.SetState(UIController.State.MainMenu);
                 gameInst.LevelManager.UnloadStage();

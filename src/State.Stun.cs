@@ -40,7 +40,7 @@ public partial class Enemy
 
 		if(OnWakeFromStun != null)
 		{
-			OnWakeFromStun();
+			OnWakeFromStun.Invoke();
 		}
 	}
 

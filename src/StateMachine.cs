@@ -52,6 +52,7 @@ public class StateMachine<TState> where TState : struct
                 prevState.exit();
             }
 
+            PreviousState = m_currentState;
             m_currentState = value;
 
             if (m_states.ContainsKey(m_currentState) == false)
@@ -73,6 +74,8 @@ public class StateMachine<TState> where TState : struct
 
         get { return m_currentState; }
     }
+
+    public TState PreviousState { get; private set; }
 
     public bool JustStateChanged
     {

@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
+using Gradient = UnityEngine.Gradient;
 using UnityEngine.EventSystems;
 
 public class UILevelSelect : UIBaseMenu

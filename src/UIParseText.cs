@@ -1,4 +1,5 @@
 using UnityEngine;
+using Parse_;
 using UnityEngine.UI;
 
 public class UIParseText : MonoBehaviour

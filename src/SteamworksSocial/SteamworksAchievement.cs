@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Parse_;
 using UnityEngine.SocialPlatforms;
 using Steamworks; 
 
