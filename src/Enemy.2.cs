@@ -621,6 +621,20 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
 		}
 	}
 
+	/// <summary>
+	/// Whether the guard is within reach of its nav destination (flat distance; a negative reach
+	/// means the waypoint reach). distance is the flat offset still to go.
+	/// </summary>
+	bool HasReachedDestination (out Vector3 distance, float reach = -1f)
+	{
+		distance = m_nav != null ? m_nav.destination - transform.position : Vector3.zero;
+		distance.y = 0f;
+		if (reach < 0f) {
+			reach = m_searching.m_acceptableWaypointDistance;
+		}
+		return m_nav == null || (!m_nav.pathPending && distance.magnitude <= reach);
+	}
+
 	void CreateOrUpdateInvestigateGhost (Vector3 position, Quaternion rotation)
 	{
 		if (!m_isStationary && m_searchMode != SearchMode.HoldPosition && m_searchMode != SearchMode.Defensive) {

@@ -190,6 +190,9 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
 	public void OnTrigger2DReceived(CollisionAction action, Collider2D collider, Collider2D other) {
 	}
 
+	public void OnCollision2DReceived(CollisionAction action, Collider2D collider, Collision2D collision) {
+	}
+
     void TriggerEnterResponse(ref Collider other, ref Collider collider) {
         if (other.CompareTag("Bullet")) {
             Bullet bullet = other.GetComponent<Bullet>();

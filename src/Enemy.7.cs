@@ -259,7 +259,7 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
 	/// Death sequence: optionally waits, marks the enemy dead, hands the body to the ragdoll,
 	/// applies stored bone velocities, drops the weapon and moves the object to the dead layer.
 	/// </summary>
-	private IEnumerator Die(float delay)
+	private IEnumerator EnableRagdoll(float delay)
 	{
 		// A zero delay skips the wait, so the enemy is marked dead in the same frame the coroutine
 		// starts.

@@ -62,7 +62,7 @@ public class EnemySpawner : BaseSpawner<Enemy>
 			// Set patrol
 			enemy.StartOnWaypoint = m_startOnWaypoint;
             enemy.BehaviourFirstWaypoint = m_firstWaypointBehaviour;
-            enemy.SetPatrolRoute(m_patrol);
+            enemy.SetPatrolRoute(m_patrol, m_startOnWaypoint);
 
 			if (m_spawnDead)
 			{

@@ -558,7 +558,7 @@ public class LevelManager : MonoBehaviour, Parsable, Savable {
 		m_loadingHandle = null;
 	}
 
-	private void OnSceneLoaded(Scene scene, LoadSceneMode loadMode) {
+	private void OnSceneLoaded(UnityEngine.SceneManagement.Scene scene, LoadSceneMode loadMode) {
 		m_sceneLoading = false;
 	}
 

@@ -27,11 +27,19 @@ public static class SaveManager
 		s_saveTypes[typeof(T)] = saveType;
 	}
 
+	/// <summary>
+	/// One Savable a SaveId: a new one under the same id takes the old one's place.
+	/// </summary>
 	public static void RegisterSavable(Savable savable)
 	{
-		if (!s_savables.Contains(savable))
+		int index = s_savables.FindIndex(s => s.SaveId() == savable.SaveId());
+		if (index < 0)
 		{
 			s_savables.Add(savable);
+		}
+		else
+		{
+			s_savables[index] = savable;
 		}
 	}
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using CURLib;
 
 public partial class Enemy
 {

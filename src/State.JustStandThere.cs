@@ -1,5 +1,4 @@
 using UnityEngine;
-using CURLib;
 
 public partial class Enemy
 {

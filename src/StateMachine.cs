@@ -9,7 +9,7 @@ public class StateMachine<TState> where TState : struct
     {
     }
 
-    public void AddState(TState state, Action enter, Action update, Action exit)
+    public void AddState(TState state, Action enter, Action update, Action<TState> exit)
     {
         State newState;
         newState.enter = enter;
@@ -49,7 +49,7 @@ public class StateMachine<TState> where TState : struct
 
             if (prevState.exit != null)
             {
-                prevState.exit();
+                prevState.exit(value);
             }
 
             PreviousState = m_currentState;
@@ -90,7 +90,7 @@ public class StateMachine<TState> where TState : struct
     {
         public Action enter;
         public Action update;
-        public Action exit;
+        public Action<TState> exit;
         public bool enteredThisFrame;
     }
 

@@ -509,7 +509,7 @@ public class UIController : MonoBehaviour
 	/// Fades the full-screen graphic from alphaStart to alphaEnd over time seconds. With
 	/// aboveDialog false the fade is placed just under the dialog so the dialog stays readable.
 	/// </summary>
-	public void FadeTo(float alphaStart, float alphaEnd, float time, Action onComplete, bool aboveDialog = true)
+	public void FadeTo(float alphaStart, float alphaEnd, float time, Action onComplete = null, bool aboveDialog = true)
 	{
 		m_fade.gameObject.SetActive(true);
 		if (aboveDialog)

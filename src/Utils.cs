@@ -47,6 +47,15 @@ public static class Utils
 		}
 	}
 
+	public static void SetLayerRecursive(this GameObject gameObject, int layer)
+	{
+		gameObject.layer = layer;
+		foreach (Transform child in gameObject.transform)
+		{
+			child.gameObject.SetLayerRecursive(layer);
+		}
+	}
+
 	public static bool InRange<T>(this List<T> list, int index)
 	{
 		return index >= 0 && index < list.Count;

@@ -82,6 +82,7 @@ public class JSONObject
 	public float AsFloat { get { return (float)n; } }
 	public int AsInt { get { return (int)n; } }
 	public string AsString { get { return str; } }
+	public bool IsObject { get { return type == Type.OBJECT; } }
 
 	public string Print(bool pretty = false)
 	{

@@ -19,6 +19,7 @@ internal class PersistentCall
     [SerializeField] internal Object m_Target;
     [SerializeField] internal string m_MethodName;
     [SerializeField] internal UnityEventCallState m_CallState = UnityEventCallState.RuntimeOnly;
+    [SerializeField] internal object m_Argument; // the static argument of a one-parameter call, as the inspector sets it
     [NonSerialized] MethodInfo m_cached;
 
     internal void Invoke(object[] args)
@@ -29,10 +30,11 @@ internal class PersistentCall
             m_cached = null;
             for (var t = m_Target.GetType(); t != null && m_cached == null; t = t.BaseType)
                 foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (m.Name == m_MethodName && (m.GetParameters().Length == args.Length || m.GetParameters().Length == 0)) { m_cached = m; if (m.GetParameters().Length == args.Length) break; }
+                    if (m.Name == m_MethodName && (m.GetParameters().Length == args.Length || m.GetParameters().Length == (m_Argument != null ? 1 : 0))) { m_cached = m; if (m.GetParameters().Length == args.Length) break; }
             if (m_cached == null) { Debug.LogError("UnityEvent: method " + m_MethodName + " not found on " + m_Target); return; }
         }
-        m_cached.Invoke(m_Target, m_cached.GetParameters().Length == 0 ? null : args);
+        int n = m_cached.GetParameters().Length;
+        m_cached.Invoke(m_Target, n == 0 ? null : n == args.Length ? args : new[] { m_Argument });
     }
 }
 
@@ -47,6 +49,7 @@ public abstract class UnityEventBase
     public string GetPersistentMethodName(int index) => m_PersistentCalls[index].m_MethodName;
     public void SetPersistentListenerState(int index, UnityEventCallState state) => m_PersistentCalls[index].m_CallState = state;
     public void RemoveAllListeners() => m_Calls.Clear();
+    public void AddPersistentListener<T>(UnityAction<T> call, T argument) { AddPersistent(call); m_PersistentCalls[m_PersistentCalls.Count - 1].m_Argument = argument; }
 
     protected void AddPersistent(Delegate call)
     {

@@ -12,6 +12,7 @@ namespace UnityEngine.Rendering
 		public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format) { }
 		public void ReleaseTemporaryRT(int nameID) { }
 		public void SetRenderTarget(RenderTargetIdentifier rt) { }
+		public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1) { }
 	}
 
 	public struct RenderTargetIdentifier

@@ -60,8 +60,10 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] bool m_IgnoreLayout;
 		[SerializeField] float m_PreferredHeight = -1f;
+		[SerializeField] float m_PreferredWidth = -1f;
 		public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; } }
 		public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
+		public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
 	}
 
 	public class AspectRatioFitter : UIBehaviour
