@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace RootMotion
 {
+	[System.Serializable]
 	public class BipedReferences
 	{
 		public Transform pelvis, leftThigh, leftCalf, rightThigh, rightCalf, head;
@@ -16,18 +17,21 @@ namespace RootMotion.FinalIK
 {
 	public enum FullBodyBipedEffector { Body, LeftShoulder, RightShoulder, LeftThigh, RightThigh, LeftHand, RightHand, LeftFoot, RightFoot }
 
+	[System.Serializable]
 	public class IKSolver
 	{
 		public float IKPositionWeight = 1f;
 		public void Update() { }
 	}
 
+	[System.Serializable]
 	public class IKSolverAim : IKSolver
 	{
 		public Transform transform;
 		public int maxIterations = 4;
 	}
 
+	[System.Serializable]
 	public class IKSolverFullBodyBiped : IKSolver
 	{
 		public int iterations = 4;

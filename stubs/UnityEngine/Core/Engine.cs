@@ -565,7 +565,7 @@ public static class Engine
         if ((!t.IsSerializable && !(v is Events.UnityEventBase)) || sys) return Skip;
         object copy;
         try { copy = Activator.CreateInstance(t, true); } catch (Exception) { return Skip; }
-        CopyFields(v, copy, t, map, all && IsEngineType(t), depth + 1);
+        CopyFields(v, copy, t, map, IsEngineType(t), depth + 1);
         return copy;
     }
 }

@@ -19,6 +19,7 @@ namespace UnityEngine
     {
         List<Keyframe> m_Keys = new List<Keyframe>();
 
+        public AnimationCurve() { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         public Keyframe[] keys
