@@ -32,7 +32,7 @@ public static class Runner
 		while (!Engine.QuitRequested && (line = input.ReadLine()) != null) Run(line);
 	}
 
-	/// <summary>One command: click NAME, press CONTROL, hold CONTROL FRAMES, wait FRAMES, quit.</summary>
+	/// <summary>One command: click NAME, press CONTROL, hold CONTROL FRAMES, wait FRAMES, show NAME (a text), quit.</summary>
 	public static void Run(string line)
 	{
 		var w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -47,11 +47,16 @@ public static class Runner
 				break;
 			case "press":
 			case "hold":
-				if (!Control(w[1], true)) { Out.WriteLine("unknown control " + w[1]); return; }
+				var keys = w[1].Split('+'); // A+B: a chord, held together
+				if (!keys.All(k => Control(k, true))) { Out.WriteLine("unknown control " + w[1]); return; }
 				Frames(n);
-				Control(w[1], false);
+				foreach (var k in keys) Control(k, false);
 				break;
 			case "wait": Frames(int.Parse(w[1])); return;
+			case "show":
+				var t = UnityEngine.Object.FindObjectsOfType<Text>().FirstOrDefault(x => x.name == w[1]);
+				Out.WriteLine(t == null ? "no active text " + w[1] : w[1] + ": " + t.text);
+				return;
 			case "quit": Application.Quit(); return;
 			default: Out.WriteLine("unknown command " + w[0]); return;
 		}

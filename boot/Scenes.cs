@@ -16,6 +16,7 @@ public static class Scenes
 
 	public static void Register()
 	{
+		Icons();
 		Engine.RegisterScene(First, BuildFirst);
 		Engine.RegisterScene(UI, null);
 		foreach (var level in Levels) Engine.RegisterScene(level, () => BuildLevel(level));
@@ -38,16 +39,34 @@ public static class Scenes
 		var act = Wire.New<Act>("m_name", "Act1", "m_stages", new List<Stage> { stage });
 		var game = go.AddComponent<Game>();
 		Wire.Set(game, "m_firstScene", SceneRef(UI),
-			"m_missionManagerPrefab", Persist(Wire.Make<MissionManager>("MissionManager")),
+			"m_missionManagerPrefab", Missions(stage),
 			"m_socialManagerPrefab", Persist(Wire.Make<SocialManager>("SocialManager")),
 			"m_eventManagerPrefab", Persist(Wire.Make<EventManager>("EventManager")),
 			"m_hitEffectManagerPrefab", Persist(Wire.Make<HitEffectManager>("HitEffectManager")),
-			"m_dialogManagerPrefab", Persist(Wire.Make<DialogManager>("DialogManager")),
+			"m_dialogManagerPrefab", Dialogs(),
 			"m_levelManagerPrefab", Persist(Wire.Set(Wire.Make<LevelManager>("LevelManager"), "m_acts", new List<Act> { act })),
 			"m_cameraPrefab", Camera(), "m_playerPrefab", Player(), "m_uiControllerPrefab", Ui(),
 			"m_sharedGunSmokePrefab", Wire.Make<ParticleSystem>("SharedGunSmoke"),
 			"m_deviceRating", go.AddComponent<eageramoeba.DeviceRating.DeviceRating>(), "m_qualityBands", new[] { 20f, 40f, 80f });
 		Wire.Fill(go);
+		SaveJobs(game);
+	}
+
+	/// <summary>
+	/// The saves' scene data: a query text on the HUD (stage name, a stage's completion and score, and a query short of
+	/// tokens), one achievement on the SocialManager (the first stage completed) and its debug reset button.
+	/// </summary>
+	static void SaveJobs(Game game)
+	{
+		var hud = (Component)Wire.Get(Wire.Get(game, "m_uiControllerPrefab"), "m_hudPrefab");
+		var text = Wire.Make<Text>("StageInfo", hud.transform);
+		Wire.Set(text.gameObject.AddComponent<UIParseText>(), "m_text", text, "m_format", "{0} | done {1} | score {2} | {3}", "m_update", true, "m_parse",
+			new[] { "LevelManager StageName", "LevelManager StageComplete Act1 Stage1", "LevelManager Score Act1 Stage1", "LevelManager Score Act1" });
+		var social = (SocialManager)Wire.Get(game, "m_socialManagerPrefab");
+		var ach = new Achievement { m_id = "ACH_STAGE1" };
+		ach.m_progress.m_parameter = "LevelManager StageComplete Act1 Stage1";
+		Wire.Set(social, "m_achievements", new[] { ach });
+		Wire.Make<Button>("ResetAchievements", social.transform).onClick.AddPersistentListener(social.ResetAchievements);
 	}
 
 	static GameCamera Camera()
@@ -70,6 +89,7 @@ public static class Scenes
 		p.gameObject.AddComponent<CapsuleCollider>();
 		Wire.Fill(p.gameObject);
 		Wire.Set(Wire.Get(p, "m_attacking"), "m_defaultWeaponGroup", Fists("Fists"));
+		Play1Player(p);
 		return s_player = p;
 	}
 
@@ -110,7 +130,76 @@ public static class Scenes
 			((Component)Wire.Get(r, f)).gameObject.AddComponent<UnityEngine.UI.Gradient>();
 		((UnityEvent)Wire.Get(Wire.Get(r, "m_timeValue"), "m_onReachedTarget")).AddPersistentListener<bool>(r.TimeCountComplete, false);
 		((UnityEvent)Wire.Get(Wire.Get(r, "m_deathValue"), "m_onReachedTarget")).AddPersistentListener<bool>(r.DeathCountComplete, false);
+		Menus(ui);
+		Play2Ui(ui);
 		return ui;
+	}
+
+	/// <summary>The option screens' buttons, sliders, toggles and key rows, and the credits' entries, as the UI scene holds them.</summary>
+	static void Menus(UIController ui)
+	{
+		var o = (UIOptions)Wire.Get(ui, "m_optionsPrefab");
+		Buttons(o, "m_input", (UnityAction)o.Input, "m_audio", (UnityAction)o.Audio, "m_graphics", (UnityAction)o.Graphics, "m_language", (UnityAction)o.Language, "m_back", (UnityAction)o.Back);
+		var a = (UIOptionsAudio)Wire.Get(ui, "m_optionsAudioPrefab");
+		Slide(a, "m_sfxVolume", (UnityAction<float>)a.SFXChanged, "m_musicVolume", (UnityAction<float>)a.MusicChanged, "m_voVolume", (UnityAction<float>)a.VOChanged);
+		Buttons(a, Wire.Make<Button>("Back", a.transform), (UnityAction)a.Back);
+		var g = (UIOptionsGraphics)Wire.Get(ui, "m_optionsGraphicsPrefab");
+		var quality = (UIOptionButton)Wire.Get(g, "m_quality");
+		var res = (UIOptionButton)Wire.Get(g, "m_resolution");
+		var windowed = (Toggle)Wire.Get(g, "m_windowed");
+		Buttons(g, quality.gameObject.AddComponent<Button>(), (UnityAction)(quality.ToggleOption), res.gameObject.AddComponent<Button>(), (UnityAction)res.ToggleOption);
+		((List<Selectable>)Wire.Get(g, "m_buttonOrder")).Add(windowed);
+		Buttons(g, Wire.Make<Button>("Apply", g.transform), (UnityAction)g.Apply, Wire.Make<Button>("Back", g.transform), (UnityAction)g.Back);
+		var l = (UIOptionsLanguage)Wire.Get(ui, "m_optionsLanguagePrefab");
+		foreach (var lang in new UnityAction[] { l.English, l.French, l.Italian, l.German, l.Spanish, l.Back }) Buttons(l, Wire.Make<Button>(lang.Method.Name, l.transform), lang);
+		var c = (UICredits)Wire.Get(ui, "m_creditsPrefab");
+		Wire.Set(c, "m_creditEntryPrefab", Entry("CreditEntry"), "m_creditHeaderPrefab", Entry("CreditHeader"), "m_creditsHolder", ((ScrollRect)Wire.Get(c, "m_scrollRect")).content);
+		var i = (UIOptionsInput)Wire.Get(ui, "m_optionsInputPrefab");
+		var rows = new[] { PlayerOptions.Action.Attack, PlayerOptions.Action.Shift, PlayerOptions.Action.Interact }.Select(act => KeyRow(i, act)).ToArray();
+		Wire.Set(i, "m_keys", rows);
+		foreach (var row in rows) Buttons(i, row.gameObject.AddComponent<Button>(), (UnityAction)row.StartBind);
+		Slide(i, "m_deadzoneSlider", (UnityAction<float>)i.DeadzoneChanged);
+		var vibrate = (Toggle)Wire.Get(i, "m_vibrateToggle");
+		vibrate.onValueChanged.AddPersistentListener((UnityAction<bool>)i.VibrateChanged);
+		((List<Selectable>)Wire.Get(i, "m_buttonOrder")).Add(vibrate);
+		Buttons(i, Wire.Make<Button>("Defaults", i.transform), (UnityAction)i.ResetControls, Wire.Make<Button>("Back", i.transform), (UnityAction)i.Back);
+		Explicit(a, g, l, i);
+		// The controller icon sheets PlayerOptions loads (GetButtonIcon indexes them up to 34).
+		foreach (var sheet in new[] { "xbox icons", "ps4 icons" })
+			for (int n = 0; n < 35; n++) Engine.RegisterResource(sheet + "/" + n, new Sprite { name = sheet + n });
+	}
+
+	/// <summary>A key binding row: the action's two keyboard/mouse and two controller bindings, each icon in a layout element.</summary>
+	static UIKeyBind KeyRow(UIOptionsInput menu, PlayerOptions.Action act)
+	{
+		var row = Wire.Set(Wire.Make<UIKeyBind>("Bind" + act, menu.transform), "m_action", act);
+		Wire.Fill(row.gameObject);
+		foreach (var f in new[] { "m_key1", "m_key2", "m_controller1", "m_controller2" })
+		{
+			var b = Wire.Set((ControllerButton)Wire.Get(row, f), "m_inputType", f.Contains("key") ? PlayerOptions.InputType.NotController : PlayerOptions.InputType.Controller, "m_primary", f.EndsWith("1"));
+			b.Image.gameObject.AddComponent<LayoutElement>();
+		}
+		return row;
+	}
+
+	static UICreditEntry Entry(string name) { var e = Wire.Make<UICreditEntry>(name); Wire.Fill(e.gameObject); return e; }
+
+	/// <summary>Sliders (field name, then its call) with their change events, in the menu's order.</summary>
+	static void Slide(UIBaseMenu menu, params object[] pairs)
+	{
+		for (int i = 0; i < pairs.Length; i += 2)
+		{
+			var s = (Slider)Wire.Get(menu, (string)pairs[i]);
+			s.onValueChanged.AddPersistentListener((UnityAction<float>)pairs[i + 1]);
+			((List<Selectable>)Wire.Get(menu, "m_buttonOrder")).Add(s);
+		}
+	}
+
+	/// <summary>Explicit navigation on the menus' entries: up and down follow the links UpdateNavigation sets.</summary>
+	static void Explicit(params UIBaseMenu[] menus)
+	{
+		foreach (var m in menus)
+			foreach (var s in (List<Selectable>)Wire.Get(m, "m_buttonOrder")) s.navigation = new Navigation { mode = Navigation.Mode.Explicit };
 	}
 
 	/// <summary>
@@ -152,6 +241,8 @@ public static class Scenes
 		model.m_aimIK.solver.transform = model.m_aimTarget;
 		Wire.Set(enemy, "m_patrol", route, "m_nav", enemy.gameObject.AddComponent<NavMeshAgent>(), "m_modelPrefab", model);
 		Wire.Fill(level.gameObject);
+		Play2Level(level, i);
+		Play1Level(level, enemy);
 		Wire.Set(Wire.Get(enemy, "m_attacking"), "m_defaultWeaponGroup", Fists("EnemyFists"));
 	}
 
@@ -173,5 +264,135 @@ public static class Scenes
 		exit.gameObject.AddComponent<BoxCollider>().isTrigger = true;
 		Wire.Set(exit, "m_leadsTo", to == null ? new global::Scene() : SceneRef("Levels/" + to), "m_playerPrefab", s_player,
 			"m_spawnPoint", Wire.Make<Transform>("Spawn", level.transform));
+	}
+
+	// ---- Issue 10, jobs 4-8: the stage's missions and conversations, the HUD's mission parts, and each level's world ----
+
+	/// <summary>The Resources folders of key and mouse button icons that PlayerOptions loads (a key, a wide key; left, middle, right).</summary>
+	static void Icons()
+	{
+		foreach (var n in new[] { "keyboard icons/Key", "keyboard icons/KeyWide", "mouse icons/Left", "mouse icons/Middle", "mouse icons/Right" })
+			Engine.RegisterResource(n, new Sprite { name = n.Substring(n.IndexOf('/') + 1) });
+	}
+
+	static Mission.MissionCheck Check(string query, Mission.MissionCheck.Comparison c, float target) =>
+		new Mission.MissionCheck { m_parameter = query, m_comparison = c, m_target = target };
+
+	static Mission NewMission(string id, string text, bool stage, Mission.Location at, Mission.MissionCheck check) =>
+		Wire.New<Mission>("m_id", id, "m_description", new Mission.ParsedText { m_format = text, m_parse = new string[0] }, "m_isStage", stage, "m_location", at, "m_checks", new[] { check });
+
+	/// <summary>
+	/// The MissionManager prefab's missions and the stage's lists: two stage missions (reach the second level; leave by the
+	/// stage's exit), two optional ones (no deaths; take out a guard).
+	/// </summary>
+	static MissionManager Missions(Stage stage)
+	{
+		var ge = Mission.MissionCheck.Comparison.GreaterOrEqual;
+		var m = Persist(Wire.Make<MissionManager>("MissionManager"));
+		Wire.Set(m, "m_missions", new[] {
+			NewMission("S1_Reach", "Mission_Reach", true, Mission.Location.InGame, Check("StatsManager LevelVisitedLevel2 StagePersistent", ge, 1f)),
+			NewMission("S1_Exit", "Mission_Exit", true, Mission.Location.StagePass, Check("LevelManager StageComplete", ge, 1f)),
+			NewMission("S1_NoDeaths", "Mission_NoDeaths", false, Mission.Location.StagePass, Check("StatsManager PlayerDeaths StagePersistent", Mission.MissionCheck.Comparison.Equal, 0f)),
+			NewMission("S1_Guard", "Mission_Guard", false, Mission.Location.InGame, Check("StatsManager EnemiesKilled StagePersistent", ge, 1f)) });
+		MissionID Id(string id) => new MissionID { m_id = id };
+		Wire.Set(stage, "m_stageMissions", new[] { Id("S1_Reach"), Id("S1_Exit") }, "m_optionalMissions", new[] { Id("S1_NoDeaths"), Id("S1_Guard") });
+		return m;
+	}
+
+	/// <summary>The DialogManager prefab: a speaker and the levels' conversations.</summary>
+	static DialogManager Dialogs()
+	{
+		var d = Persist(Wire.Make<DialogManager>("DialogManager"));
+		DialogManager.Dialog Line(string key, bool left) => new DialogManager.Dialog { m_character = "Operator", m_strKey = key, m_leftSide = left, m_eventMessage = "" };
+		Wire.Set(d, "m_characters", new[] { new DialogManager.Character { m_id = "Operator", m_name = "Dialog_Operator", m_color = Color.cyan } },
+			"m_conversations", new[] {
+				new DialogManager.Conversation { m_id = "Level1_Intro", m_dialogs = new[] { Line("Dialog_Intro_1", true), Line("Dialog_Intro_2", false) } },
+				new DialogManager.Conversation { m_id = "Level1_GuardDown", m_dialogs = new[] { Line("Dialog_GuardDown_1", false) }, m_autoCloseTime = 1f },
+				new DialogManager.Conversation { m_id = "Level2_Reached", m_dialogs = new[] { Line("Dialog_Reached_1", true) }, m_autoCloseTime = 1f } });
+		return d;
+	}
+
+	/// <summary>
+	/// The HUD prefab's mission parts (the mission bar's text, one display per optional mission) and the dialog boxes'
+	/// texts, named by side.
+	/// </summary>
+	static void Play2Ui(UIController ui)
+	{
+		var d = Wire.Get(ui, "m_dialogPrefab");
+		((Component)Wire.Get(Wire.Get(d, "m_dialogLeft"), "m_text")).name = "DialogLeft";
+		((Component)Wire.Get(Wire.Get(d, "m_dialogRight"), "m_text")).name = "DialogRight";
+		var hud = (HUD)Wire.Get(ui, "m_hudPrefab");
+		Wire.Set(Wire.Get(hud, "m_missionBar"), "m_missionDesc", new[] { Wire.Make<Text>("MissionText", ((Component)Wire.Get(hud, "m_missionBar")).transform) });
+		var shown = new[] { "OptionalMission1", "OptionalMission2" }.Select(n => Wire.Make<HUDOptionalMissionDisplay>(n, hud.transform)).ToArray();
+		foreach (var o in shown) ((Component)Wire.Get(Wire.Fill(o.gameObject).GetComponent<HUDOptionalMissionDisplay>(), "m_text")).name = o.name + "Text";
+		Wire.Set(hud, "m_optionalMissions", shown);
+	}
+
+	/// <summary>
+	/// A level's scripted parts: in the first, a trigger on the way to the exit that opens the intro conversation while
+	/// the stage's first mission is on, and a check that opens a line once its guard is down; in the second, the
+	/// first mission's completion opens a line.
+	/// </summary>
+	static void Play2Level(Level level, int i)
+	{
+		var ui = Game.Instance.UIController;
+		if (i == 0)
+		{
+			var box = Place(Wire.Make<TriggerEvent>("IntroTrigger", level.transform), 1.5f, 0f);
+			box.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			var mt = box.gameObject.AddComponent<MissionTrigger>();
+			Wire.Set(mt, "m_missionId", "S1_Reach");
+			((UnityEvent)Wire.Get(mt, "m_onPassed")).AddPersistentListener<string>(ui.ShowDialog, "Level1_Intro");
+			Wire.Fill(box.gameObject);
+			// The trigger checks no destructible's health: the link the filler gave it goes.
+			UnityEngine.Object.DestroyImmediate(((Component)Wire.Get(box, "m_healthCheck")).gameObject);
+			Wire.Set(box, "m_healthCheck", null);
+			((UnityEvent)Wire.Get(box, "m_onTrigger")).AddPersistentListener(mt.Trigger);
+			var check = Wire.Make<MissionCheckTrigger>("GuardCheck", level.transform);
+			Wire.Fill(Wire.Set(check, "m_checks", new[] { Check("StatsManager EnemiesKilled Level", Mission.MissionCheck.Comparison.GreaterOrEqual, 1f) }).gameObject);
+			((UnityEvent)Wire.Get(check, "m_onChecksPassed")).AddPersistentListener<string>(ui.ShowDialog, "Level1_GuardDown");
+		}
+		else
+		{
+			var done = Wire.Make<OnMissionComplete>("OnReached", level.transform);
+			Wire.Fill(Wire.Set(done, "m_missionId", new MissionID { m_id = "S1_Reach" }).gameObject);
+			((UnityEvent)Wire.Get(done, "m_onComplete")).AddPersistentListener<string>(ui.ShowDialog, "Level2_Reached");
+		}
+	}
+
+	// ---- Issue 10, jobs 1-3: the player's hit box and punch, the enemy's hit box ----
+
+	/// <summary>The player prefab's body sends its triggers to the player, and its fists' punch has a hit box, on only while it swings.</summary>
+	static void Play1Player(Player p)
+	{
+		p.gameObject.tag = "Player";
+		p.gameObject.layer = LayerMask.NameToLayer("Player");
+		Wire.Set(p.gameObject.AddComponent<CollisionSender>(), "m_receiver", p.gameObject);
+		Wire.Set(Wire.Get(p, "m_upgrades"), "m_fasterMoveSpeedScale", 1.5f);
+		var punch = ((WeaponGroup)Wire.Get(Wire.Get(p, "m_attacking"), "m_defaultWeaponGroup")).PrimaryWeapons[0];
+		HitBox(punch.gameObject, "Weapon", new Vector3(0f, 1f, 0.8f), new Vector3(1f, 1f, 1.2f)).enabled = false;
+		var off = (UnityAction<bool>)Delegate.CreateDelegate(typeof(UnityAction<bool>), punch.GetComponent<BoxCollider>(), "set_enabled");
+		((UnityEvent)Wire.Get(Wire.Get(punch, "m_attacking"), "m_idle")).AddPersistentListener(off, false);
+		Wire.Set(Wire.Get(punch, "m_attacking"), "m_damage", 2);
+	}
+
+	static BoxCollider HitBox(GameObject go, string tag, Vector3 center, Vector3 size)
+	{
+		go.tag = tag;
+		var b = go.AddComponent<BoxCollider>();
+		b.isTrigger = true; b.center = center; b.size = size;
+		return b;
+	}
+
+	/// <summary>The level's enemy is on the Enemy layer, its body sending its triggers to it; the first level has a pit.</summary>
+	static void Play1Level(Level level, Enemy enemy)
+	{
+		enemy.gameObject.layer = LayerMask.NameToLayer("Enemy");
+		Wire.Set(enemy.gameObject.AddComponent<CollisionSender>(), "m_receiver", enemy.gameObject);
+		if (level.name != Levels[0]) return;
+		// A pit behind the first level's start: a trigger on the PlayerDeath layer.
+		var pit = Place(Wire.Make<BoxCollider>("Pit", level.transform), 0f, -3f);
+		pit.isTrigger = true;
+		pit.gameObject.layer = LayerMask.NameToLayer("PlayerDeath");
 	}
 }

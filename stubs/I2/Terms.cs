@@ -19,6 +19,16 @@ namespace I2.Loc
 			{ "Credit3", new[] { "Art", "Graphismes" } },
 			{ "Credit4", new[] { "[h]Audio", "[h]Audio" } },
 			{ "Credit5", new[] { "Music and Sound", "Musique et sons" } },
+			// The scene data's terms (boot/Scenes.cs): missions and conversations.
+			{ "Mission_Reach", new[] { "Reach the lower floor", "Atteindre l'étage inférieur" } },
+			{ "Mission_Exit", new[] { "Leave the tower", "Quitter la tour" } },
+			{ "Mission_NoDeaths", new[] { "Do not die", "Ne pas mourir" } },
+			{ "Mission_Guard", new[] { "Take out the guard", "Neutraliser le garde" } },
+			{ "Dialog_Operator", new[] { "Operator", "Opératrice" } },
+			{ "Dialog_Intro_1", new[] { "You're in. The exit is to your right.", "Vous y êtes. La sortie est à droite." } },
+			{ "Dialog_Intro_2", new[] { "Mind the guard.", "Attention au garde." } },
+			{ "Dialog_GuardDown_1", new[] { "Guard down.", "Garde neutralisé." } },
+			{ "Dialog_Reached_1", new[] { "Lower floor reached.", "Étage inférieur atteint." } },
 		};
 	}
 }

@@ -86,7 +86,7 @@ namespace DarkTonic.MasterAudio
 		public static bool IsWarming { get { return false; } }
 		public static PlaylistController OnlyPlaylistController { get { return playlist; } }
 
-		static MasterAudio() { Engine.FrameEnded += Tick; }
+		static MasterAudio() { Engine.FrameEnded += Tick; Engine.Resetting += () => { foreach (var b in buses.Values) b.volume = 1f; PlaylistMasterVolume = 1f; }; }
 
 		static void Tick()
 		{

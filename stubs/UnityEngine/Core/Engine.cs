@@ -16,6 +16,8 @@ public static class Engine
     public static bool QuitRequested;
     public static event Action<LogType, string> Logged;
     internal static event Action FrameStarted, FixedStepped, FrameEnded;
+    /// <summary>Raised by Reset: a fresh program, whose libraries start from their prefabs again.</summary>
+    internal static event Action Resetting;
 
     static string s_dataPath;
     public static string DataPath
@@ -107,7 +109,7 @@ public static class Engine
         s_scenes.Clear(); s_builders.Clear(); Resources.s_assets.Clear();
         s_active = s_ddol = s_building = null;
         s_time = s_unscaled = s_fixedAcc = s_fixedTime = 0; s_levelLoadTime = 0f;
-        Time.Reset(); PlayerPrefs.Forget(); SceneManager.ClearEvents();
+        Time.Reset(); PlayerPrefs.Forget(); SceneManager.ClearEvents(); Resetting?.Invoke();
         FrameStep = 1f / 60f; QuitRequested = false; s_inFrame = false;
     }
 

@@ -30,7 +30,8 @@ internal class PersistentCall
             m_cached = null;
             for (var t = m_Target.GetType(); t != null && m_cached == null; t = t.BaseType)
                 foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (m.Name == m_MethodName && (m.GetParameters().Length == args.Length || m.GetParameters().Length == (m_Argument != null ? 1 : 0))) { m_cached = m; if (m.GetParameters().Length == args.Length) break; }
+                    if (m.Name == m_MethodName && (m.GetParameters().Length == args.Length || m.GetParameters().Length == (m_Argument != null ? 1 : 0))
+                        && (m_Argument == null || m.GetParameters().Length != 1 || m.GetParameters()[0].ParameterType.IsInstanceOfType(m_Argument))) { m_cached = m; if (m.GetParameters().Length == args.Length) break; }
             if (m_cached == null) { Debug.LogError("UnityEvent: method " + m_MethodName + " not found on " + m_Target); return; }
         }
         int n = m_cached.GetParameters().Length;
