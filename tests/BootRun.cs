@@ -23,6 +23,12 @@ public class BootRun
         Engine.Reset();
         typeof(SaveManager).GetField("OnFirstRun", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         typeof(Runner).GetField("s_state", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        // The statics a new process starts without: the Steam manager, the social platform and the reset flag.
+        Type steam = typeof(Game).Assembly.GetType("SteamManager");
+        steam.GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        steam.GetField("s_EverInialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        typeof(SocialManager).GetProperty("HasResetAchievements").SetValue(null, false);
+        Social.Active = null;
         Engine.DataPath = DataPath;
         Runner.Out = Output;
         Time.fixedDeltaTime = Engine.FrameStep;

@@ -51,34 +51,21 @@ public class SaveJobsTests
     [Fact]
     public void AchievementsUnlockReportAndResetStopsTheSaveOnQuit()
     {
-        // A new process: no Steam manager or platform yet (earlier runs here left theirs behind, destroyed).
+        // The Steam account holds no achievement yet.
         SteamAPI.Shutdown();
         SteamUserStats.Achievements.Clear();
-        Social.Active = null;
-        System.Type steam = typeof(Game).Assembly.GetType("SteamManager");
-        steam.GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-        steam.GetField("s_EverInialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-        PropertyInfo reset = typeof(SocialManager).GetProperty("HasResetAchievements");
-        try
-        {
-            var run = new BootRun().RunFile("jobs/save-achievements.txt");
-            string save = Path.Combine(run.DataPath, "save.json");
-            // Unlocked at the stage's end and reported before the reset; the save before it keeps it.
-            Assert.True(SocialManager.HasResetAchievements);
-            Assert.False(SteamUserStats.Achievements["ACH_STAGE1"]);
-            Assert.False(Game.Instance.SocialManager.GetAchievementAt(0).Passed);
-            Assert.True(new JSONObject(File.ReadAllText(save)).GetField("SocialManager").GetField("ACH_STAGE1").AsBool);
+        var run = new BootRun().RunFile("jobs/save-achievements.txt");
+        string save = Path.Combine(run.DataPath, "save.json");
+        // Unlocked at the stage's end and reported before the reset; the save before it keeps it.
+        Assert.True(SocialManager.HasResetAchievements);
+        Assert.False(SteamUserStats.Achievements["ACH_STAGE1"]);
+        Assert.False(Game.Instance.SocialManager.GetAchievementAt(0).Passed);
+        Assert.True(new JSONObject(File.ReadAllText(save)).GetField("SocialManager").GetField("ACH_STAGE1").AsBool);
 
-            // The next start loads it from the save and reports it again.
-            reset.SetValue(null, false);
-            run.Start();
-            Assert.True(Game.Instance.SocialManager.GetAchievementAt(0).Passed);
-            Assert.True(SteamUserStats.Achievements["ACH_STAGE1"]);
-        }
-        finally
-        {
-            reset.SetValue(null, false);
-        }
+        // The next start loads it from the save and reports it again.
+        run.Start();
+        Assert.True(Game.Instance.SocialManager.GetAchievementAt(0).Passed);
+        Assert.True(SteamUserStats.Achievements["ACH_STAGE1"]);
     }
 
     [Fact]
