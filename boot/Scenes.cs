@@ -33,7 +33,7 @@ public static class Scenes
 		var go = new GameObject("Game");
 		go.AddComponent<PersistBetweenScenes>();
 		var keeper = Wire.Make<Timekeeper>("Timekeeper", go.transform);
-		foreach (var key in new[] { "Root", "Enemies", "Player", "EnemyReaction", "Music" })
+		foreach (var key in new[] { "Root", "Enemies", "DeadEnemies", "Player", "EnemyReaction", "Music" })
 			Wire.Set(Wire.Make<GlobalClock>(key + "Clock", keeper.transform), "_key", key, "_parentKey", key == "Root" ? null : "Root");
 		var stage = Wire.New<Stage>("m_id", "1", "m_name", "Stage1", "m_scenes", Levels.Select(l => SceneRef("Levels/" + l)).ToArray());
 		var act = Wire.New<Act>("m_name", "Act1", "m_stages", new List<Stage> { stage });
@@ -90,6 +90,8 @@ public static class Scenes
 		Wire.Fill(p.gameObject);
 		Wire.Set(Wire.Get(p, "m_attacking"), "m_defaultWeaponGroup", Fists("Fists"));
 		Play1Player(p);
+		PlayerJobs(p);
+		EnemyJobs(p);
 		return s_player = p;
 	}
 
@@ -243,7 +245,10 @@ public static class Scenes
 		Wire.Fill(level.gameObject);
 		Play2Level(level, i);
 		Play1Level(level, enemy);
+		PlayerJobs(level, i);
 		Wire.Set(Wire.Get(enemy, "m_attacking"), "m_defaultWeaponGroup", Fists("EnemyFists"));
+		EnemyJobs(enemy, i);
+		if (i == 1) WorldObjects(level);
 	}
 
 	/// <summary>A weapon group prefab of one melee weapon, a character's default.</summary>
@@ -394,5 +399,248 @@ public static class Scenes
 		var pit = Place(Wire.Make<BoxCollider>("Pit", level.transform), 0f, -3f);
 		pit.isTrigger = true;
 		pit.gameObject.layer = LayerMask.NameToLayer("PlayerDeath");
+	}
+
+	// ---- Issue 10, job 2: the player's rig and danger spheres, a weapon to pick up and throw, a turret's shot for slow motion ----
+
+	static WeaponGroup s_bat;
+
+	/// <summary>
+	/// The player prefab's biped bones (the IK references its hit checks read), its danger spheres (sizes only: the slow
+	/// motion check queries them) and a droppable weapon group prefab, the bat, whose mesh is thrown on drop and carries a
+	/// pickup that gives the bat again.
+	/// </summary>
+	static void PlayerJobs(Player p)
+	{
+		var ik = (RootMotion.FinalIK.FullBodyBipedIK)Wire.Get(p, "m_ik");
+		foreach (var f in typeof(RootMotion.BipedReferences).GetFields().Where(f => f.FieldType == typeof(Transform)))
+			f.SetValue(ik.references, Wire.Make<Transform>(f.Name, ik.transform));
+		ik.references.spine = new[] { Wire.Make<Transform>("spine", ik.transform), Wire.Make<Transform>("chest", ik.transform) };
+		var shifting = Wire.Get(p, "m_shifting");
+		foreach (var (f, r) in new[] { ("m_shiftDangerTriggerInner", 2f), ("m_shiftDangerTriggerOuter", 4f) })
+		{
+			var s = (SphereCollider)Wire.Get(shifting, f);
+			s.radius = r; s.enabled = false; s.gameObject.layer = LayerMask.NameToLayer("PlayerTarget");
+		}
+		var bat = Wire.Make<WeaponGroup>("Bat");
+		var mesh = Engine.Prefab("BatMesh", bat.transform);
+		mesh.AddComponent<BoxCollider>();
+		var pickup = Wire.Make<WeaponPickup>("BatPickup");
+		pickup.gameObject.layer = LayerMask.NameToLayer("Pickup");
+		pickup.gameObject.AddComponent<SphereCollider>().isTrigger = true;
+		Wire.Set(pickup, "m_prefab", bat);
+		Wire.Set(bat, "m_displayName", "Bat", "m_primaryWeapons", new List<WeaponBase> { Wire.Make<WeaponMelee>("Swing", bat.transform) },
+			"m_drawOptions", new WeaponGroup.DrawOptions { m_mesh = mesh, m_attachBone = WeaponBase.WeaponBone.RightHand },
+			"m_dropOptions", new WeaponGroup.DropOptions { m_throwOnDrop = true, m_pickupPrefab = pickup });
+		Wire.Fill(bat.gameObject);
+		s_bat = bat;
+	}
+
+	/// <summary>
+	/// The first level's job-2 parts, off the stage's walks: the bat lying up left of the start; down right, a floor
+	/// trigger that makes a turret further down fire one shot (a Bullet on the Death layer) at whoever steps on it.
+	/// </summary>
+	static void PlayerJobs(Level level, int i)
+	{
+		if (i != 0) return;
+		Wire.Set(Place(Wire.Make<WeaponPickup>("BatSpot", level.transform), -2f, 2f), "m_prefab", s_bat);
+		var shot = Engine.Prefab("Shot");
+		shot.tag = "Bullet";
+		shot.layer = LayerMask.NameToLayer("Death");
+		shot.AddComponent<ImpactForceOverride>();
+		shot.AddComponent<Rigidbody>();
+		Wire.Set(shot.AddComponent<Timeline>(), "_globalClockKey", "Enemies");
+		var c = shot.AddComponent<SphereCollider>();
+		c.isTrigger = true; c.radius = 0.2f;
+		var gun = Place(Wire.Make<BulletSpawner>("Turret", level.transform), 2.5f, -9f);
+		Wire.Set(gun, "m_prefab", shot.AddComponent<Bullet>(), "m_setVelocity", true, "m_startSpeed", 6f,
+			"m_xOffset", new RandomRange(0f, 0f), "m_yOffset", new RandomRange(0.5f, 0.5f), "m_zOffset", new RandomRange(0f, 0f));
+		var zone = Place(Wire.Make<TriggerEvent>("TurretTrigger", level.transform), 2.5f, -2.5f);
+		zone.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+		((UnityEvent)Wire.Get(zone, "m_onTrigger")).AddPersistentListener((UnityAction)gun.Spawn);
+	}
+
+	// ---- Issue 10, job 5: the second level's world, south of the run to its exit ----
+
+	/// <summary>A box of that size standing on the floor at (x, z), on a layer; a prefab when parent is null.</summary>
+	static GameObject Block(string name, Transform parent, float x, float z, float size, bool trigger, string layer = "Default")
+	{
+		var go = Engine.Prefab(name, parent);
+		go.transform.position = new Vector3(x, size / 2f, z);
+		go.layer = LayerMask.NameToLayer(layer);
+		var box = go.AddComponent<BoxCollider>();
+		box.size = Vector3.one * size;
+		box.isTrigger = trigger;
+		return go;
+	}
+
+	static T With<T>(GameObject go, params object[] pairs) where T : Component => Wire.Set(go.AddComponent<T>(), pairs);
+
+	static UnityEvent On(object c, string field) => (UnityEvent)Wire.Get(c, field);
+
+	static Destructible Crate(string name, Transform level, float x, float z, int health, bool flameRetardant = true)
+	{
+		var go = Block(name, level, x, z, 0.8f, false, "TargetableDestructible");
+		go.AddComponent<Rigidbody>();
+		return With<Destructible>(go, "m_maxHealth", health, "m_flameRetardant", flameRetardant);
+	}
+
+	/// <summary>A pooled prefab that goes after a lifetime.</summary>
+	static GameObject Pooled(GameObject go, float life)
+	{
+		go.AddComponent<PooledObject>();
+		With<GameObjectDestroyer>(go, "m_time", life);
+		return go;
+	}
+
+	static T Spawner<T, P>(string name, Transform parent, P prefab, params object[] pairs) where T : BaseSpawner<P> =>
+		Wire.Set(With<T>(Engine.Prefab(name, parent), "m_prefab", prefab, "m_onSpawn", new UnityEvent()), pairs);
+
+	/// <summary>
+	/// South of the second level's run: a switch plate that turns the laser off and sets off the shift spawners, a
+	/// bullet turret, a flame spawner and a fire jet; a mine whose blast, shockwave and scorch mark break crates into
+	/// debris; hay that burns.
+	/// </summary>
+	static void WorldObjects(Level level)
+	{
+		var l = level.transform;
+		var events = UnityEngine.Object.FindObjectOfType<EventManager>();
+		var floor = Block("Floor", l, 0f, -4f, 1f, false, "Floor");
+		floor.transform.position = new Vector3(0f, -0.5f, -4f);
+		floor.GetComponent<BoxCollider>().size = new Vector3(16f, 1f, 12f);
+		foreach (var w in new[] { new Vector2(-1f, -7f), new Vector2(7f, -5f), new Vector2(7f, -7f) }) Block("Wall", l, w.x, w.y, 1f, false, "Walls");
+		// Projectiles: a bullet, and a flame that burns, with its trail.
+		var bullet = With<Bullet>(Block("Bullet", null, 0f, 0f, 0.2f, true), "m_damage", 5, "m_selfDestructLayers", (LayerMask)LayerMask.GetMask("Walls"));
+		bullet.gameObject.tag = "Bullet";
+		bullet.gameObject.AddComponent<Rigidbody>(); bullet.gameObject.AddComponent<Timeline>(); bullet.gameObject.AddComponent<PooledObject>();
+		var flame = With<FireBullet>(Block("Flame", null, 0f, 0f, 0.2f, true), "m_isFlame", true, "m_life", 1.5f, "m_selfDestructLayers", (LayerMask)LayerMask.GetMask("Walls"));
+		flame.gameObject.tag = "Bullet";
+		flame.gameObject.AddComponent<Rigidbody>(); flame.gameObject.AddComponent<Timeline>(); flame.gameObject.AddComponent<PooledObject>();
+		With<DeathEffectType>(flame.gameObject, "m_deathType", DeathEffectType.DeathEffect.Burn);
+		var trail = Pooled(Engine.Prefab("FlameTrail"), 0.5f);
+		With<ParticleChildren>(trail, "m_particles", new[] { trail.AddComponent<ParticleSystem>() });
+		Wire.Set(flame, "m_line", Wire.Make<LineRenderer>("Line", flame.transform), "m_followParticlePrefab", trail);
+		// A switch plate across the way south: the laser goes off, the shift spawners, the turret and the fire start.
+		var plate = With<TriggerEvent>(Block("Switch", l, 1.2f, -1.5f, 1f, true));
+		plate.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 0.5f);
+		var laser = With<Laser>(Engine.Prefab("Laser", l), "m_collisionMask", (LayerMask)LayerMask.GetMask("Walls"));
+		var beam = Block("Beam", laser.transform, 0f, 0f, 0.2f, true).transform;
+		beam.gameObject.tag = "Hazard";
+		beam.GetComponent<BoxCollider>().size = new Vector3(0.1f, 0.2f, 1f);
+		laser.transform.SetPositionAndRotation(new Vector3(-4f, 0.5f, -5f), Quaternion.Euler(0f, 90f, 0f));
+		Wire.Set(laser, "m_lasers", new[] { new LaserTransforms { root = laser.transform, body = beam } });
+		On(plate, "m_onTrigger").AddPersistentListener(laser.Disable);
+		var reinforce = Block("Reinforcement", l, -2f, -1.5f, 0.8f, false);
+		var barrier = Block("Barrier", l, -2f, -3f, 0.8f, false);
+		var blinker = Block("Blinker", l, 5f, -3f, 0.8f, false);
+		var swap = new[] { Block("WallA", l, 5.5f, -4f, 0.8f, false, "Walls"), Block("WallB", l, 5.5f, -4f, 0.8f, false, "Walls") };
+		var shifts = Engine.Prefab("Shifts", l);
+		var spawn = With<ShiftSpawnGroup>(shifts, "m_targets", new[] { reinforce }, "m_spawnWarmUpTime", 0.5f, "m_spawnDelay", new RandomRange(0.5f, 0.5f));
+		var despawn = With<ShiftDespawner>(shifts, "m_target", barrier, "m_warmUpTime", 0.5f);
+		var cycle = With<ShiftSpawnDespawnGroup>(shifts, "m_targets", new[] { blinker }, "m_despawnWarmUpTime", 0.5f, "m_despawnDelay", new RandomRange(0.5f, 0.5f), "m_spawnDelay", new RandomRange(60f, 60f));
+		var swapper = With<ShiftSwapper>(shifts, "m_group1", new[] { swap[0] }, "m_group2", new[] { swap[1] }, "m_despawnWarmUpTime", 0.5f);
+		On(despawn, "m_onDespawn").AddPersistentListener<string>(events.Fire, "Despawned");
+		On(swapper, "m_onSwap2").AddPersistentListener<string>(events.Fire, "Swapped");
+		foreach (var shift in new UnityAction[] { spawn.Trigger, despawn.Trigger, cycle.Trigger, swapper.Trigger }) On(plate, "m_onTrigger").AddPersistentListener(shift);
+		// A turret that fires a bullet at a crate; a flame spawner that sends a chain of flames at a wall.
+		var turret = Spawner<BulletSpawner, Bullet>("Turret", l, bullet, "m_setVelocity", true, "m_startSpeed", 8f);
+		turret.transform.SetPositionAndRotation(new Vector3(6f, 0.4f, -2f), Quaternion.Euler(0f, -90f, 0f));
+		Crate("TurretTarget", l, 4f, -2f, 5);
+		var flamer = Engine.Prefab("Flamer", l);
+		flamer.AddComponent<Timeline>();
+		var chain = Spawner<FireBulletSpawner, FireBullet>("Nozzle", flamer.transform, flame, "m_setVelocity", true, "m_startSpeed", 6f, "m_spawnCount", new RandomRange(3f, 3f));
+		chain.gameObject.AddComponent<Chronos.TimelineChild>();
+		chain.transform.SetPositionAndRotation(new Vector3(4f, 0.4f, -7f), Quaternion.Euler(0f, 90f, 0f));
+		On(chain, "m_onSpawn").AddPersistentListener<string>(events.Fire, "FlameSpawned");
+		On(plate, "m_onTrigger").AddPersistentListener(turret.Spawn);
+		On(plate, "m_onTrigger").AddPersistentListener(chain.Spawn);
+		// A fire jet, off until the switch, at hay that burns and sets the next bale alight.
+		var fire = Engine.Prefab("Fire").AddComponent<Fire>();
+		fire.gameObject.AddComponent<PooledObject>();
+		fire.gameObject.AddComponent<ParticleSystem>();
+		var jet = With<FireJet>(Engine.Prefab("FireJet", l), "m_firePrefab", flame.gameObject, "m_jetSpeed", 6f, "m_jetTime", 0.3f, "m_delayTime", 2f);
+		var nozzle = Wire.Make<Transform>("JetNozzle", jet.transform);
+		nozzle.SetPositionAndRotation(new Vector3(-5f, 0.4f, -7f), Quaternion.Euler(0f, 90f, 0f));
+		Wire.Set(jet, "m_spawnTransforms", new[] { new FireJetOutlet { m_spawnPoint = nozzle, m_warningFlame = Engine.Prefab("WarningFlame", nozzle) } });
+		jet.enabled = false;
+		On(plate, "m_onTrigger").AddPersistentListener(jet.Enable);
+		var hay = Crate("Hay", l, -3f, -7f, 1, false);
+		var bale = Block("Bale", l, -2.4f, -7f, 0.8f, false, "TargetableDestructible");
+		bale.AddComponent<Rigidbody>();
+		foreach (var b in new[] { hay.gameObject, bale })
+			On(With<Burnable>(b, "m_fireParticle", fire, "m_burnAfterDeath", 0.5f), "m_onExtinguished").AddPersistentListener<string>(events.Fire, "FireOut");
+		// The mine: its blast, shockwave and scorch mark; a crate beside it breaks into debris, one further off falls to the shockwave.
+		var mine = With<Mine>(Block("Mine", l, 1.2f, -3f, 0.5f, true), "m_fuseTime", 1.5f, "m_applicableLayers", (LayerMask)LayerMask.GetMask("Player"));
+		mine.GetComponent<BoxCollider>().size = new Vector3(1.6f, 0.5f, 0.5f);
+		var blast = Pooled(Engine.Prefab("Explosion"), 0.3f);
+		blast.tag = "Explosion";
+		var sphere = blast.AddComponent<SphereCollider>();
+		sphere.isTrigger = true;
+		sphere.radius = 1.2f;
+		blast.AddComponent<ExplosionOnTouch>();
+		var wave = Engine.Prefab("Shockwave");
+		wave.tag = "Shockwave";
+		var echo = Engine.Prefab("Echo", wave.transform);
+		wave.AddComponent<MeshRenderer>(); wave.AddComponent<MeshFilter>();
+		var mat = new Material((Shader)null);
+		With<Shockwave>(wave, "m_endRadius", 2.2f, "m_growthTime", 0.5f, "m_damage", 50, "m_mainMaterial", mat, "m_echoMaterial", mat, "m_onTouch", new UnityEvent(),
+			"m_mainMeshRenderer", wave.GetComponent<MeshRenderer>(), "m_mainMeshFilter", wave.GetComponent<MeshFilter>(),
+			"m_echoMeshRenderer", echo.AddComponent<MeshRenderer>(), "m_echoMeshFilter", echo.AddComponent<MeshFilter>());
+		var decal = Engine.Prefab("Scorch").AddComponent<Decal>();
+		var scorch = With<DecalSpawner>(mine.gameObject, "m_decalPrefabs", new[] { decal }, "m_decal", new Sprite { name = "Scorch" });
+		foreach (var p in new[] { blast, wave }) On(mine, "m_onExplode").AddPersistentListener(Spawner<GameObjectSpawner, GameObject>(p.name + "Spawner", mine.transform, p).Spawn);
+		On(mine, "m_onExplode").AddPersistentListener(scorch.Spawn);
+		On(mine, "m_onExplode").AddPersistentListener<bool>(mine.gameObject.SetActive, false);
+		var debris = Block("Debris", null, 0f, 0f, 0.3f, true);
+		debris.tag = "Debris";
+		debris.AddComponent<Rigidbody>().drag = 2f;
+		debris.AddComponent<ImpactForceOverride>();
+		debris.AddComponent<Timeline>();
+		With<Debris>(debris, "m_settleDebris", true);
+		var crate = Crate("Crate", l, 2.4f, -3f, 5);
+		On(crate, "m_onDestroy").AddPersistentListener(Spawner<GameObjectSpawner, GameObject>("DebrisSpawner", crate.transform, debris,
+			"m_setVelocity", true, "m_startSpeed", 3f, "m_yRotationOffsetMax", 360f, "m_spawnCount", new RandomRange(3f, 3f)).Spawn);
+		Crate("FarCrate", l, -0.6f, -3f, 30);
+	}
+
+	// ---- Issue 10, job 4: the enemies' eyes, fists and route, the player's target and the punch's noise ----
+
+	/// <summary>The player prefab's EnemyTarget (a body-sized box on the PlayerTarget layer that the enemies' sight rays find) and its punch's noise.</summary>
+	static void EnemyJobs(Player p)
+	{
+		var t = Wire.Make<EnemyTarget>("EnemyTarget", p.transform);
+		t.gameObject.layer = LayerMask.NameToLayer("PlayerTarget");
+		t.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+		var noise = Wire.Make<Noise>("PunchNoise");
+		noise.gameObject.tag = "Noise";
+		noise.gameObject.AddComponent<SphereCollider>().isTrigger = true;
+		noise.GetComponent<SphereCollider>().radius = 5f;
+		noise.gameObject.AddComponent<GameObjectDestroyer>();
+		var punch = ((WeaponGroup)Wire.Get(Wire.Get(p, "m_attacking"), "m_defaultWeaponGroup")).PrimaryWeapons[0];
+		Wire.Set(Wire.Get(punch, "m_attacking"), "m_noisePrefab", noise.gameObject);
+	}
+
+	/// <summary>
+	/// The enemy prefab's view cone, its last-known-position marker and its fists (they dash at a target in reach, with a
+	/// hit box on only while they swing); the second level's enemy walks its route, knows where a noise came from, takes
+	/// two punches and dodges after a stun.
+	/// </summary>
+	static void EnemyJobs(Enemy enemy, int i)
+	{
+		var searching = Wire.Set(Wire.Get(enemy, "m_searching"), "m_fovAngle", 90f, "m_fovRangeH", 8f, "m_fovRangeV", 6f, "m_seenFovAngle", 120f, "m_seenFOVRangeH", 10f, "m_seenFOVRangeV", 8f);
+		var ghost = Wire.Make<AIVisible>("LastKnownPosition");
+		Wire.Fill(ghost.gameObject);
+		Wire.Set(enemy, "m_lastKnownPositionGhostPrefab", ghost);
+		var punch = ((WeaponGroup)Wire.Get(Wire.Get(enemy, "m_attacking"), "m_defaultWeaponGroup")).PrimaryWeapons[0];
+		Wire.Set(Wire.Get(punch, "m_autoTargeting"), "m_autoTarget", true, "m_range", 2f);
+		Wire.Set(Wire.Get(punch, "m_attacking"), "m_attackTime", 0.3f, "m_damage", 1);
+		HitBox(punch.gameObject, "Weapon", new Vector3(0f, 1f, 0.8f), new Vector3(1f, 1f, 1.2f)).enabled = false;
+		var off = (UnityAction<bool>)Delegate.CreateDelegate(typeof(UnityAction<bool>), punch.GetComponent<BoxCollider>(), "set_enabled");
+		((UnityEvent)Wire.Get(Wire.Get(punch, "m_attacking"), "m_idle")).AddPersistentListener(off, false);
+		if (i == 0) return;
+		Wire.Set(enemy, "m_firstWaypointBehaviour", Enemy.FirstWaypointBehaviour.Patrol);
+		Wire.Set(searching, "m_chanceToKnowPlayerPosition", 1f);
+		Wire.Set(Wire.Get(enemy, "m_death"), "m_healthMax", 4);
+		Wire.Set(Wire.Get(enemy, "m_dodging"), "m_damageTrigger", 1, "m_dodgeDist", 2f);
 	}
 }

@@ -442,6 +442,8 @@ public static class Engine
             if (l.op.m_readyFrame > Time.frameCount || !l.op.allowSceneActivation) { l.op.progress = 0.9f; continue; }
             s_pending.Remove(l);
             Run(l);
+            // As in the engine, a coroutine waiting on the load goes on once its objects are awake, before their Start.
+            Resume(c => c.m_wait == l.op);
         }
     }
     static void Run(Load l)

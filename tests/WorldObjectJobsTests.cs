@@ -1,0 +1,46 @@
+using Parse_;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Issue 10, job 5: the second level's weapons, hazards, destructibles and shift spawners, set off by a walk.</summary>
+public class WorldObjectJobsTests
+{
+    [Fact]
+    public void AWalkSouthSetsOffTheLevelsHazardsDestructiblesAndShiftSpawners()
+    {
+        new BootRun().RunFile("jobs/play-world.txt");
+        var level = Game.Instance.LevelManager.CurrentLevel.transform;
+        GameObject Find(string name) => level.Find(name)?.gameObject;
+        // The switch turned the laser off (its beam had reached the wall 10.5 away): the player crossed its line alive.
+        var beam = level.Find("Laser/Beam");
+        Assert.False(beam.gameObject.activeSelf);
+        Assert.Equal(10.5f, beam.localScale.z, 2);
+        Assert.False(Game.Instance.Player.IsDead);
+        Assert.True(((Component)Game.Instance.Player).transform.position.z < -5.5f);
+        // The mine went off: its blast broke the crate beside it into three pieces of debris that settled, its
+        // shockwave broke the crate beyond the blast, and a scorch mark lies where it was.
+        Assert.False(Find("Mine").activeSelf);
+        Assert.Null(Find("Crate"));
+        Assert.Null(Find("FarCrate"));
+        var debris = level.GetComponentsInChildren<Debris>();
+        Assert.Equal(3, debris.Length);
+        Assert.All(debris, d => Assert.Equal(LayerMask.NameToLayer("NoCharacterInteraction"), d.gameObject.layer));
+        var scorch = level.GetComponentInChildren<Decal>().transform.position;
+        Assert.Equal(new Vector2(1.2f, -3f), new Vector2(scorch.x, scorch.z));
+        // The turret's bullet broke its target; the flame spawner sent a chain of three; the fire jet's flames set the
+        // hay alight, which burned down and set the next bale burning until it went out.
+        Assert.Null(Find("TurretTarget"));
+        Assert.Null(Find("Hay"));
+        Assert.Equal(3f, Parser.Parse("EventManager FlameSpawned"));
+        Assert.Equal(1f, Parser.Parse("EventManager FireOut"));
+        Assert.True(StatsManager.Instance.GetStat("LevelDamage").Level.Current >= 40f);
+        // The shifts: one object spawned, one despawned, one blinked out, and two walls swapped.
+        Assert.True(Find("Reinforcement").activeSelf);
+        Assert.Null(Find("Barrier"));
+        Assert.Equal(1f, Parser.Parse("EventManager Despawned"));
+        Assert.False(Find("Blinker").activeSelf);
+        Assert.False(Find("WallA").activeSelf);
+        Assert.True(Find("WallB").activeSelf);
+        Assert.Equal(1f, Parser.Parse("EventManager Swapped"));
+    }
+}
