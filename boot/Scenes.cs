@@ -49,14 +49,14 @@ public static class Scenes
 			"m_sharedGunSmokePrefab", Wire.Make<ParticleSystem>("SharedGunSmoke"),
 			"m_deviceRating", go.AddComponent<eageramoeba.DeviceRating.DeviceRating>(), "m_qualityBands", new[] { 20f, 40f, 80f });
 		Wire.Fill(go);
-		SaveJobs(game);
+		QueryTextAndAchievement(game);
 	}
 
 	/// <summary>
 	/// The saves' scene data: a query text on the HUD (stage name, a stage's completion and score, and a query short of
 	/// tokens), one achievement on the SocialManager (the first stage completed) and its debug reset button.
 	/// </summary>
-	static void SaveJobs(Game game)
+	static void QueryTextAndAchievement(Game game)
 	{
 		var hud = (Component)Wire.Get(Wire.Get(game, "m_uiControllerPrefab"), "m_hudPrefab");
 		var text = Wire.Make<Text>("StageInfo", hud.transform);
@@ -89,9 +89,9 @@ public static class Scenes
 		p.gameObject.AddComponent<CapsuleCollider>();
 		Wire.Fill(p.gameObject);
 		Wire.Set(Wire.Get(p, "m_attacking"), "m_defaultWeaponGroup", Fists("Fists"));
-		Play1Player(p);
-		PlayerJobs(p);
-		EnemyJobs(p);
+		PlayerHitBoxes(p);
+		PlayerBonesAndBat(p);
+		PlayerTargetAndNoise(p);
 		return s_player = p;
 	}
 
@@ -133,7 +133,7 @@ public static class Scenes
 		((UnityEvent)Wire.Get(Wire.Get(r, "m_timeValue"), "m_onReachedTarget")).AddPersistentListener<bool>(r.TimeCountComplete, false);
 		((UnityEvent)Wire.Get(Wire.Get(r, "m_deathValue"), "m_onReachedTarget")).AddPersistentListener<bool>(r.DeathCountComplete, false);
 		Menus(ui);
-		Play2Ui(ui);
+		HudMissionsAndDialogTexts(ui);
 		return ui;
 	}
 
@@ -243,11 +243,11 @@ public static class Scenes
 		model.m_aimIK.solver.transform = model.m_aimTarget;
 		Wire.Set(enemy, "m_patrol", route, "m_nav", enemy.gameObject.AddComponent<NavMeshAgent>(), "m_modelPrefab", model);
 		Wire.Fill(level.gameObject);
-		Play2Level(level, i);
-		Play1Level(level, enemy);
-		PlayerJobs(level, i);
+		MissionAndDialogTriggers(level, i);
+		EnemyBodyAndPit(level, enemy);
+		BatAndTurret(level, i);
 		Wire.Set(Wire.Get(enemy, "m_attacking"), "m_defaultWeaponGroup", Fists("EnemyFists"));
-		EnemyJobs(enemy, i);
+		EnemySightAndFists(enemy, i);
 		if (i == 1) WorldObjects(level);
 	}
 
@@ -271,7 +271,7 @@ public static class Scenes
 			"m_spawnPoint", Wire.Make<Transform>("Spawn", level.transform));
 	}
 
-	// ---- Issue 10, jobs 4-8: the stage's missions and conversations, the HUD's mission parts, and each level's world ----
+	// ---- the stage's missions and conversations, the HUD's mission parts, and each level's world ----
 
 	/// <summary>The Resources folders of key and mouse button icons that PlayerOptions loads (a key, a wide key; left, middle, right).</summary>
 	static void Icons()
@@ -321,7 +321,7 @@ public static class Scenes
 	/// The HUD prefab's mission parts (the mission bar's text, one display per optional mission) and the dialog boxes'
 	/// texts, named by side.
 	/// </summary>
-	static void Play2Ui(UIController ui)
+	static void HudMissionsAndDialogTexts(UIController ui)
 	{
 		var d = Wire.Get(ui, "m_dialogPrefab");
 		((Component)Wire.Get(Wire.Get(d, "m_dialogLeft"), "m_text")).name = "DialogLeft";
@@ -338,7 +338,7 @@ public static class Scenes
 	/// the stage's first mission is on, and a check that opens a line once its guard is down; in the second, the
 	/// first mission's completion opens a line.
 	/// </summary>
-	static void Play2Level(Level level, int i)
+	static void MissionAndDialogTriggers(Level level, int i)
 	{
 		var ui = Game.Instance.UIController;
 		if (i == 0)
@@ -365,10 +365,10 @@ public static class Scenes
 		}
 	}
 
-	// ---- Issue 10, jobs 1-3: the player's hit box and punch, the enemy's hit box ----
+	// ---- the player's hit box and punch, the enemy's hit box ----
 
 	/// <summary>The player prefab's body sends its triggers to the player, and its fists' punch has a hit box, on only while it swings.</summary>
-	static void Play1Player(Player p)
+	static void PlayerHitBoxes(Player p)
 	{
 		p.gameObject.tag = "Player";
 		p.gameObject.layer = LayerMask.NameToLayer("Player");
@@ -390,7 +390,7 @@ public static class Scenes
 	}
 
 	/// <summary>The level's enemy is on the Enemy layer, its body sending its triggers to it; the first level has a pit.</summary>
-	static void Play1Level(Level level, Enemy enemy)
+	static void EnemyBodyAndPit(Level level, Enemy enemy)
 	{
 		enemy.gameObject.layer = LayerMask.NameToLayer("Enemy");
 		Wire.Set(enemy.gameObject.AddComponent<CollisionSender>(), "m_receiver", enemy.gameObject);
@@ -401,7 +401,7 @@ public static class Scenes
 		pit.gameObject.layer = LayerMask.NameToLayer("PlayerDeath");
 	}
 
-	// ---- Issue 10, job 2: the player's rig and danger spheres, a weapon to pick up and throw, a turret's shot for slow motion ----
+	// ---- the player's rig and danger spheres, a weapon to pick up and throw, a turret's shot for slow motion ----
 
 	static WeaponGroup s_bat;
 
@@ -410,7 +410,7 @@ public static class Scenes
 	/// motion check queries them) and a droppable weapon group prefab, the bat, whose mesh is thrown on drop and carries a
 	/// pickup that gives the bat again.
 	/// </summary>
-	static void PlayerJobs(Player p)
+	static void PlayerBonesAndBat(Player p)
 	{
 		var ik = (RootMotion.FinalIK.FullBodyBipedIK)Wire.Get(p, "m_ik");
 		foreach (var f in typeof(RootMotion.BipedReferences).GetFields().Where(f => f.FieldType == typeof(Transform)))
@@ -440,7 +440,7 @@ public static class Scenes
 	/// The first level's job-2 parts, off the stage's walks: the bat lying up left of the start; down right, a floor
 	/// trigger that makes a turret further down fire one shot (a Bullet on the Death layer) at whoever steps on it.
 	/// </summary>
-	static void PlayerJobs(Level level, int i)
+	static void BatAndTurret(Level level, int i)
 	{
 		if (i != 0) return;
 		Wire.Set(Place(Wire.Make<WeaponPickup>("BatSpot", level.transform), -2f, 2f), "m_prefab", s_bat);
@@ -460,7 +460,7 @@ public static class Scenes
 		((UnityEvent)Wire.Get(zone, "m_onTrigger")).AddPersistentListener((UnityAction)gun.Spawn);
 	}
 
-	// ---- Issue 10, job 5: the second level's world, south of the run to its exit ----
+	// ---- the second level's world, south of the run to its exit ----
 
 	/// <summary>A box of that size standing on the floor at (x, z), on a layer; a prefab when parent is null.</summary>
 	static GameObject Block(string name, Transform parent, float x, float z, float size, bool trigger, string layer = "Default")
@@ -603,10 +603,10 @@ public static class Scenes
 		Crate("FarCrate", l, -0.6f, -3f, 30);
 	}
 
-	// ---- Issue 10, job 4: the enemies' eyes, fists and route, the player's target and the punch's noise ----
+	// ---- the enemies' eyes, fists and route, the player's target and the punch's noise ----
 
 	/// <summary>The player prefab's EnemyTarget (a body-sized box on the PlayerTarget layer that the enemies' sight rays find) and its punch's noise.</summary>
-	static void EnemyJobs(Player p)
+	static void PlayerTargetAndNoise(Player p)
 	{
 		var t = Wire.Make<EnemyTarget>("EnemyTarget", p.transform);
 		t.gameObject.layer = LayerMask.NameToLayer("PlayerTarget");
@@ -625,7 +625,7 @@ public static class Scenes
 	/// hit box on only while they swing); the second level's enemy walks its route, knows where a noise came from, takes
 	/// two punches and dodges after a stun.
 	/// </summary>
-	static void EnemyJobs(Enemy enemy, int i)
+	static void EnemySightAndFists(Enemy enemy, int i)
 	{
 		var searching = Wire.Set(Wire.Get(enemy, "m_searching"), "m_fovAngle", 90f, "m_fovRangeH", 8f, "m_fovRangeV", 6f, "m_seenFovAngle", 120f, "m_seenFOVRangeH", 10f, "m_seenFOVRangeV", 8f);
 		var ghost = Wire.Make<AIVisible>("LastKnownPosition");
