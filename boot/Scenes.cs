@@ -9,7 +9,7 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-public static class Scenes
+public static partial class Scenes
 {
 	public const string First = "Startup", UI = "UI";
 	public static readonly string[] Levels = { "Level1", "Level2" };
