@@ -504,7 +504,6 @@ public static partial class Scenes
 	static void WorldObjects(Level level)
 	{
 		var l = level.transform;
-		var events = UnityEngine.Object.FindObjectOfType<EventManager>();
 		var floor = Block("Floor", l, 0f, -4f, 1f, false, "Floor");
 		floor.transform.position = new Vector3(0f, -0.5f, -4f);
 		floor.GetComponent<BoxCollider>().size = new Vector3(16f, 1f, 12f);
@@ -539,8 +538,6 @@ public static partial class Scenes
 		var despawn = With<ShiftDespawner>(shifts, "m_target", barrier, "m_warmUpTime", 0.5f);
 		var cycle = With<ShiftSpawnDespawnGroup>(shifts, "m_targets", new[] { blinker }, "m_despawnWarmUpTime", 0.5f, "m_despawnDelay", new RandomRange(0.5f, 0.5f), "m_spawnDelay", new RandomRange(60f, 60f));
 		var swapper = With<ShiftSwapper>(shifts, "m_group1", new[] { swap[0] }, "m_group2", new[] { swap[1] }, "m_despawnWarmUpTime", 0.5f);
-		On(despawn, "m_onDespawn").AddPersistentListener<string>(events.Fire, "Despawned");
-		On(swapper, "m_onSwap2").AddPersistentListener<string>(events.Fire, "Swapped");
 		foreach (var shift in new UnityAction[] { spawn.Trigger, despawn.Trigger, cycle.Trigger, swapper.Trigger }) On(plate, "m_onTrigger").AddPersistentListener(shift);
 		// A turret that fires a bullet at a crate; a flame spawner that sends a chain of flames at a wall.
 		var turret = Spawner<BulletSpawner, Bullet>("Turret", l, bullet, "m_setVelocity", true, "m_startSpeed", 8f);
@@ -551,7 +548,6 @@ public static partial class Scenes
 		var chain = Spawner<FireBulletSpawner, FireBullet>("Nozzle", flamer.transform, flame, "m_setVelocity", true, "m_startSpeed", 6f, "m_spawnCount", new RandomRange(3f, 3f));
 		chain.gameObject.AddComponent<Chronos.TimelineChild>();
 		chain.transform.SetPositionAndRotation(new Vector3(4f, 0.4f, -7f), Quaternion.Euler(0f, 90f, 0f));
-		On(chain, "m_onSpawn").AddPersistentListener<string>(events.Fire, "FlameSpawned");
 		On(plate, "m_onTrigger").AddPersistentListener(turret.Spawn);
 		On(plate, "m_onTrigger").AddPersistentListener(chain.Spawn);
 		// A fire jet, off until the switch, at hay that burns and sets the next bale alight.
@@ -567,8 +563,7 @@ public static partial class Scenes
 		var hay = Crate("Hay", l, -3f, -7f, 1, false);
 		var bale = Block("Bale", l, -2.4f, -7f, 0.8f, false, "TargetableDestructible");
 		bale.AddComponent<Rigidbody>();
-		foreach (var b in new[] { hay.gameObject, bale })
-			On(With<Burnable>(b, "m_fireParticle", fire, "m_burnAfterDeath", 0.5f), "m_onExtinguished").AddPersistentListener<string>(events.Fire, "FireOut");
+		foreach (var b in new[] { hay.gameObject, bale }) With<Burnable>(b, "m_fireParticle", fire, "m_burnAfterDeath", 0.5f);
 		// The mine: its blast, shockwave and scorch mark; a crate beside it breaks into debris, one further off falls to the shockwave.
 		var mine = With<Mine>(Block("Mine", l, 1.2f, -3f, 0.5f, true), "m_fuseTime", 1.5f, "m_applicableLayers", (LayerMask)LayerMask.GetMask("Player"));
 		mine.GetComponent<BoxCollider>().size = new Vector3(1.6f, 0.5f, 0.5f);

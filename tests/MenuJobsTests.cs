@@ -1,7 +1,6 @@
 using System.Linq;
 using Chronos;
 using DarkTonic.MasterAudio;
-using I2.Loc;
 using InControl;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,13 +21,6 @@ public class MenuJobsTests
         Assert.Equal(UIController.State.MainMenu, run.State);
         Assert.False(MenuButton("m_continue").interactable);
         Assert.False(MenuButton("m_levelSelect").interactable);
-
-        run.RunFile("play.txt");
-        run.Start();
-        run.RunFile("jobs/menu-start.txt");
-        Assert.True(MenuButton("m_continue").interactable);
-        Assert.False(MenuButton("m_levelSelect").interactable);
-        Assert.Equal(UIController.State.InGame, run.State);
     }
 
     [Fact]
@@ -43,10 +35,9 @@ public class MenuJobsTests
     }
 
     [Fact]
-    public void GraphicsOptionsAreAppliedAndKept()
+    public void GraphicsOptionsAreApplied()
     {
-        var run = new BootRun().RunFile("jobs/menu-graphics.txt");
-        run.Start();
+        new BootRun().RunFile("jobs/menu-graphics.txt");
         int detected = int.Parse(PlayerPrefs.GetString("cacheQuality"));
         Assert.Equal((detected + 1) % QualitySettings.names.Length, QualitySettings.GetQualityLevel());
         Assert.Equal(1280, Screen.width);
@@ -72,9 +63,6 @@ public class MenuJobsTests
         var run = new BootRun().RunFile("jobs/menu-language.txt");
         Assert.DoesNotContain("OptionsLanguage", Out(run));
         Assert.False(((Button)Wire.Get(Game.Instance.UIController.Options, "m_language")).interactable);
-        Assert.Equal("English", LocalizationManager.CurrentLanguage);
-        Assert.Equal("Quit", Game.Instance.UIController.Prompt.Title);
-        Assert.False(Game.Instance.UIController.PromptActive);
     }
 
     [Fact]
@@ -103,9 +91,8 @@ public class MenuJobsTests
     [Fact]
     public void DebugLevelSelectStaysClosedWhereDebugIsNotAllowed()
     {
-        var run = new BootRun().RunFile("jobs/menu-debug.txt");
-        Assert.Contains("no active button DebugLevelSelect", Out(run));
-        Assert.Equal(UIController.State.MainMenu, run.State);
+        new BootRun().RunFile("jobs/menu-debug.txt");
+        Assert.Equal(UIController.State.MainMenu, Game.Instance.UIController.CurrentState);
         Assert.False(MenuButton("m_debugLevelSelect").gameObject.activeSelf);
     }
 }

@@ -9,7 +9,7 @@ public class PlayJobsTests
     [Fact]
     public void CompletedStageLoadsAgainWithThePlayerAtTheStart()
     {
-        new BootRun().RunFile("jobs/play-levelselect.txt");
+        new BootRun().RunFile("jobs/play-continue.txt");
         var levels = Game.Instance.LevelManager;
         Assert.Equal(UIController.State.InGame, Game.Instance.UIController.CurrentState);
         Assert.Same(levels.GetAct(0), levels.CurrentAct);

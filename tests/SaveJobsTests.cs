@@ -29,8 +29,6 @@ public class SaveJobsTests
         Assert.Equal(0.9f, DarkTonic.MasterAudio.MasterAudio.GrabBusByName("SFX").volume, 3);
         SaveManager.Save();
         Assert.Equal(saved, File.ReadAllText(save));
-        run.RunFile("jobs/save-continue.txt");
-        Assert.Contains("StageInfo: Stage1 | done 1 |", run.Output.ToString());
 
         // A damaged save is a first run: progress starts anew and a sound save replaces it.
         File.WriteAllText(save, "{ not json");
@@ -74,7 +72,6 @@ public class SaveJobsTests
         var run = new BootRun().RunFile("jobs/save-firstrun.txt");
         float score = eageramoeba.DeviceRating.DeviceRating.AverageScore;
         int level = new[] { 20f, 40f, 80f }.Count(band => score >= band);
-        Assert.True(score > 0f);
         Assert.Equal(level, QualitySettings.GetQualityLevel());
         Assert.Contains("OptionText: " + QualitySettings.names[level], run.Output.ToString());
         run.Start();

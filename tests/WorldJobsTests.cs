@@ -12,7 +12,7 @@ public class WorldJobsTests
     public void LeavingLevelsEndsTheStageWithResultsKeptInTheSave()
     {
         var run = new BootRun().RunFile("jobs/play-exit.txt");
-        Assert.Contains("state: InGame\n", run.Output.ToString().Replace("\r", ""));
+        Assert.Contains("state: SplashScreens\nstate: StartScreen\nstate: MainMenu\nstate: MouseInputStyle\nstate: InGame\n", run.Output.ToString().Replace("\r", ""));
         Assert.Contains("state: Results\nstate: Beta\nstate: MainMenu\n", run.Output.ToString().Replace("\r", ""));
         Assert.Equal(1f, StatsManager.Instance.GetStat("LevelVisitedLevel2").Persistent.Current);
         float time = Stage1.BestTime;

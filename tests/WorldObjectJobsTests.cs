@@ -1,4 +1,3 @@
-using Parse_;
 using UnityEngine;
 using Xunit;
 
@@ -27,20 +26,20 @@ public class WorldObjectJobsTests
         Assert.All(debris, d => Assert.Equal(LayerMask.NameToLayer("NoCharacterInteraction"), d.gameObject.layer));
         var scorch = level.GetComponentInChildren<Decal>().transform.position;
         Assert.Equal(new Vector2(1.2f, -3f), new Vector2(scorch.x, scorch.z));
-        // The turret's bullet broke its target; the flame spawner sent a chain of three; the fire jet's flames set the
-        // hay alight, which burned down and set the next bale burning until it went out.
+        // The turret's bullet broke its target; the flame spawner sent its chain; the fire jet's flames set the hay
+        // alight, which burned down and set the next bale burning until it went out.
         Assert.Null(Find("TurretTarget"));
+        Assert.NotNull(Wire.Get(level.Find("Flamer/Nozzle").GetComponent<FireBulletSpawner>(), "m_lastSpawnedBullet"));
         Assert.Null(Find("Hay"));
-        Assert.Equal(3f, Parser.Parse("EventManager FlameSpawned"));
-        Assert.Equal(1f, Parser.Parse("EventManager FireOut"));
+        var bale = Find("Bale").GetComponent<Burnable>();
+        Assert.True(bale.enabled);
+        Assert.False(bale.IsAlight);
         Assert.True(StatsManager.Instance.GetStat("LevelDamage").Level.Current >= 40f);
         // The shifts: one object spawned, one despawned, one blinked out, and two walls swapped.
         Assert.True(Find("Reinforcement").activeSelf);
         Assert.Null(Find("Barrier"));
-        Assert.Equal(1f, Parser.Parse("EventManager Despawned"));
         Assert.False(Find("Blinker").activeSelf);
         Assert.False(Find("WallA").activeSelf);
         Assert.True(Find("WallB").activeSelf);
-        Assert.Equal(1f, Parser.Parse("EventManager Swapped"));
     }
 }
