@@ -108,9 +108,6 @@ public static partial class Scenes
 			Wire.Fill(screen);
 		}
 		Wire.Fill(ui.gameObject);
-		var splash = ((Component)Wire.Get(ui, "m_splashScreensPrefab")).gameObject.AddComponent<ClipEvents>();
-		splash.m_times = new[] { 0.5f, 3f };
-		splash.m_messages = new[] { "PlayMusic", "OnSplashComplete" };
 		var s = (UIStartScreen)Wire.Get(ui, "m_startScreenPrefab");
 		Buttons(s, ((GameObject)Wire.Get(s, "m_press")).AddComponent<Button>(), (UnityAction)s.OnSubmit);
 		var m = (UIMainMenu)Wire.Get(ui, "m_mainMenuPrefab");
@@ -134,6 +131,7 @@ public static partial class Scenes
 		((UnityEvent)Wire.Get(Wire.Get(r, "m_deathValue"), "m_onReachedTarget")).AddPersistentListener<bool>(r.DeathCountComplete, false);
 		Menus(ui);
 		HudMissionsAndDialogTexts(ui);
+		AnimatorClips(ui);
 		return ui;
 	}
 

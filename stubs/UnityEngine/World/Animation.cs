@@ -1,4 +1,4 @@
-// Stand-in for the engine's animation types (Animator with parameters, layers and played states; legacy Animation): no playback.
+// Stand-in for the engine's animation types (Animator with parameters, layers and played states; legacy Animation): no playback; each played state is reported, for its clip's events.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -34,6 +34,8 @@ namespace UnityEngine
 		readonly List<AnimatorStateInfo> m_states = new List<AnimatorStateInfo> { default(AnimatorStateInfo) };
 
 		public float speed { get; set; } = 1f;
+		/// <summary>The start's part: raised with a state's name hash as it is played, so that its clip's events follow.</summary>
+		public event System.Action<int> statePlayed;
 		[field: SerializeField] public AnimatorCullingMode cullingMode { get; set; }
 
 		public static int StringToHash(string name)
@@ -82,6 +84,7 @@ namespace UnityEngine
 				fullPathHash = stateNameHash, shortNameHash = stateNameHash,
 				normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime
 			};
+			statePlayed?.Invoke(stateNameHash);
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
