@@ -34,6 +34,8 @@ public class WorldJobsTests
         var run = new BootRun().RunFile("jobs/play-missions.txt");
         string output = run.Output.ToString().Replace("\r", "");
         Assert.Contains("MissionText: Reach the lower floor\nOptionalMission1Text: Do not die\nOptionalMission2Text: Take out the guard\n", output);
+        // Once the first mission's completion clip ends, the mission bar shows the next one.
+        Assert.Contains("MissionText: Leave the tower\n", output);
         Assert.Equal(UIController.State.Results, run.State);
         var missions = MissionManager.Instance;
         Assert.True(missions.IsOptionalMissionComplete("S1_Reach"));
