@@ -278,27 +278,25 @@ public static partial class Scenes
 			Engine.RegisterResource(n, new Sprite { name = n.Substring(n.IndexOf('/') + 1) });
 	}
 
-	static Mission.MissionCheck Check(string query, Mission.MissionCheck.Comparison c, float target) =>
-		new Mission.MissionCheck { m_parameter = query, m_comparison = c, m_target = target };
+	static Mission.MissionCheck Check(string query, float target) => new Mission.MissionCheck { m_parameter = query, m_target = target };
 
 	static Mission NewMission(string id, string text, bool stage, Mission.Location at, Mission.MissionCheck check) =>
 		Wire.New<Mission>("m_id", id, "m_description", new Mission.ParsedText { m_format = text, m_parse = new string[0] }, "m_isStage", stage, "m_location", at, "m_checks", new[] { check });
 
 	/// <summary>
 	/// The MissionManager prefab's missions and the stage's lists: two stage missions (reach the second level; leave by the
-	/// stage's exit), two optional ones (no deaths; take out a guard).
+	/// stage's exit), two optional ones (shift once; take out a guard).
 	/// </summary>
 	static MissionManager Missions(Stage stage)
 	{
-		var ge = Mission.MissionCheck.Comparison.GreaterOrEqual;
 		var m = Persist(Wire.Make<MissionManager>("MissionManager"));
 		Wire.Set(m, "m_missions", new[] {
-			NewMission("S1_Reach", "Mission_Reach", true, Mission.Location.InGame, Check("StatsManager LevelVisitedLevel2 StagePersistent", ge, 1f)),
-			NewMission("S1_Exit", "Mission_Exit", true, Mission.Location.StagePass, Check("LevelManager StageComplete", ge, 1f)),
-			NewMission("S1_NoDeaths", "Mission_NoDeaths", false, Mission.Location.StagePass, Check("StatsManager PlayerDeaths StagePersistent", Mission.MissionCheck.Comparison.Equal, 0f)),
-			NewMission("S1_Guard", "Mission_Guard", false, Mission.Location.InGame, Check("StatsManager EnemiesKilled StagePersistent", ge, 1f)) });
+			NewMission("S1_Reach", "Mission_Reach", true, Mission.Location.InGame, Check("StatsManager LevelVisitedLevel2 StagePersistent", 1f)),
+			NewMission("S1_Exit", "Mission_Exit", true, Mission.Location.StagePass, Check("LevelManager StageComplete", 1f)),
+			NewMission("S1_Shift", "Mission_Shift", false, Mission.Location.StagePass, Check("StatsManager ShiftCount StagePersistent", 1f)),
+			NewMission("S1_Guard", "Mission_Guard", false, Mission.Location.InGame, Check("StatsManager EnemiesKilled StagePersistent", 1f)) });
 		MissionID Id(string id) => new MissionID { m_id = id };
-		Wire.Set(stage, "m_stageMissions", new[] { Id("S1_Reach"), Id("S1_Exit") }, "m_optionalMissions", new[] { Id("S1_NoDeaths"), Id("S1_Guard") });
+		Wire.Set(stage, "m_stageMissions", new[] { Id("S1_Reach"), Id("S1_Exit") }, "m_optionalMissions", new[] { Id("S1_Shift"), Id("S1_Guard") });
 		return m;
 	}
 
@@ -352,7 +350,7 @@ public static partial class Scenes
 			Wire.Set(box, "m_healthCheck", null);
 			((UnityEvent)Wire.Get(box, "m_onTrigger")).AddPersistentListener(mt.Trigger);
 			var check = Wire.Make<MissionCheckTrigger>("GuardCheck", level.transform);
-			Wire.Fill(Wire.Set(check, "m_checks", new[] { Check("StatsManager EnemiesKilled Level", Mission.MissionCheck.Comparison.GreaterOrEqual, 1f) }).gameObject);
+			Wire.Fill(Wire.Set(check, "m_checks", new[] { Check("StatsManager EnemiesKilled Level", 1f) }).gameObject);
 			((UnityEvent)Wire.Get(check, "m_onChecksPassed")).AddPersistentListener<string>(ui.ShowDialog, "Level1_GuardDown");
 		}
 		else

@@ -24,18 +24,7 @@ public class Mission
 	[Serializable]
 	public class MissionCheck
 	{
-		public enum Comparison
-		{
-			Equal,
-			NotEqual,
-			Less,
-			LessOrEqual,
-			Greater,
-			GreaterOrEqual
-		}
-
 		public string m_parameter;
-		public Comparison m_comparison = Comparison.GreaterOrEqual;
 		public float m_target = 1f;
 
 		private string[] m_tokens;
@@ -59,20 +48,7 @@ public class Mission
 				Init();
 			}
 			object result = Parser.ParseFromTokens(m_tokens);
-			m_passed = result is IConvertible && !(result is string) && Compare(Convert.ToSingle(result, CultureInfo.InvariantCulture));
-		}
-
-		private bool Compare(float value)
-		{
-			switch (m_comparison)
-			{
-				case Comparison.Equal: return value == m_target;
-				case Comparison.NotEqual: return value != m_target;
-				case Comparison.Less: return value < m_target;
-				case Comparison.LessOrEqual: return value <= m_target;
-				case Comparison.Greater: return value > m_target;
-				default: return value >= m_target;
-			}
+			m_passed = result is IConvertible && !(result is string) && Convert.ToSingle(result, CultureInfo.InvariantCulture) >= m_target;
 		}
 	}
 

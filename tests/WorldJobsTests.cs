@@ -33,26 +33,26 @@ public class WorldJobsTests
     {
         var run = new BootRun().RunFile("jobs/play-missions.txt");
         string output = run.Output.ToString().Replace("\r", "");
-        Assert.Contains("MissionText: Reach the lower floor\nOptionalMission1Text: Do not die\nOptionalMission2Text: Take out the guard\n", output);
+        Assert.Contains("MissionText: Reach the lower floor\nOptionalMission1Text: Shift at least once\nOptionalMission2Text: Take out the guard\n", output);
         // Once the first mission's completion clip ends, the mission bar shows the next one.
         Assert.Contains("MissionText: Leave the tower\n", output);
         Assert.Equal(UIController.State.Results, run.State);
         var missions = MissionManager.Instance;
         Assert.True(missions.IsOptionalMissionComplete("S1_Reach"));
         Assert.True(missions.IsOptionalMissionComplete("S1_Exit"));
-        Assert.True(missions.IsOptionalMissionComplete("S1_NoDeaths"));
+        Assert.True(missions.IsOptionalMissionComplete("S1_Shift"));
         Assert.False(missions.IsOptionalMissionComplete("S1_Guard"));
         Assert.Null(missions.ActiveMission);
-        Assert.True(Stage1.IsOptionalMissionComplete("S1_NoDeaths"));
+        Assert.True(Stage1.IsOptionalMissionComplete("S1_Shift"));
         var shown = (HUDOptionalMissionDisplay[])Wire.Get(Game.Instance.UIController.HUD, "m_optionalMissions");
         Assert.True(((Animator)Wire.Get(shown[0], "m_animator")).GetCurrentAnimatorStateInfo(0).IsName("OptionalMissionComplete"));
         Assert.False(((Animator)Wire.Get(shown[1], "m_animator")).GetCurrentAnimatorStateInfo(0).IsName("OptionalMissionComplete"));
 
         run.Restart();
         run.Run("wait 60");
-        Assert.True(Stage1.IsOptionalMissionComplete("S1_NoDeaths"));
+        Assert.True(Stage1.IsOptionalMissionComplete("S1_Shift"));
         Assert.False(Stage1.IsOptionalMissionComplete("S1_Guard"));
-        Assert.Equal(1f, Parser.Parse("MissionManager S1_NoDeaths"));
+        Assert.Equal(1f, Parser.Parse("MissionManager S1_Shift"));
     }
 
     [Fact]

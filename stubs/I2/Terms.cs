@@ -22,7 +22,7 @@ namespace I2.Loc
 			// The scene data's terms (boot/Scenes.cs): missions and conversations.
 			{ "Mission_Reach", new[] { "Reach the lower floor", "Atteindre l'étage inférieur" } },
 			{ "Mission_Exit", new[] { "Leave the tower", "Quitter la tour" } },
-			{ "Mission_NoDeaths", new[] { "Do not die", "Ne pas mourir" } },
+			{ "Mission_Shift", new[] { "Shift at least once", "Se téléporter au moins une fois" } },
 			{ "Mission_Guard", new[] { "Take out the guard", "Neutraliser le garde" } },
 			{ "Dialog_Operator", new[] { "Operator", "Opératrice" } },
 			{ "Dialog_Intro_1", new[] { "You're in. The exit is to your right.", "Vous y êtes. La sortie est à droite." } },
