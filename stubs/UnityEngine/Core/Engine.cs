@@ -14,6 +14,8 @@ public static class Engine
     // ---- public part, for the start and the tests ----
     public static float FrameStep = 1f / 60f;
     public static bool QuitRequested;
+    /// <summary>The project's Script Execution Order: the updates of a listed script run before (below 0) or after (above 0) the others' (0).</summary>
+    public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
     public static event Action<LogType, string> Logged;
     internal static event Action FrameStarted, FixedStepped, FrameEnded;
     /// <summary>Raised by Reset: a fresh program, whose libraries start from their prefabs again.</summary>
@@ -64,6 +66,7 @@ public static class Engine
             Time.deltaTime = (float)dt; Time.unscaledDeltaTime = FrameStep;
             Time.time = (float)s_time; Time.unscaledTime = Time.realtimeSinceStartup = (float)s_unscaled;
             Raise(FrameStarted);
+            // Start for what was enabled since the last frame began: one enabled in a fixed step starts after this frame's Updates.
             RunStarts();
             s_fixedAcc += dt;
             while (s_fixedAcc >= Time.fixedDeltaTime - 1e-7 && Time.fixedDeltaTime > 0f)
@@ -75,7 +78,6 @@ public static class Engine
                 Raise(FixedStepped);
                 Time.inFixedTimeStep = false; Time.deltaTime = (float)dt;
             }
-            RunStarts();
             foreach (var mb in Updatable()) Call(mb, "Update");
             int f = Time.frameCount;
             Resume(c => c.m_frame < f && (c.m_wait switch
@@ -106,7 +108,7 @@ public static class Engine
     {
         foreach (var g in s_gameObjects) { g.m_destroyed = true; foreach (var c in g.m_components) c.m_destroyed = true; }
         s_gameObjects.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroys.Clear(); s_pending.Clear();
-        s_scenes.Clear(); s_builders.Clear(); Resources.s_assets.Clear();
+        s_scenes.Clear(); s_builders.Clear(); Resources.s_assets.Clear(); ExecutionOrder.Clear();
         s_active = s_ddol = s_building = null;
         s_time = s_unscaled = s_fixedAcc = s_fixedTime = 0; s_levelLoadTime = 0f;
         Time.Reset(); PlayerPrefs.Forget(); SceneManager.ClearEvents(); Resetting?.Invoke();
@@ -126,7 +128,8 @@ public static class Engine
     internal static void Register(GameObject go) => s_gameObjects.Add(go);
     internal static void Register(MonoBehaviour mb) => s_behaviours.Add(mb);
     internal static IEnumerable<MonoBehaviour> Behaviours() => s_behaviours.Where(b => !b.m_destroyed);
-    static MonoBehaviour[] Updatable() => s_behaviours.Where(b => !b.m_destroyed && b.m_onEnabled && b.m_started).ToArray();
+    static MonoBehaviour[] Updatable() => s_behaviours.Where(b => !b.m_destroyed && b.m_onEnabled && b.m_started).OrderBy(Order).ToArray();
+    static int Order(MonoBehaviour mb) => ExecutionOrder.TryGetValue(mb.GetType(), out var o) ? o : 0;
     internal static IEnumerable<GameObject> SceneObjects() => s_gameObjects.Where(g => !g.m_destroyed && g.m_scene != null).ToArray();
     internal static IEnumerable<GameObject> Roots(SceneData s) => s_gameObjects.Where(g => !g.m_destroyed && g.m_scene == s && g.m_transform.m_parent == null);
     internal static int RootIndex(Transform t) => Roots(t.m_gameObject.m_scene).ToList().IndexOf(t.m_gameObject);
