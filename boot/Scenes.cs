@@ -17,6 +17,7 @@ public static partial class Scenes
 	public static void Register()
 	{
 		Icons();
+		ScriptOrder();
 		Engine.RegisterScene(First, BuildFirst);
 		Engine.RegisterScene(UI, null);
 		foreach (var level in Levels) Engine.RegisterScene(level, () => BuildLevel(level));
@@ -133,6 +134,7 @@ public static partial class Scenes
 		((UnityEvent)Wire.Get(Wire.Get(r, "m_timeValue"), "m_onReachedTarget")).AddPersistentListener<bool>(r.TimeCountComplete, false);
 		((UnityEvent)Wire.Get(Wire.Get(r, "m_deathValue"), "m_onReachedTarget")).AddPersistentListener<bool>(r.DeathCountComplete, false);
 		Menus(ui);
+		MenuKeys(ui);
 		HudMissionsAndDialogTexts(ui);
 		return ui;
 	}
