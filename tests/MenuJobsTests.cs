@@ -101,6 +101,27 @@ public class MenuJobsTests
     }
 
     [Fact]
+    public void MenusAnswerKeysAlone()
+    {
+        var run = new BootRun().RunFile("jobs/menu-keys.txt");
+        string output = Out(run);
+        // Return presses the focused button; Down moves the focus past closed buttons, in the main menu and the options.
+        Assert.Contains("state: StartScreen\nstate: MainMenu\nstate: Options\nstate: OptionsGraphics\n", output);
+        // Right and Left step Quality; Apply, reached by Down, takes the step.
+        int detected = int.Parse(PlayerPrefs.GetString("cacheQuality"));
+        string[] names = QualitySettings.names;
+        Assert.Contains($"OptionText: {names[detected]}\nOptionText: {names[detected + 1]}\nOptionText: {names[detected]}\n", output);
+        Assert.Equal(detected + 1, QualitySettings.GetQualityLevel());
+        // Escape closes the graphics screen and the options, opens the quit prompt and closes it as No; Up and Return start a game.
+        Assert.Contains("state: Options\nstate: MainMenu\nTitle: Quit\nno active text Title\nstate: InGame\n", output);
+        Assert.False(Engine.QuitRequested);
+        // Escape pauses, Down and Return open the options, Escape returns to the pause menu, and Escape resumes.
+        Assert.EndsWith("state: Pause\nstate: Options\nstate: Pause\nstate: InGame\n", output);
+        Assert.Equal(UIController.State.InGame, run.State);
+        Assert.False(Timekeeper.instance.Clock("Root").paused);
+    }
+
+    [Fact]
     public void DebugLevelSelectStaysClosedWhereDebugIsNotAllowed()
     {
         var run = new BootRun().RunFile("jobs/menu-debug.txt");
