@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.Collider family (world bounds from the transform and the shape, ignore lists).
+// Stand-in for the engine's UnityEngine.Collider family (world bounds from the transform and the shape, ignore lists) and Collider2D.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -99,5 +99,30 @@ namespace UnityEngine
 		}
 	}
 
-	public class Collider2D : Behaviour { }
+	// A 2D collider: a unit box in the XY plane under its transform's position and scale (2D physics reads no z).
+	public class Collider2D : Behaviour
+	{
+		static readonly List<Collider2D> s_all = new List<Collider2D>();
+
+		[field: SerializeField] public bool isTrigger { get; set; }
+
+		public Collider2D()
+		{
+			s_all.Add(this);
+			Physics.Hook();
+		}
+
+		internal static List<Collider2D> Snapshot()
+		{
+			s_all.RemoveAll(c => c == null);
+			return s_all.FindAll(c => c.Live);
+		}
+
+		internal bool Live => this != null && isActiveAndEnabled && gameObject.scene.IsValid();
+
+		internal Bounds Box
+		{
+			get { Vector3 p = transform.position, s = transform.lossyScale; return new Bounds(new Vector3(p.x, p.y, 0f), new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), 0f)); }
+		}
+	}
 }

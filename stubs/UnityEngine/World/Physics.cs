@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.Physics (AABB queries, fixed-step body motion and trigger messages) and its small physics types.
+// Stand-in for the engine's UnityEngine.Physics (AABB queries, fixed-step body motion, solid contacts, trigger and collision messages) and its small physics types.
 using System;
 using System.Collections.Generic;
 
@@ -45,7 +45,7 @@ namespace UnityEngine
 		public static bool queriesHitTriggers { get; set; } = true;
 
 		static readonly int[] s_ignoreLayers = new int[32];
-		static readonly Dictionary<long, Collider[]> s_pairs = new Dictionary<long, Collider[]>();
+		static readonly Dictionary<long, Component[]> s_pairs = new Dictionary<long, Component[]>();
 		static bool s_hooked;
 
 		internal static void Hook()
@@ -193,12 +193,54 @@ namespace UnityEngine
 				layerMask, queryTriggerInteraction).ToArray();
 		}
 
-		// ---- fixed step: bodies move, then trigger pairs are updated ----
+		// ---- fixed step: bodies move and stop at solid colliders, then trigger and contact pairs are updated ----
+
+		// Two solid colliders this near touch: a body stops this far short of what it meets, and stays in contact.
+		const float ContactOffset = 0.01f, Skin = ContactOffset / 2f;
+		static readonly Dictionary<long, Component[]> s_contacts = new Dictionary<long, Component[]>(), s_pairs2D = new Dictionary<long, Component[]>();
+		static readonly Dictionary<Rigidbody, Vector3> s_velocities = new Dictionary<Rigidbody, Vector3>();
 
 		static void Step()
 		{
-			foreach (var rb in Rigidbody.Snapshot()) if (rb != null) rb.Step(Time.fixedDeltaTime);
-			TriggerStep();
+			s_velocities.Clear();
+			foreach (var rb in Rigidbody.Snapshot())
+			{
+				if (rb == null) continue;
+				Vector3 from = rb.transform.position;
+				s_velocities[rb] = rb.velocity;
+				rb.Step(Time.fixedDeltaTime);
+				if (!rb.isKinematic) Stop(rb, from);
+			}
+			PairStep();
+		}
+
+		static bool Ignored(Collider a, Collider b) => GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || a.Ignores(b);
+
+		// The body's solid colliders swept from where they were along this step's move: it stops short of the first solid
+		// collider of no body or a kinematic one that they meet and were not already touching, its velocity into it gone.
+		// Two moving bodies trade no momentum: they pass through each other, with their collision messages.
+		static void Stop(Rigidbody rb, Vector3 from)
+		{
+			Vector3 d = rb.transform.position - from;
+			float first = d.magnitude;
+			if (first < 1e-6f) return;
+			Vector3 dir = d / first, normal = Vector3.zero;
+			var all = Collider.Snapshot();
+			foreach (var c in all)
+			{
+				if (c.isTrigger || !Active(c, out Rigidbody body) || body != rb) continue;
+				Bounds b = c.bounds;
+				b.center -= d;
+				foreach (var o in all)
+				{
+					if (o.isTrigger || !Active(o, out Rigidbody other) || other == rb || Dynamic(other) || Ignored(c, o)) continue;
+					Bounds ob = o.bounds;
+					if (!ob.Intersects(b) && RayBox(b.center, dir, ob.min - b.extents, ob.max + b.extents, out float t, out Vector3 n) && t < first) { first = t; normal = n; }
+				}
+			}
+			if (normal == Vector3.zero) return;
+			rb.transform.position = from + dir * Mathf.Max(first - Skin, 0f);
+			rb.velocity -= normal * Mathf.Min(Vector3.Dot(rb.velocity, normal), 0f);
 		}
 
 		static bool Active(Collider c, out Rigidbody rb)
@@ -209,45 +251,91 @@ namespace UnityEngine
 			return rb == null || rb.detectCollisions;
 		}
 
-		static void TriggerStep()
+		static bool Dynamic(Rigidbody rb) => rb != null && !rb.isKinematic;
+
+		static void Pair(Dictionary<long, Component[]> pairs, Component a, Component b)
+		{
+			int ia = a.GetInstanceID(), ib = b.GetInstanceID();
+			pairs[ia < ib ? ((long)ia << 32) | (uint)ib : ((long)ib << 32) | (uint)ia] = ia < ib ? new[] { a, b } : new[] { b, a };
+		}
+
+		// Trigger pairs need a body on one side, contacts (two solid colliders) a body that is not kinematic.
+		static void PairStep()
 		{
 			var cols = new List<Collider>();
 			var bodies = new List<Rigidbody>();
 			var boxes = new List<Bounds>();
 			foreach (var c in Collider.Snapshot())
 				if (Active(c, out Rigidbody rb)) { cols.Add(c); bodies.Add(rb); boxes.Add(c.bounds); }
-			var now = new Dictionary<long, Collider[]>();
+			var now = new Dictionary<long, Component[]>();
+			var contacts = new Dictionary<long, Component[]>();
 			for (int i = 0; i < cols.Count; i++)
 				for (int j = i + 1; j < cols.Count; j++)
 				{
 					Collider a = cols[i], b = cols[j];
-					if (!(a.isTrigger || b.isTrigger) || (bodies[i] == null && bodies[j] == null) || bodies[i] == bodies[j]) continue;
-					if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || a.Ignores(b) || !boxes[i].Intersects(boxes[j])) continue;
-					int ia = a.GetInstanceID(), ib = b.GetInstanceID();
-					now[ia < ib ? ((long)ia << 32) | (uint)ib : ((long)ib << 32) | (uint)ia] = ia < ib ? new[] { a, b } : new[] { b, a };
+					bool trigger = a.isTrigger || b.isTrigger;
+					if (bodies[i] == bodies[j] || (trigger ? bodies[i] == null && bodies[j] == null : !Dynamic(bodies[i]) && !Dynamic(bodies[j]))) continue;
+					Bounds box = boxes[i];
+					if (!trigger) box.Expand(ContactOffset * 2f);
+					if (!Ignored(a, b) && box.Intersects(boxes[j])) Pair(trigger ? now : contacts, a, b);
 				}
-			var old = new Dictionary<long, Collider[]>(s_pairs);
-			s_pairs.Clear();
-			foreach (var kv in now) s_pairs[kv.Key] = kv.Value;
-			foreach (var kv in now)
-				Send(kv.Value[0], kv.Value[1], old.ContainsKey(kv.Key) ? "OnTriggerStay" : "OnTriggerEnter");
-			foreach (var kv in old)
-				if (!now.ContainsKey(kv.Key) && Active(kv.Value[0], out _) && Active(kv.Value[1], out _))
-					Send(kv.Value[0], kv.Value[1], "OnTriggerExit");
+			Update(s_pairs, now, "OnTrigger", "", (self, other, touching) => other);
+			Update(s_contacts, contacts, "OnCollision", "", (self, other, touching) => Hit((Collider)self, (Collider)other, touching));
+			var flat = Collider2D.Snapshot();
+			var now2D = new Dictionary<long, Component[]>();
+			for (int i = 0; i < flat.Count; i++)
+				for (int j = i + 1; j < flat.Count; j++)
+					if ((flat[i].isTrigger || flat[j].isTrigger) && flat[i].Box.Intersects(flat[j].Box)) Pair(now2D, flat[i], flat[j]);
+			Update(s_pairs2D, now2D, "OnTrigger", "2D", (self, other, touching) => other);
 		}
 
-		static void Send(Collider a, Collider b, string message)
+		// Enter for the new pairs, Stay for the kept ones, Exit for the ended ones whose colliders are still there.
+		static void Update(Dictionary<long, Component[]> pairs, Dictionary<long, Component[]> now, string kind, string suffix, Func<Component, Component, bool, object> value)
 		{
-			Notify(a, b, message);
-			Notify(b, a, message);
+			var old = new Dictionary<long, Component[]>(pairs);
+			pairs.Clear();
+			foreach (var kv in now) pairs[kv.Key] = kv.Value;
+			foreach (var kv in now)
+				Send(kv.Value[0], kv.Value[1], kind + (old.ContainsKey(kv.Key) ? "Stay" : "Enter") + suffix, value, true);
+			foreach (var kv in old)
+				if (!now.ContainsKey(kv.Key) && Live(kv.Value[0]) && Live(kv.Value[1]))
+					Send(kv.Value[0], kv.Value[1], kind + "Exit" + suffix, value, false);
 		}
 
-		static void Notify(Collider self, Collider other, string message)
+		static bool Live(Component c) => c is Collider col ? Active(col, out _) : c != null && ((Collider2D)c).Live;
+
+		static Vector3 Velocity(Collider c)
+		{
+			Rigidbody rb = c.attachedRigidbody;
+			return rb == null ? Vector3.zero : s_velocities.TryGetValue(rb, out Vector3 v) ? v : rb.velocity;
+		}
+
+		// What self's side is told of a contact: the other collider, the bodies' velocities before the step, and (while
+		// touching) one contact point, in the middle of the boxes' overlap, whose normal points from the other to self.
+		static Collision Hit(Collider self, Collider other, bool touching)
+		{
+			var hit = new Collision { collider = other, relativeVelocity = Velocity(other) - Velocity(self) };
+			if (!touching) return hit;
+			Bounds a = self.bounds, b = other.bounds;
+			Vector3 min = Vector3.Max(a.min, b.min), max = Vector3.Min(a.max, b.max), overlap = max - min, d = a.center - b.center;
+			Vector3 n = overlap.x <= overlap.y && overlap.x <= overlap.z ? new Vector3(Mathf.Sign(d.x), 0f, 0f)
+				: overlap.y <= overlap.z ? new Vector3(0f, Mathf.Sign(d.y), 0f) : new Vector3(0f, 0f, Mathf.Sign(d.z));
+			hit.contacts = new[] { new ContactPoint { point = (min + max) * 0.5f, normal = n, thisCollider = self } };
+			return hit;
+		}
+
+		static void Send(Component a, Component b, string message, Func<Component, Component, bool, object> value, bool touching)
+		{
+			Notify(a, b, message, value(a, b, touching));
+			Notify(b, a, message, value(b, a, touching));
+		}
+
+		static void Notify(Component self, Component other, string message, object value)
 		{
 			if (self == null || other == null) return;
-			Rigidbody rb = self.attachedRigidbody;
-			self.gameObject.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
-			if (rb != null && rb.gameObject != self.gameObject) rb.gameObject.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
+			Rigidbody rb = (self as Collider)?.attachedRigidbody;
+			self.gameObject.SendMessage(message, value, SendMessageOptions.DontRequireReceiver);
+			if (rb != null && rb.gameObject != self.gameObject) rb.gameObject.SendMessage(message, value, SendMessageOptions.DontRequireReceiver);
 		}
 	}
 }

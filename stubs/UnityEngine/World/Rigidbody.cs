@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.Rigidbody (velocity integration each fixed step, forces, no gravity or contacts).
+// Stand-in for the engine's UnityEngine.Rigidbody (velocity integration each fixed step, forces, no gravity; Physics stops it at solid colliders).
 using System.Collections.Generic;
 
 namespace UnityEngine
