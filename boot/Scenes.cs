@@ -249,6 +249,7 @@ public static partial class Scenes
 		Wire.Set(Wire.Get(enemy, "m_attacking"), "m_defaultWeaponGroup", Fists("EnemyFists"));
 		EnemySightAndFists(enemy, i);
 		if (i == 1) WorldObjects(level);
+		WestWall(level, i);
 	}
 
 	/// <summary>A weapon group prefab of one melee weapon, a character's default.</summary>
@@ -433,6 +434,8 @@ public static partial class Scenes
 			"m_drawOptions", new WeaponGroup.DrawOptions { m_mesh = mesh, m_attachBone = WeaponBase.WeaponBone.RightHand },
 			"m_dropOptions", new WeaponGroup.DropOptions { m_throwOnDrop = true, m_pickupPrefab = pickup });
 		Wire.Fill(bat.gameObject);
+		// Thrown, the mesh breaks destructibles; its Debris is off until then.
+		With<Debris>(mesh, "m_destructibleLayers", (LayerMask)LayerMask.GetMask("TargetableDestructible")).enabled = false;
 		s_bat = bat;
 	}
 

@@ -1,0 +1,40 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Issue 17: solid contacts, boot/jobs/play-throw-wall.txt and play-throw-guard.txt.</summary>
+public class ContactJobsTests
+{
+    static Transform Level => Game.Instance.LevelManager.CurrentLevel.transform;
+
+    [Fact]
+    public void AThrownBatBreaksACrateStopsAtTheWallSetsOffItsChargeAndIsPickedUpAgain()
+    {
+        new BootRun().RunFile("jobs/play-throw-wall.txt");
+        // The bat stopped at the wall: the player, stopped by the wall (its face at x -5.5) too, picked it up there.
+        Assert.InRange(((Component)Game.Instance.Player).transform.position.x, -5f, -4.5f);
+        Assert.DoesNotContain(Level.GetComponentsInChildren<Debris>(), d => d.name == "BatMesh");
+        Assert.Equal("Bat", ((WeaponGroup)Wire.Get(Wire.Get(Game.Instance.Player, "m_attacking"), "m_currentWeaponGroupPrefab")).name);
+        // The crate it passed broke; its debris flew on to the wall and raised dust there.
+        Assert.Null(Level.Find("WallCrate"));
+        var debris = Level.GetComponentsInChildren<Debris>().Single(d => d.name == "Debris(Clone)");
+        Assert.InRange(debris.MainCollider.bounds.min.x, -5.5f, -5.49f);
+        Assert.True(debris.GetComponentInChildren<ParticleSystem>().isPlaying);
+        // The wall's CollisionTrigger lit the fuse; the charge it touched blew up where it was.
+        Assert.Null(Level.Find("Charge"));
+        Assert.Equal(new Vector3(-5.3f, 0.5f, -2f), GameObject.Find("Blast(Clone)").transform.position);
+    }
+
+    [Fact]
+    public void AThrownBatKnocksTheGuardDownAndFliesOn()
+    {
+        new BootRun().RunFile("jobs/play-throw-guard.txt");
+        var guard = Object.FindObjectOfType<Enemy>();
+        Assert.True(guard.IsDead);
+        Assert.Equal(1f, Singleton<StatsManager>.Instance.GetStat("EnemiesKilled").StagePersistent.Current);
+        var bat = Level.GetComponentsInChildren<Debris>().Single(d => d.name == "BatMesh");
+        Assert.False(bat.CanDamage);
+        Assert.True(bat.transform.position.z > guard.transform.position.z + 1f);
+        Assert.Equal(10f, bat.Rigidbody.velocity.z, 3);
+    }
+}
