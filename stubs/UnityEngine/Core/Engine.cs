@@ -126,7 +126,9 @@ public static class Engine
     internal static void Register(GameObject go) => s_gameObjects.Add(go);
     internal static void Register(MonoBehaviour mb) => s_behaviours.Add(mb);
     internal static IEnumerable<MonoBehaviour> Behaviours() => s_behaviours.Where(b => !b.m_destroyed);
-    static MonoBehaviour[] Updatable() => s_behaviours.Where(b => !b.m_destroyed && b.m_onEnabled && b.m_started).ToArray();
+    // Checked again as each is called: one disabled or destroyed earlier in the frame gets no more calls, as in the engine.
+    static IEnumerable<MonoBehaviour> Updatable() => s_behaviours.Where(Updates).ToArray().Where(Updates);
+    static bool Updates(MonoBehaviour b) => !b.m_destroyed && b.m_onEnabled && b.m_started;
     internal static IEnumerable<GameObject> SceneObjects() => s_gameObjects.Where(g => !g.m_destroyed && g.m_scene != null).ToArray();
     internal static IEnumerable<GameObject> Roots(SceneData s) => s_gameObjects.Where(g => !g.m_destroyed && g.m_scene == s && g.m_transform.m_parent == null);
     internal static int RootIndex(Transform t) => Roots(t.m_gameObject.m_scene).ToList().IndexOf(t.m_gameObject);
