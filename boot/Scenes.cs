@@ -132,6 +132,7 @@ public static partial class Scenes
 		Menus(ui);
 		HudMissionsAndDialogTexts(ui);
 		AnimatorClips(ui);
+		Showroom(ui);
 		return ui;
 	}
 

@@ -84,7 +84,7 @@ public class MenuJobsTests
         Assert.Contains("state: InGame\nstate: Pause\nstate: InGame\nstate: Pause\nstate: MainMenu\n", Out(run));
         Assert.False(Timekeeper.instance.Clock("Root").paused);
         Assert.True(Game.Instance.LevelManager.CurrentLevel == null);
-        // About three seconds played; the ten paused seconds did not count.
+        // About three seconds played; the seven paused seconds did not count.
         Assert.InRange(StatsManager.Instance.GetStat("PlayerTime").Persistent.Current, 1f, 6f);
     }
 
