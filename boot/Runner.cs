@@ -32,7 +32,7 @@ public static class Runner
 		while (!Engine.QuitRequested && (line = input.ReadLine()) != null) Run(line);
 	}
 
-	/// <summary>One command: click NAME, press CONTROL, hold CONTROL FRAMES, wait FRAMES, show NAME (a text), quit.</summary>
+	/// <summary>One command: click NAME, press CONTROL, hold CONTROL FRAMES, wait FRAMES, show NAME (a text, or an image's texture), quit.</summary>
 	public static void Run(string line)
 	{
 		var w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -55,7 +55,8 @@ public static class Runner
 			case "wait": Frames(int.Parse(w[1])); return;
 			case "show":
 				var t = UnityEngine.Object.FindObjectsOfType<Text>().FirstOrDefault(x => x.name == w[1]);
-				Out.WriteLine(t == null ? "no active text " + w[1] : w[1] + ": " + t.text);
+				var r = UnityEngine.Object.FindObjectsOfType<RawImage>().FirstOrDefault(x => x.name == w[1]);
+				Out.WriteLine(t != null ? w[1] + ": " + t.text : r != null ? w[1] + ": " + (r.texture == null ? "" : r.texture.name) : "no active text " + w[1]);
 				return;
 			case "quit": Application.Quit(); return;
 			default: Out.WriteLine("unknown command " + w[0]); return;
