@@ -134,6 +134,7 @@ public static partial class Scenes
 		MenuKeys(ui);
 		HudMissionsAndDialogTexts(ui);
 		AnimatorClips(ui);
+		Showroom(ui);
 		return ui;
 	}
 

@@ -84,7 +84,7 @@ public class MenuJobsTests
         Assert.Contains("state: InGame\nstate: Pause\nstate: InGame\nstate: Pause\nstate: MainMenu\n", Out(run));
         Assert.False(Timekeeper.instance.Clock("Root").paused);
         Assert.True(Game.Instance.LevelManager.CurrentLevel == null);
-        // About three seconds played; the ten paused seconds did not count.
+        // About three seconds played; the seven paused seconds did not count.
         Assert.InRange(StatsManager.Instance.GetStat("PlayerTime").Persistent.Current, 1f, 6f);
     }
 
@@ -93,18 +93,20 @@ public class MenuJobsTests
     {
         var run = new BootRun().RunFile("jobs/menu-keys.txt");
         string output = Out(run);
-        // Return presses the focused button; Down moves the focus past closed buttons, in the main menu and the options.
-        Assert.Contains("state: StartScreen\nstate: MainMenu\nstate: Options\nstate: OptionsGraphics\n", output);
+        // Return presses the focused button; Down and Up move the main menu's focus past its closed buttons; Return there
+        // starts a game (any action does, in this showroom build).
+        Assert.Contains("state: StartScreen\nstate: MainMenu\nfocus: NewGame\nfocus: Options\nfocus: NewGame\nstate: InGame\n", output);
+        // Escape pauses; Down and Return open the options, Down twice and Return the graphics options.
+        Assert.Contains("state: Pause\nfocus: Resume\nstate: Options\nfocus: Input\nstate: OptionsGraphics\n", output);
         // Right and Left step Quality; Apply, reached by Down, takes the step.
         int detected = int.Parse(PlayerPrefs.GetString("cacheQuality"));
         string[] names = QualitySettings.names;
         Assert.Contains($"OptionText: {names[detected]}\nOptionText: {names[detected + 1]}\nOptionText: {names[detected]}\n", output);
         Assert.Equal(detected + 1, QualitySettings.GetQualityLevel());
-        // Escape closes the graphics screen and the options, opens the quit prompt and closes it as No; Up and Return start a game.
-        Assert.Contains("state: Options\nstate: MainMenu\nTitle: Quit\nno active text Title\nstate: InGame\n", output);
+        // Escape closes the graphics screen and the options; Down and Return open the quit prompt, and Escape closes it
+        // (as No) and resumes; Escape pauses and Escape resumes.
+        Assert.EndsWith("state: Options\nstate: Pause\nfocus: Options\nTitle: Quit\nstate: InGame\nno active text Title\nstate: Pause\nstate: InGame\n", output);
         Assert.False(Engine.QuitRequested);
-        // Escape pauses, Down and Return open the options, Escape returns to the pause menu, and Escape resumes.
-        Assert.EndsWith("state: Pause\nstate: Options\nstate: Pause\nstate: InGame\n", output);
         Assert.Equal(UIController.State.InGame, run.State);
         Assert.False(Timekeeper.instance.Clock("Root").paused);
     }
