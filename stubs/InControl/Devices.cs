@@ -248,7 +248,7 @@ namespace InControl
 			if (x != 0f || y != 0f)
 			{
 				MoveDirection dir = x > 0f ? MoveDirection.Right : x < 0f ? MoveDirection.Left : y > 0f ? MoveDirection.Up : MoveDirection.Down;
-				ExecuteEvents.Execute(selected, new AxisEventData(es) { moveVector = new Vector2(x, y), moveDir = dir }, ExecuteEvents.moveHandler);
+				ExecuteEvents.Execute(selected, new AxisEventData(es) { moveDir = dir }, ExecuteEvents.moveHandler);
 			}
 			if (Pressed(d, Key.Return, Key.Space, InputControlType.Action1) > 0f)
 				ExecuteEvents.Execute(es.currentSelectedGameObject, new BaseEventData(es), ExecuteEvents.submitHandler);

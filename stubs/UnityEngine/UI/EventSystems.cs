@@ -9,9 +9,7 @@ namespace UnityEngine.EventSystems
 	{
 		protected virtual void Awake() { }
 		protected virtual void OnEnable() { }
-		protected virtual void Start() { }
 		protected virtual void OnDisable() { }
-		protected virtual void OnDestroy() { }
 		public virtual bool IsActive() { return isActiveAndEnabled; }
 		protected virtual void OnRectTransformDimensionsChange() { }
 	}
@@ -22,13 +20,8 @@ namespace UnityEngine.EventSystems
 	{
 		readonly EventSystem m_EventSystem;
 		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-		public bool used { get; private set; }
-		public void Use() { used = true; }
-		public void Reset() { used = false; }
-		public BaseInputModule currentInputModule { get { return m_EventSystem != null ? m_EventSystem.currentInputModule : null; } }
 		public GameObject selectedObject
 		{
-			get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
 			set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
 		}
 	}
@@ -37,16 +30,14 @@ namespace UnityEngine.EventSystems
 	{
 		public enum InputButton { Left, Right, Middle }
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-		public InputButton button { get; set; }
-		public Vector2 position { get; set; }
-		public Vector2 delta { get; set; }
-		public Vector2 scrollDelta { get; set; }
+		public InputButton button { get; }
+		public Vector2 delta { get; }
+		public Vector2 scrollDelta { get; }
 	}
 
 	public class AxisEventData : BaseEventData
 	{
 		public AxisEventData(EventSystem eventSystem) : base(eventSystem) { moveDir = MoveDirection.None; }
-		public Vector2 moveVector { get; set; }
 		public MoveDirection moveDir { get; set; }
 	}
 
@@ -71,16 +62,6 @@ namespace UnityEngine.EventSystems
 	{
 		public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
-		public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter((PointerEventData)d);
-		public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit((PointerEventData)d);
-		public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown((PointerEventData)d);
-		public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp((PointerEventData)d);
-		public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick((PointerEventData)d);
-		public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag((PointerEventData)d);
-		public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag((PointerEventData)d);
-		public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag((PointerEventData)d);
-		public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll((PointerEventData)d);
-		public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get; } = (h, d) => h.OnUpdateSelected(d);
 		public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
 		public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
 		public static EventFunction<IMoveHandler> moveHandler { get; } = (h, d) => h.OnMove((AxisEventData)d);
@@ -112,28 +93,12 @@ namespace UnityEngine.EventSystems
 			return list.Count > 0;
 		}
 
-		public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler { return Handlers<T>(go).Count > 0; }
-
-		public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-		{
-			for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
-				if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
-			return null;
-		}
-
-		public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-		{
-			for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
-				if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
-			return null;
-		}
 	}
 
 	public class EventSystem : UIBehaviour
 	{
 		static readonly List<EventSystem> s_Systems = new List<EventSystem>();
 		[SerializeField] GameObject m_FirstSelected;
-		[SerializeField] bool m_sendNavigationEvents = true;
 		GameObject m_CurrentSelected;
 		BaseInputModule m_CurrentInputModule;
 
@@ -150,9 +115,7 @@ namespace UnityEngine.EventSystems
 
 		public GameObject firstSelectedGameObject { get { return m_FirstSelected; } set { m_FirstSelected = value; } }
 		public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
-		public bool sendNavigationEvents { get { return m_sendNavigationEvents; } set { m_sendNavigationEvents = value; } }
 		public bool alreadySelecting { get; private set; }
-		public BaseInputModule currentInputModule { get { return m_CurrentInputModule; } }
 
 		public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
 
@@ -231,7 +194,7 @@ namespace UnityEngine.EventSystems
 
 		[SerializeField] List<Entry> m_Delegates;
 
-		public List<Entry> triggers { get { return m_Delegates ?? (m_Delegates = new List<Entry>()); } set { m_Delegates = value; } }
+		public List<Entry> triggers { get { return m_Delegates ?? (m_Delegates = new List<Entry>()); } }
 
 		void Execute(EventTriggerType id, BaseEventData eventData)
 		{

@@ -29,12 +29,12 @@ namespace UnityEngine.UI
 		[SerializeField] Color m_NormalColor, m_HighlightedColor, m_PressedColor, m_DisabledColor;
 		[SerializeField] float m_ColorMultiplier, m_FadeDuration;
 
-		public Color normalColor { get { return m_NormalColor; } set { m_NormalColor = value; } }
-		public Color highlightedColor { get { return m_HighlightedColor; } set { m_HighlightedColor = value; } }
-		public Color pressedColor { get { return m_PressedColor; } set { m_PressedColor = value; } }
-		public Color disabledColor { get { return m_DisabledColor; } set { m_DisabledColor = value; } }
-		public float colorMultiplier { get { return m_ColorMultiplier; } set { m_ColorMultiplier = value; } }
-		public float fadeDuration { get { return m_FadeDuration; } set { m_FadeDuration = value; } }
+		public Color normalColor { get { return m_NormalColor; } }
+		public Color highlightedColor { get { return m_HighlightedColor; } }
+		public Color pressedColor { get { return m_PressedColor; } }
+		public Color disabledColor { get { return m_DisabledColor; } }
+		public float colorMultiplier { get { return m_ColorMultiplier; } }
+		public float fadeDuration { get { return m_FadeDuration; } }
 
 		public static ColorBlock defaultColorBlock
 		{
@@ -57,7 +57,6 @@ namespace UnityEngine.UI
 		protected enum SelectionState { Normal, Highlighted, Pressed, Disabled }
 
 		static readonly List<Selectable> s_List = new List<Selectable>();
-		public static List<Selectable> allSelectables { get { return s_List; } }
 
 		[SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
 		[SerializeField] Transition m_Transition = Transition.ColorTint;
@@ -68,10 +67,9 @@ namespace UnityEngine.UI
 		bool isPointerInside, isPointerDown, hasSelection;
 
 		public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
-		public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
-		public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
-		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
-		public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
+		public Transition transition { get { return m_Transition; } }
+		public ColorBlock colors { get { return m_Colors; } }
+		public Graphic targetGraphic { get { return m_TargetGraphic; } }
 		protected SelectionState currentSelectionState { get { return m_CurrentSelectionState; } }
 
 		public bool interactable
@@ -238,7 +236,7 @@ namespace UnityEngine.UI
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
 
 		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+		public ButtonClickedEvent onClick { get { return m_OnClick; } }
 
 		// A click: only when active and interactable.
 		void Press()
@@ -302,10 +300,7 @@ namespace UnityEngine.UI
 		[SerializeField] protected float m_Value;
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
-		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
-		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
+		public SliderEvent onValueChanged { get { return m_OnValueChanged; } }
 		public virtual float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value, true); } }
 
 		protected virtual void Set(float input, bool sendCallback)
