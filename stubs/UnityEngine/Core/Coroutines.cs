@@ -12,13 +12,12 @@ public sealed class Coroutine : YieldInstruction
 {
     internal MonoBehaviour m_owner;
     internal IEnumerator m_routine;
-    internal string m_method;
     internal object m_wait;          // what the routine waits on
     internal float m_until;          // WaitForSeconds deadline (scaled time)
     internal int m_frame;            // frame of the last yield
     internal bool m_done;
     internal Coroutine m_child;      // nested IEnumerator run for this routine
-    internal Coroutine(MonoBehaviour owner, IEnumerator routine, string method) { m_owner = owner; m_routine = routine; m_method = method; }
+    internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_owner = owner; m_routine = routine; }
 }
 
 public sealed class WaitForSeconds : YieldInstruction

@@ -16,7 +16,6 @@ public static class Engine
     public static bool QuitRequested;
     /// <summary>The project's Script Execution Order: the updates of a listed script run before (below 0) or after (above 0) the others' (0).</summary>
     public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
-    public static event Action<LogType, string> Logged;
     internal static event Action FrameStarted, FixedStepped, FrameEnded;
     /// <summary>Raised by Reset: a fresh program, whose libraries start from their prefabs again.</summary>
     internal static event Action Resetting;
@@ -50,8 +49,6 @@ public static class Engine
         if (parent != null) { Link(go.m_transform, parent); ActivationChanged(go, false); }
         return go;
     }
-
-    public static void Frames(int n) { for (int i = 0; i < n; i++) Frame(); }
 
     public static void Frame()
     {
@@ -135,7 +132,7 @@ public static class Engine
     internal static int RootIndex(Transform t) => Roots(t.m_gameObject.m_scene).ToList().IndexOf(t.m_gameObject);
     internal static SceneData EnsureActive()
     {
-        if (s_active == null) { s_active = new SceneData("", -1); s_scenes.Add(s_active); }
+        if (s_active == null) { s_active = new SceneData(""); s_scenes.Add(s_active); }
         return s_active;
     }
     internal static SceneData SceneForNew() => s_building ?? EnsureActive();
@@ -148,7 +145,6 @@ public static class Engine
         foreach (Action h in a.GetInvocationList())
             try { h(); } catch (Exception e) { Debug.LogException(e); }
     }
-    internal static void RaiseLogged(LogType t, string m) => Logged?.Invoke(t, m);
 
     // ---- reflection calls ----
     static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
@@ -174,7 +170,7 @@ public static class Engine
     {
         try
         {
-            if (m.Invoke(mb, args.Length == 0 ? null : args) is IEnumerator e && m.ReturnType != typeof(void)) StartCoroutine(mb, e, null);
+            if (m.Invoke(mb, args.Length == 0 ? null : args) is IEnumerator e && m.ReturnType != typeof(void)) StartCoroutine(mb, e);
         }
         catch (Exception e) { Debug.LogException(e); }
     }
@@ -307,14 +303,14 @@ public static class Engine
     static void Kill(Component c)
     {
         c.m_destroyed = true;
-        if (c is MonoBehaviour mb) { StopCoroutines(mb, _ => true); CancelInvoke(mb, null); mb.m_onEnabled = false; }
+        if (c is MonoBehaviour mb) { StopCoroutines(mb, _ => true); CancelInvoke(mb); mb.m_onEnabled = false; }
     }
     internal static void DontDestroy(Object target)
     {
         var go = target as GameObject ?? (target as Component)?.m_gameObject;
         if (!Object.Alive(go) || go.m_scene == null) return;
         if (go.m_transform.m_parent != null) { Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects."); return; }
-        SetScene(go, s_ddol ??= new SceneData("DontDestroyOnLoad", -1));
+        SetScene(go, s_ddol ??= new SceneData("DontDestroyOnLoad"));
     }
 
     // ---- find ----
@@ -341,7 +337,7 @@ public static class Engine
 
     // ---- coroutines ----
     static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-    internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine, string method)
+    internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine)
     {
         if (routine == null) throw new NullReferenceException("routine is null");
         if (mb.m_destroyed || mb.m_gameObject == null || !mb.m_gameObject.activeInHierarchy)
@@ -349,7 +345,7 @@ public static class Engine
             Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
             return null;
         }
-        var co = new Coroutine(mb, routine, method);
+        var co = new Coroutine(mb, routine);
         s_coroutines.Add(co);
         Step(co);
         return co;
@@ -367,7 +363,7 @@ public static class Engine
         if (y is WaitForSeconds w) co.m_until = Time.time + w.m_Seconds;
         else if (y is IEnumerator e && !(y is CustomYieldInstruction))
         {
-            var child = new Coroutine(co.m_owner, e, null);
+            var child = new Coroutine(co.m_owner, e);
             co.m_child = child; co.m_wait = child;
             s_coroutines.Add(child);
             Step(child);
@@ -398,27 +394,25 @@ public static class Engine
     }
 
     // ---- Invoke ----
-    sealed class Pending { public MonoBehaviour mb; public string name; public double at; public float rate; public bool dead; }
+    sealed class Pending { public MonoBehaviour mb; public string name; public double at; public bool dead; }
     static readonly List<Pending> s_invokes = new List<Pending>();
-    internal static void AddInvoke(MonoBehaviour mb, string name, float time, float rate) => s_invokes.Add(new Pending { mb = mb, name = name, at = s_time + time, rate = rate });
-    internal static void CancelInvoke(MonoBehaviour mb, string name) { foreach (var p in s_invokes) if (p.mb == (object)mb && (name == null || p.name == name)) p.dead = true; s_invokes.RemoveAll(p => p.dead); }
-    internal static bool IsInvoking(MonoBehaviour mb, string name) => s_invokes.Any(p => !p.dead && p.mb == (object)mb && (name == null || p.name == name));
+    internal static void AddInvoke(MonoBehaviour mb, string name, float time) => s_invokes.Add(new Pending { mb = mb, name = name, at = s_time + time });
+    internal static void CancelInvoke(MonoBehaviour mb) { foreach (var p in s_invokes) if (p.mb == (object)mb) p.dead = true; s_invokes.RemoveAll(p => p.dead); }
     static void RunInvokes()
     {
         foreach (var p in s_invokes.ToArray())
         {
             if (p.dead || p.mb.m_destroyed) { p.dead = true; continue; }
             if (p.at > s_time + 1e-6) continue;
-            if (p.rate > 0f) p.at += p.rate; else p.dead = true;
+            p.dead = true;
             if (!Call(p.mb, p.name)) Debug.LogError("Trying to Invoke method: " + p.mb.GetType().Name + "." + p.name + " couldn't be called.");
         }
         s_invokes.RemoveAll(p => p.dead);
     }
 
     // ---- scenes ----
-    sealed class Load { public int index; public LoadSceneMode mode; public AsyncOperation op; public SceneData unload; }
+    sealed class Load { public int index; public LoadSceneMode mode; public AsyncOperation op; }
     static readonly List<Load> s_pending = new List<Load>();
-    internal static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < s_builders.Count ? s_builders[buildIndex].Key : "#" + buildIndex;
     internal static AsyncOperation RequestLoad(string name, LoadSceneMode mode, bool async)
     {
         int i = s_builders.FindIndex(b => b.Key == name);
@@ -429,13 +423,6 @@ public static class Engine
         }
         var l = new Load { index = i, mode = mode, op = new AsyncOperation { m_readyFrame = Time.frameCount + (async ? 1 : 0) } };
         if (!async && !s_inFrame) Run(l); else s_pending.Add(l);
-        return l.op;
-    }
-    internal static AsyncOperation Unload(SceneData s)
-    {
-        if (s == null || !s.loaded || !s_scenes.Contains(s) || s_scenes.Count < 2) { Debug.LogError("Unloading the last loaded scene or an invalid scene is not supported."); return null; }
-        var l = new Load { unload = s, op = new AsyncOperation { m_readyFrame = Time.frameCount } };
-        if (!s_inFrame) Run(l); else s_pending.Add(l);
         return l.op;
     }
     static void RunLoads()
@@ -451,10 +438,9 @@ public static class Engine
     }
     static void Run(Load l)
     {
-        if (l.unload != null) { UnloadNow(l.unload); l.op.Complete(); return; }
         if (l.mode == LoadSceneMode.Single) foreach (var s in s_scenes.ToArray()) UnloadNow(s);
         var kv = s_builders[l.index];
-        var sd = new SceneData(kv.Key, l.index) { building = true };
+        var sd = new SceneData(kv.Key) { building = true };
         s_scenes.Add(sd);
         if (l.mode == LoadSceneMode.Single || s_active == null) { s_active = sd; s_levelLoadTime = (float)s_time; }
         var prev = s_building; s_building = sd;
@@ -470,7 +456,6 @@ public static class Engine
         foreach (var root in Roots(s).ToArray()) DestroyNow(root);
         s.loaded = false; s_scenes.Remove(s);
         if (s_active == s) s_active = s_scenes.FirstOrDefault();
-        SceneManager.RaiseUnloaded(s);
     }
 
     // ---- Instantiate ----

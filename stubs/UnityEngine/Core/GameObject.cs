@@ -38,7 +38,6 @@ public sealed class GameObject : Object
     public Scene scene => new Scene(m_scene);
     public bool activeSelf => m_activeSelf;
     public bool activeInHierarchy => m_activeSelf && (m_transform?.m_parent == null || m_transform.m_parent.m_gameObject.activeInHierarchy);
-    public bool active { get => activeInHierarchy; set => SetActive(value); }
 
     public void SetActive(bool value)
     {
@@ -61,11 +60,7 @@ public sealed class GameObject : Object
         foreach (var c in m_components) if (type.IsInstanceOfType(c)) return c;
         return null;
     }
-    public Component GetComponent(string type) => m_components.FirstOrDefault(c => c.GetType().Name == type || c.GetType().FullName == type);
-    public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
     public T[] GetComponents<T>() => m_components.OfType<T>().ToArray();
-    public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(m_components.OfType<T>()); }
-    public Component[] GetComponents(Type type) => m_components.Where(type.IsInstanceOfType).ToArray();
 
     internal IEnumerable<GameObject> Tree(bool includeInactive)
     {
@@ -78,31 +73,16 @@ public sealed class GameObject : Object
 
     public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
     public T GetComponentInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.m_components).OfType<T>().FirstOrDefault();
-    public Component GetComponentInChildren(Type type, bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.m_components).FirstOrDefault(type.IsInstanceOfType);
     public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
     public T[] GetComponentsInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.m_components).OfType<T>().ToArray();
-    public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-    public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-    public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.m_components).Where(type.IsInstanceOfType).ToArray();
     public T GetComponentInParent<T>() => Ancestry().Where(g => g.activeInHierarchy).SelectMany(g => g.m_components).OfType<T>().FirstOrDefault();
-    public Component GetComponentInParent(Type type) => Ancestry().Where(g => g.activeInHierarchy).SelectMany(g => g.m_components).FirstOrDefault(type.IsInstanceOfType);
-    public T[] GetComponentsInParent<T>(bool includeInactive = false) => Ancestry().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.m_components).OfType<T>().ToArray();
 
-    public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-    public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
     public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
     public void SendMessage(string methodName, object value, SendMessageOptions options)
     {
         if (!Engine.Message(new[] { this }, methodName, value) && options == SendMessageOptions.RequireReceiver)
             Debug.LogError("SendMessage " + methodName + " has no receiver!");
     }
-    public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-    {
-        if (!Engine.Message(Ancestry(), methodName, value) && options == SendMessageOptions.RequireReceiver)
-            Debug.LogError("SendMessage " + methodName + " has no receiver!");
-    }
-    public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-    public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
     public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
     public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
     {
@@ -111,7 +91,4 @@ public sealed class GameObject : Object
     }
 
     public static GameObject Find(string name) => Engine.FindGameObject(name);
-    public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-    public static GameObject FindGameObjectWithTag(string tag) => Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.m_tag == tag);
-    public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.SceneObjects().Where(g => g.activeInHierarchy && g.m_tag == tag).ToArray();
 }

@@ -114,7 +114,6 @@ public static class Debug
     {
         string prefix = type == LogType.Log ? "" : type == LogType.Warning ? "Warning: " : type == LogType.Assert ? "Assert: " : "Error: ";
         Console.Out.WriteLine(prefix + msg);
-        Engine.RaiseLogged(type, msg);
     }
     static string Str(object o) => o == null ? "Null" : o.ToString();
     public static void Log(object message) => Write(LogType.Log, Str(message));
