@@ -69,11 +69,7 @@ public class AsyncOperation : YieldInstruction
 {
     internal int m_readyFrame;
     public bool isDone { get; internal set; }
-    public float progress { get; internal set; }
-    public int priority { get; set; }
-    public bool allowSceneActivation { get; set; } = true;
-    public event Action<AsyncOperation> completed;
-    internal void Complete() { isDone = true; progress = 1f; completed?.Invoke(this); }
+    internal void Complete() { isDone = true; }
 }
 
 public class ResourceRequest : AsyncOperation
@@ -87,11 +83,6 @@ public static class Resources
     internal static readonly Dictionary<string, Object> s_assets = new Dictionary<string, Object>();
     static Object Get(string path, Type t) => s_assets.TryGetValue(path ?? "", out var o) && o && (t == null || t.IsInstanceOfType(o)) ? o : null;
 
-    public static Object Load(string path) => Get(path, null);
-    public static Object Load(string path, Type systemTypeInstance) => Get(path, systemTypeInstance);
-    public static T Load<T>(string path) where T : Object => (T)Get(path, typeof(T));
-    public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-    public static Object[] LoadAll(string path, Type systemTypeInstance) => All(path, systemTypeInstance).ToArray();
     public static T[] LoadAll<T>(string path) where T : Object => All(path, typeof(T)).Cast<T>().ToArray();
     static IEnumerable<Object> All(string path, Type t)
     {
@@ -99,7 +90,6 @@ public static class Resources
         return s_assets.Where(kv => (kv.Key == path || kv.Key.StartsWith(pre)) && kv.Value && t.IsInstanceOfType(kv.Value)).Select(kv => kv.Value);
     }
     public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-    public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
     public static ResourceRequest LoadAsync(string path, Type type)
     {
         var r = new ResourceRequest { m_asset = Get(path, type) };
@@ -107,7 +97,5 @@ public static class Resources
         return r;
     }
     public static Object GetBuiltinResource(Type type, string path) => Get(path, type);
-    public static T GetBuiltinResource<T>(string path) where T : Object => (T)Get(path, typeof(T));
     public static void UnloadAsset(Object assetToUnload) { }
-    public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
 }

@@ -68,12 +68,12 @@ public static class Engine
             s_fixedAcc += dt;
             while (s_fixedAcc >= Time.fixedDeltaTime - 1e-7 && Time.fixedDeltaTime > 0f)
             {
-                s_fixedAcc -= Time.fixedDeltaTime; s_fixedTime += Time.fixedDeltaTime; Time.fixedTime = (float)s_fixedTime;
-                Time.deltaTime = Time.fixedDeltaTime; Time.inFixedTimeStep = true;
+                s_fixedAcc -= Time.fixedDeltaTime;
+                Time.deltaTime = Time.fixedDeltaTime;
                 foreach (var mb in Updatable()) Call(mb, "FixedUpdate");
                 Resume(c => c.m_wait is WaitForFixedUpdate);
                 Raise(FixedStepped);
-                Time.inFixedTimeStep = false; Time.deltaTime = (float)dt;
+                Time.deltaTime = (float)dt;
             }
             foreach (var mb in Updatable()) Call(mb, "Update");
             int f = Time.frameCount;
@@ -107,7 +107,7 @@ public static class Engine
         s_gameObjects.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroys.Clear(); s_pending.Clear();
         s_scenes.Clear(); s_builders.Clear(); Resources.s_assets.Clear(); ExecutionOrder.Clear();
         s_active = s_ddol = s_building = null;
-        s_time = s_unscaled = s_fixedAcc = s_fixedTime = 0; s_levelLoadTime = 0f;
+        s_time = s_unscaled = s_fixedAcc = 0;
         Time.Reset(); PlayerPrefs.Forget(); SceneManager.ClearEvents(); Resetting?.Invoke();
         FrameStep = 1f / 60f; QuitRequested = false; s_inFrame = false;
     }
@@ -118,9 +118,8 @@ public static class Engine
     internal static readonly List<SceneData> s_scenes = new List<SceneData>();
     internal static readonly List<KeyValuePair<string, Action>> s_builders = new List<KeyValuePair<string, Action>>();
     internal static SceneData s_active, s_ddol, s_building;
-    internal static float s_levelLoadTime;
     static bool s_inFrame;
-    static double s_time, s_unscaled, s_fixedAcc, s_fixedTime;
+    static double s_time, s_unscaled, s_fixedAcc;
 
     internal static void Register(GameObject go) => s_gameObjects.Add(go);
     internal static void Register(MonoBehaviour mb) => s_behaviours.Add(mb);
@@ -429,7 +428,7 @@ public static class Engine
     {
         foreach (var l in s_pending.ToArray())
         {
-            if (l.op.m_readyFrame > Time.frameCount || !l.op.allowSceneActivation) { l.op.progress = 0.9f; continue; }
+            if (l.op.m_readyFrame > Time.frameCount) continue;
             s_pending.Remove(l);
             Run(l);
             // As in the engine, a coroutine waiting on the load goes on once its objects are awake, before their Start.
@@ -442,7 +441,7 @@ public static class Engine
         var kv = s_builders[l.index];
         var sd = new SceneData(kv.Key) { building = true };
         s_scenes.Add(sd);
-        if (l.mode == LoadSceneMode.Single || s_active == null) { s_active = sd; s_levelLoadTime = (float)s_time; }
+        if (l.mode == LoadSceneMode.Single || s_active == null) s_active = sd;
         var prev = s_building; s_building = sd;
         try { kv.Value?.Invoke(); }
         catch (Exception e) { Debug.LogException(e); }

@@ -8,8 +8,6 @@ namespace UnityEngine.Events;
 public delegate void UnityAction();
 public delegate void UnityAction<T0>(T0 arg0);
 public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
 public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
 
@@ -45,11 +43,6 @@ public abstract class UnityEventBase
     [SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
     [NonSerialized] internal List<Delegate> m_Calls = new List<Delegate>();
 
-    public int GetPersistentEventCount() => m_PersistentCalls.Count;
-    public Object GetPersistentTarget(int index) => m_PersistentCalls[index].m_Target;
-    public string GetPersistentMethodName(int index) => m_PersistentCalls[index].m_MethodName;
-    public void SetPersistentListenerState(int index, UnityEventCallState state) => m_PersistentCalls[index].m_CallState = state;
-    public void RemoveAllListeners() => m_Calls.Clear();
     public void AddPersistentListener<T>(UnityAction<T> call, T argument) { AddPersistent(call); m_PersistentCalls[m_PersistentCalls.Count - 1].m_Argument = argument; }
 
     protected void AddPersistent(Delegate call)
@@ -69,7 +62,6 @@ public abstract class UnityEventBase
 public class UnityEvent : UnityEventBase
 {
     public void AddListener(UnityAction call) => m_Calls.Add(call);
-    public void RemoveListener(UnityAction call) => m_Calls.Remove(call);
     public void AddPersistentListener(UnityAction call) => AddPersistent(call);
     public void Invoke() => InvokeAll(new object[0], d => ((UnityAction)d)());
 }
@@ -78,26 +70,7 @@ public class UnityEvent : UnityEventBase
 public abstract class UnityEvent<T0> : UnityEventBase
 {
     public void AddListener(UnityAction<T0> call) => m_Calls.Add(call);
-    public void RemoveListener(UnityAction<T0> call) => m_Calls.Remove(call);
     public void AddPersistentListener(UnityAction<T0> call) => AddPersistent(call);
     public void AddPersistentListener(UnityAction call) => AddPersistent(call);
     public void Invoke(T0 arg0) => InvokeAll(new object[] { arg0 }, d => ((UnityAction<T0>)d)(arg0));
-}
-
-[Serializable]
-public abstract class UnityEvent<T0, T1> : UnityEventBase
-{
-    public void AddListener(UnityAction<T0, T1> call) => m_Calls.Add(call);
-    public void RemoveListener(UnityAction<T0, T1> call) => m_Calls.Remove(call);
-    public void AddPersistentListener(UnityAction<T0, T1> call) => AddPersistent(call);
-    public void Invoke(T0 arg0, T1 arg1) => InvokeAll(new object[] { arg0, arg1 }, d => ((UnityAction<T0, T1>)d)(arg0, arg1));
-}
-
-[Serializable]
-public abstract class UnityEvent<T0, T1, T2> : UnityEventBase
-{
-    public void AddListener(UnityAction<T0, T1, T2> call) => m_Calls.Add(call);
-    public void RemoveListener(UnityAction<T0, T1, T2> call) => m_Calls.Remove(call);
-    public void AddPersistentListener(UnityAction<T0, T1, T2> call) => AddPersistent(call);
-    public void Invoke(T0 arg0, T1 arg1, T2 arg2) => InvokeAll(new object[] { arg0, arg1, arg2 }, d => ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2));
 }

@@ -41,13 +41,9 @@ public class Object
 
     // Instantiate
     public static Object Instantiate(Object original) => Engine.Clone(original, null, false, null, null);
-    public static Object Instantiate(Object original, Transform parent) => Engine.Clone(original, parent, false, null, null);
-    public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Engine.Clone(original, parent, instantiateInWorldSpace, null, null);
     public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Clone(original, null, true, position, rotation);
     public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Engine.Clone(original, parent, true, position, rotation);
     public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-    public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-    public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
 
@@ -55,8 +51,6 @@ public class Object
     public static void Destroy(Object obj) => Destroy(obj, 0f);
     public static void Destroy(Object obj, float t) { if (Alive(obj)) Engine.ScheduleDestroy(obj, t); }
     public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
-    public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Engine.DestroyNow(obj);
-    public static void DestroyObject(Object obj, float t = 0f) => Destroy(obj, t);
     public static void DontDestroyOnLoad(Object target) => Engine.DontDestroy(target);
 
     // Find
