@@ -21,13 +21,12 @@ namespace UnityEngine
             return n;
         }
 
-        public int value { get => m_Mask; set => m_Mask = value; }
+        public int value => m_Mask;
 
         public static implicit operator int(LayerMask m) => m.m_Mask;
         public static implicit operator LayerMask(int i) => new LayerMask { m_Mask = i };
 
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
         public static int GetMask(params string[] layerNames)
         {
             if (layerNames == null) throw new ArgumentNullException(nameof(layerNames));

@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         static System.Random rng = new System.Random(12345);
 
-        public static void InitState(int seed) { rng = new System.Random(seed); }
-
         // In [0, 1], both ends included.
         public static float value => rng.Next(0x1000001) / (float)0x1000000;
         public static float Range(float min, float max) => min + (max - min) * value;
@@ -19,19 +17,6 @@ namespace UnityEngine
             {
                 float z = Range(-1f, 1f), a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(1f - z * z);
                 return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z);
-            }
-        }
-        public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(value, 1f / 3f);
-        public static Vector2 insideUnitCircle
-        {
-            get { float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value); return new Vector2(r * Mathf.Cos(a), r * Mathf.Sin(a)); }
-        }
-        public static Quaternion rotation
-        {
-            get
-            {
-                float u = value, v = Range(0f, 2f * Mathf.PI), w = Range(0f, 2f * Mathf.PI), a = Mathf.Sqrt(1f - u), b = Mathf.Sqrt(u);
-                return new Quaternion(a * Mathf.Sin(v), a * Mathf.Cos(v), b * Mathf.Sin(w), b * Mathf.Cos(w));
             }
         }
     }

@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public Vector3 origin { get => m_Origin; set => m_Origin = value; }
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
         public override string ToString() => string.Format("Origin: {0}, Dir: {1}", m_Origin, m_Direction);
     }
 
@@ -21,10 +20,9 @@ namespace UnityEngine
     {
         Vector2 m_Origin, m_Direction;
 
-        public Ray2D(Vector2 origin, Vector2 direction) { m_Origin = origin; m_Direction = direction.normalized; }
 
-        public Vector2 origin { get => m_Origin; set => m_Origin = value; }
-        public Vector2 direction { get => m_Direction; set => m_Direction = value.normalized; }
+        public Vector2 origin { set => m_Origin = value; }
+        public Vector2 direction { set => m_Direction = value.normalized; }
         public Vector2 GetPoint(float distance) => m_Origin + m_Direction * distance;
         public override string ToString() => string.Format("Origin: {0}, Dir: {1}", m_Origin, m_Direction);
     }
