@@ -8,21 +8,18 @@ namespace UnityEngine
 
 	public class AnimationClip : Object
 	{
-		public float length { get; set; } = 1f;
+		public float length { get; } = 1f;
 	}
 
 	public struct AnimatorClipInfo
 	{
-		public AnimationClip clip { get; internal set; }
-		public float weight { get; internal set; }
+		public AnimationClip clip { get; }
 	}
 
 	public struct AnimatorStateInfo
 	{
 		public int fullPathHash { get; internal set; }
 		public int shortNameHash { get; internal set; }
-		public float normalizedTime { get; internal set; }
-		public float length => 1f;
 		public bool IsName(string name) => Animator.StringToHash(name) == shortNameHash;
 	}
 
@@ -50,13 +47,9 @@ namespace UnityEngine
 
 		float Get(int id) => m_params.TryGetValue(id, out float v) ? v : 0f;
 		public void SetFloat(string name, float value) => m_params[StringToHash(name)] = value;
-		public float GetFloat(string name) => Get(StringToHash(name));
-		public void SetInteger(string name, int value) => m_params[StringToHash(name)] = value;
-		public int GetInteger(string name) => (int)Get(StringToHash(name));
 		public void SetBool(string name, bool value) => m_params[StringToHash(name)] = value ? 1f : 0f;
 		public bool GetBool(string name) => Get(StringToHash(name)) != 0f;
 		public void SetTrigger(string name) => SetBool(name, true);
-		public void ResetTrigger(string name) => SetBool(name, false);
 
 		public int layerCount => m_layers.Count;
 
@@ -71,7 +64,6 @@ namespace UnityEngine
 		}
 
 		public void SetLayerWeight(int layerIndex, float weight) { if (layerIndex >= 0 && layerIndex < m_weights.Count) m_weights[layerIndex] = weight; }
-		public float GetLayerWeight(int layerIndex) => layerIndex >= 0 && layerIndex < m_weights.Count ? m_weights[layerIndex] : 0f;
 
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
 
@@ -81,8 +73,7 @@ namespace UnityEngine
 			while (m_layers.Count <= layer) GetLayerIndex("Layer " + m_layers.Count);
 			m_states[layer] = new AnimatorStateInfo
 			{
-				fullPathHash = stateNameHash, shortNameHash = stateNameHash,
-				normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime
+				fullPathHash = stateNameHash, shortNameHash = stateNameHash
 			};
 			statePlayed?.Invoke(stateNameHash);
 		}
@@ -95,7 +86,6 @@ namespace UnityEngine
 
 	public class AnimationState
 	{
-		public string name { get; set; }
 		public float speed { get; set; } = 1f;
 	}
 

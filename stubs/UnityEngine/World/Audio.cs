@@ -3,32 +3,18 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class AudioClip : Object
-	{
-		public float length { get; set; }
-	}
+	public class AudioClip : Object { }
 
 	public class AudioSource : Behaviour
 	{
 		[field: SerializeField] public AudioClip clip { get; set; }
-		[field: SerializeField] public float volume { get; set; } = 1f;
 		[field: SerializeField] public float pitch { get; set; } = 1f;
 		[field: SerializeField] public bool loop { get; set; }
-		[field: SerializeField] public bool mute { get; set; }
-		public float time { get; set; }
-		public bool isPlaying { get; private set; }
-		public void Play() => isPlaying = true;
-		public void PlayDelayed(float delay) => isPlaying = true;
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
-		public void Stop() { isPlaying = false; time = 0f; }
-		public void Pause() => isPlaying = false;
-		public void UnPause() => isPlaying = true;
+		public void Play() { }
+		public void Stop() { }
 	}
 
-	public class AudioLowPassFilter : Behaviour
-	{
-		[field: SerializeField] public float cutoffFrequency { get; set; } = 5000f;
-	}
+	public class AudioLowPassFilter : Behaviour { }
 }
 
 namespace UnityEngine.Audio
@@ -37,7 +23,6 @@ namespace UnityEngine.Audio
 	{
 		readonly Dictionary<string, float> m_values = new Dictionary<string, float>();
 		public bool SetFloat(string name, float value) { m_values[name] = value; return true; }
-		public bool GetFloat(string name, out float value) => m_values.TryGetValue(name, out value);
 		public bool ClearFloat(string name) => m_values.Remove(name);
 	}
 }

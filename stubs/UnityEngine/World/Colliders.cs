@@ -72,7 +72,7 @@ namespace UnityEngine
 
 	public class SphereCollider : Collider
 	{
-		[field: SerializeField] public Vector3 center { get; set; }
+		[field: SerializeField] public Vector3 center { get; }
 		[field: SerializeField] public float radius { get; set; } = 0.5f;
 		internal override Bounds WorldBounds()
 		{

@@ -12,12 +12,12 @@ namespace UnityEngine
 
 	public class CharacterJoint : Joint
 	{
-		[field: SerializeField] public float projectionDistance { get; set; } = 0.1f;
+		[field: SerializeField] public float projectionDistance { get; } = 0.1f;
 	}
 
 	public struct JointSpring
 	{
-		public float spring, damper, targetPosition;
+		public float targetPosition;
 	}
 
 	public class HingeJoint : Joint

@@ -8,9 +8,6 @@ namespace UnityEngine
 	public struct NavMeshHit
 	{
 		public Vector3 position { get; set; }
-		public Vector3 normal { get; set; }
-		public float distance { get; set; }
-		public bool hit { get; set; }
 	}
 
 	public class NavMeshPath
@@ -18,7 +15,6 @@ namespace UnityEngine
 		internal Vector3[] m_corners = new Vector3[0];
 		public Vector3[] corners => (Vector3[])m_corners.Clone();
 		public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
-		public void ClearCorners() { m_corners = new Vector3[0]; status = NavMeshPathStatus.PathInvalid; }
 		internal void Straight(Vector3 from, Vector3 to) { m_corners = new[] { from, to }; status = NavMeshPathStatus.PathComplete; }
 	}
 
@@ -28,7 +24,7 @@ namespace UnityEngine
 
 		public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
 		{
-			hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, hit = true };
+			hit = new NavMeshHit { position = sourcePosition };
 			return true;
 		}
 
@@ -48,16 +44,14 @@ namespace UnityEngine
 		[field: SerializeField] public float speed { get; set; } = 3.5f;
 		[field: SerializeField] public float angularSpeed { get; set; } = 120f;
 		[field: SerializeField] public float acceleration { get; set; } = 8f;
-		[field: SerializeField] public float stoppingDistance { get; set; }
-		[field: SerializeField] public float radius { get; set; } = 0.5f;
+		[field: SerializeField] public float stoppingDistance { get; }
+		[field: SerializeField] public float radius { get; } = 0.5f;
 		[field: SerializeField] public bool updateRotation { get; set; } = true;
-		[field: SerializeField] public int areaMask { get; set; } = NavMesh.AllAreas;
+		[field: SerializeField] public int areaMask { get; } = NavMesh.AllAreas;
 		[field: SerializeField] public int avoidancePriority { get; set; } = 50;
 		public bool hasPath { get; private set; }
 		public bool pathPending => false;
-		public bool isOnNavMesh => true;
 		public bool isStopped { get; set; }
-		public float remainingDistance { get; private set; }
 		public Vector3 velocity { get; set; }
 		public Vector3 desiredVelocity { get; private set; }
 
@@ -75,13 +69,12 @@ namespace UnityEngine
 		{
 			m_destination = target;
 			hasPath = true;
-			remainingDistance = (target - transform.position).magnitude;
 			return true;
 		}
 
 		public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) => NavMesh.CalculatePath(transform.position, targetPosition, areaMask, path);
 
-		public void ResetPath() { hasPath = false; remainingDistance = 0f; velocity = desiredVelocity = Vector3.zero; }
+		public void ResetPath() { hasPath = false; velocity = desiredVelocity = Vector3.zero; }
 		public void Stop() { isStopped = true; velocity = Vector3.zero; }
 		public void Resume() => isStopped = false;
 		public bool Warp(Vector3 newPosition) { transform.position = newPosition; velocity = Vector3.zero; return true; }
@@ -98,7 +91,6 @@ namespace UnityEngine
 			if (!hasPath) return;
 			Vector3 to = m_destination - transform.position;
 			float d = to.magnitude;
-			remainingDistance = d;
 			if (d <= Mathf.Max(stoppingDistance, 1e-4f)) return;
 			Vector3 dir = to / d;
 			desiredVelocity = dir * speed;
@@ -106,7 +98,6 @@ namespace UnityEngine
 			float step = Mathf.Min(speed * dt, d - stoppingDistance);
 			velocity = desiredVelocity;
 			transform.position += dir * step;
-			remainingDistance = d - step;
 			if (updateRotation && (dir.x != 0f || dir.z != 0f)) transform.rotation = Quaternion.LookRotation(new Vector3(dir.x, 0f, dir.z));
 		}
 	}

@@ -22,7 +22,6 @@ namespace UnityEngine
 	public struct ContactPoint
 	{
 		public Vector3 point { get; internal set; }
-		public Vector3 normal { get; internal set; }
 		public Collider thisCollider { get; internal set; }
 	}
 
@@ -41,8 +40,7 @@ namespace UnityEngine
 	public static class Physics
 	{
 		public const int IgnoreRaycastLayer = 4, DefaultRaycastLayers = ~IgnoreRaycastLayer, AllLayers = -1;
-		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-		public static bool queriesHitTriggers { get; set; } = true;
+		public static bool queriesHitTriggers { get; } = true;
 
 		static readonly int[] s_ignoreLayers = new int[32];
 		static readonly Dictionary<long, Component[]> s_pairs = new Dictionary<long, Component[]>();
@@ -141,8 +139,6 @@ namespace UnityEngine
 			Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction).Count > 0;
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
 			First(Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
-		public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-			Raycast(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
 			Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
@@ -311,16 +307,14 @@ namespace UnityEngine
 		}
 
 		// What self's side is told of a contact: the other collider, the bodies' velocities before the step, and (while
-		// touching) one contact point, in the middle of the boxes' overlap, whose normal points from the other to self.
+		// touching) one contact point, in the middle of the boxes' overlap.
 		static Collision Hit(Collider self, Collider other, bool touching)
 		{
 			var hit = new Collision { collider = other, relativeVelocity = Velocity(other) - Velocity(self) };
 			if (!touching) return hit;
 			Bounds a = self.bounds, b = other.bounds;
-			Vector3 min = Vector3.Max(a.min, b.min), max = Vector3.Min(a.max, b.max), overlap = max - min, d = a.center - b.center;
-			Vector3 n = overlap.x <= overlap.y && overlap.x <= overlap.z ? new Vector3(Mathf.Sign(d.x), 0f, 0f)
-				: overlap.y <= overlap.z ? new Vector3(0f, Mathf.Sign(d.y), 0f) : new Vector3(0f, 0f, Mathf.Sign(d.z));
-			hit.contacts = new[] { new ContactPoint { point = (min + max) * 0.5f, normal = n, thisCollider = self } };
+			Vector3 min = Vector3.Max(a.min, b.min), max = Vector3.Min(a.max, b.max);
+			hit.contacts = new[] { new ContactPoint { point = (min + max) * 0.5f, thisCollider = self } };
 			return hit;
 		}
 

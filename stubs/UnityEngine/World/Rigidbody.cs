@@ -6,9 +6,8 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		static readonly List<Rigidbody> s_all = new List<Rigidbody>();
-		bool m_sleeping, m_movePos, m_moveRot;
+		bool m_sleeping, m_movePos;
 		Vector3 m_targetPos;
-		Quaternion m_targetRot;
 
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
@@ -42,7 +41,6 @@ namespace UnityEngine
 		{
 			if (!gameObject.activeInHierarchy || !gameObject.scene.IsValid()) return;
 			if (m_movePos) { m_movePos = false; transform.position = m_targetPos; }
-			if (m_moveRot) { m_moveRot = false; transform.rotation = m_targetRot; }
 			if (isKinematic || m_sleeping) return;
 			velocity *= Mathf.Clamp01(1f - drag * dt);
 			Vector3 w = angularVelocity * Mathf.Clamp01(1f - angularDrag * dt);
@@ -97,7 +95,6 @@ namespace UnityEngine
 		}
 
 		public void MovePosition(Vector3 position) { m_targetPos = position; m_movePos = true; }
-		public void MoveRotation(Quaternion rot) { m_targetRot = rot; m_moveRot = true; }
 		public void Sleep() { m_sleeping = true; velocity = Vector3.zero; angularVelocity = Vector3.zero; }
 		public void WakeUp() => m_sleeping = false;
 		public bool IsSleeping() => m_sleeping || (!isKinematic && velocity.sqrMagnitude < 0.005f && angularVelocity.sqrMagnitude < 0.005f);
