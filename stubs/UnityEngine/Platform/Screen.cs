@@ -17,13 +17,11 @@ namespace UnityEngine
         public static int width => PlayerPrefs.GetInt("Screenmanager Resolution Width", 1920);
         public static int height => PlayerPrefs.GetInt("Screenmanager Resolution Height", 1080);
         public static bool fullScreen { get => PlayerPrefs.GetInt("Screenmanager Is Fullscreen mode", 1) == 1; set => PlayerPrefs.SetInt("Screenmanager Is Fullscreen mode", value ? 1 : 0); }
-        public static float dpi { get; set; } = 96f;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+        public static ScreenOrientation orientation { get; } = ScreenOrientation.LandscapeLeft;
         public static Resolution currentResolution => R(width, height);
         public static Resolution[] resolutions => new[] { R(1280, 720), R(1366, 768), R(1600, 900), R(1920, 1080) };
 
         public static void SetResolution(int w, int h, bool full) { PlayerPrefs.SetInt("Screenmanager Resolution Width", w); PlayerPrefs.SetInt("Screenmanager Resolution Height", h); fullScreen = full; }
-        public static void SetResolution(int w, int h, bool full, int preferredRefreshRate) => SetResolution(w, h, full);
     }
 
     public static class QualitySettings

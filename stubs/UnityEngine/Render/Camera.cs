@@ -32,11 +32,9 @@ namespace UnityEngine
 	{
 		readonly List<KeyValuePair<CameraEvent, CommandBuffer>> m_buffers = new List<KeyValuePair<CameraEvent, CommandBuffer>>();
 
-		public float fieldOfView { get; set; } = 60f;
-		public bool orthographic { get; set; }
-		public float orthographicSize { get; set; } = 5f;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
+		public float fieldOfView { get; } = 60f;
+		public bool orthographic { get; }
+		public float orthographicSize { get; } = 5f;
 		public Color backgroundColor { get; set; }
 		public RenderTexture targetTexture { get; set; }
 		public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
@@ -84,19 +82,6 @@ namespace UnityEngine
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{
 			return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
-		}
-
-		// Starts on the near plane; goes out from the eye (perspective) or straight along forward (orthographic).
-		public Ray ViewportPointToRay(Vector3 position)
-		{
-			Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-			Vector3 dir = orthographic ? transform.rotation * Vector3.forward : origin - transform.position;
-			return new Ray(origin, dir.normalized);
-		}
-
-		public Ray ScreenPointToRay(Vector3 position)
-		{
-			return ViewportPointToRay(new Vector3(position.x / pixelWidth, position.y / pixelHeight, 0f));
 		}
 	}
 }

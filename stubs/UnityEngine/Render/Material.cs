@@ -7,8 +7,6 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, object> s_globals = new Dictionary<string, object>();
 
-		public static Shader Find(string name) { return new Shader { name = name }; }
-
 		// Stable across runs: FNV-1a of the name (string.GetHashCode is randomised per process).
 		public static int PropertyToID(string name)
 		{

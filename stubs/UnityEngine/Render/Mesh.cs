@@ -31,7 +31,6 @@ namespace UnityEngine
 
 		public int subMeshCount
 		{
-			get { return m_subMeshes.Count; }
 			set
 			{
 				while (m_subMeshes.Count > value && m_subMeshes.Count > 0) m_subMeshes.RemoveAt(m_subMeshes.Count - 1);
@@ -87,7 +86,7 @@ namespace UnityEngine
 	{
 		Mesh m_mesh;
 
-		public Mesh sharedMesh { get { return m_mesh; } set { m_mesh = value; } }
+		public Mesh sharedMesh { get { return m_mesh; } }
 
 		// Like the engine: gives this filter its own copy of the shared mesh (or a new empty mesh), once.
 		public Mesh mesh

@@ -40,7 +40,7 @@ namespace UnityEngine
 			readonly ParticleSystem m_system;
 			internal ShapeModule(ParticleSystem system) { m_system = system; }
 
-			public ParticleSystemShapeType shapeType { get { return m_system.m_shapeType; } set { m_system.m_shapeType = value; } }
+			public ParticleSystemShapeType shapeType { get { return m_system.m_shapeType; } }
 			public Mesh mesh { get { return m_system.m_shapeMesh; } set { m_system.m_shapeMesh = value; } }
 			public MeshRenderer meshRenderer { get { return m_system.m_shapeMeshRenderer; } set { m_system.m_shapeMeshRenderer = value; } }
 			public SkinnedMeshRenderer skinnedMeshRenderer { get { return m_system.m_shapeSkinnedMeshRenderer; } set { m_system.m_shapeSkinnedMeshRenderer = value; } }

@@ -46,7 +46,7 @@ namespace UnityEngine
 	// A movie that never advances: ready at once, playing from Play until Stop.
 	public class MovieTexture : Texture
 	{
-		public AudioClip audioClip { get; set; }
+		public AudioClip audioClip { get; }
 		public bool loop { get; set; }
 		public bool isPlaying { get; private set; }
 		public bool isReadyToPlay { get { return true; } }

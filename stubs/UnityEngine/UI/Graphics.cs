@@ -58,12 +58,10 @@ namespace UnityEngine
 	{
 		[SerializeField] float m_Alpha = 1f;
 		[SerializeField] bool m_Interactable = true;
-		[SerializeField] bool m_BlocksRaycasts = true;
 		[SerializeField] bool m_IgnoreParentGroups;
 		public float alpha { get { return m_Alpha; } set { m_Alpha = value; } }
-		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-		public bool blocksRaycasts { get { return m_BlocksRaycasts; } set { m_BlocksRaycasts = value; } }
-		public bool ignoreParentGroups { get { return m_IgnoreParentGroups; } set { m_IgnoreParentGroups = value; } }
+		public bool interactable { get { return m_Interactable; } }
+		public bool ignoreParentGroups { get { return m_IgnoreParentGroups; } }
 	}
 }
 
@@ -97,7 +95,6 @@ namespace UnityEngine.UI
 
 		public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
 		public Font font { get { return m_Font; } set { m_Font = value; } }
-		public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
 		public TextAnchor alignment { get { return m_Alignment; } set { m_Alignment = value; } }
 
 		// Laid out from the current text and rect on each read.

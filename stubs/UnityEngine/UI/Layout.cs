@@ -14,11 +14,10 @@ namespace UnityEngine.UI
 		Vector2 m_Position, m_Velocity;
 		bool m_Dragging;
 
-		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
+		public RectTransform content { get { return m_Content; } }
+		public RectTransform viewport { get { return m_Viewport; } }
 		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 		public Vector2 normalizedPosition { get { return m_Position; } set { m_Position = value; } }
-		public float horizontalNormalizedPosition { get { return m_Position.x; } set { m_Position.x = value; } }
 		public float verticalNormalizedPosition { get { return m_Position.y; } set { m_Position.y = value; } }
 
 		// Content moving up or right by d shows later parts: the normalized position goes down.
