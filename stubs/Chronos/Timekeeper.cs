@@ -68,8 +68,6 @@ namespace Chronos
 		}
 
 		public bool paused { get { return _paused; } set { _paused = value; } }
-		public string parentKey { get { return _parentKey; } set { _parentKey = value; } }
-		public ClockBlend parentBlend { get { return _parentBlend; } set { _parentBlend = value; } }
 		public GlobalClock parent { get { return string.IsNullOrEmpty(_parentKey) ? null : Timekeeper.instance.Clock(_parentKey); } }
 
 		// The parent's scale blended with the local one; 0 when paused. A root clock starts from 1.
@@ -110,7 +108,7 @@ namespace Chronos
 	{
 		[SerializeField] string _key;
 
-		public string key { get { return _key; } set { _key = value; } }
+		public string key { get { return _key; } }
 	}
 
 	// An area clock: the timelines it holds (captured by trigger contact or by Capture) get its scale multiplied in.

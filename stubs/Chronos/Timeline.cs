@@ -19,9 +19,6 @@ namespace Chronos
 
 		public RigidbodyTimeline3D rigidbody { get { Ensure(); return _rigidbody; } }
 		public NavMeshAgentTimeline navMeshAgent { get { Ensure(); return _navMeshAgent; } }
-		public AnimatorTimeline animator { get { Ensure(); return _animator; } }
-		public AnimationTimeline animation { get { Ensure(); return _animation; } }
-		public AudioSourceTimeline audioSource { get { Ensure(); return _audioSource; } }
 
 		protected virtual void Awake() { CacheComponents(); }
 		public virtual void OnCloned() { CacheComponents(); }
