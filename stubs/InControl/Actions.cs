@@ -102,8 +102,6 @@ namespace InControl
 		public float LastValue { get { return Read(true); } }
 		public bool IsPressed { get { return Value != 0f; } }
 		public bool WasPressed { get { return Value != 0f && LastValue == 0f; } }
-		public bool WasReleased { get { return Value == 0f && LastValue != 0f; } }
-		public bool HasChanged { get { return Value != LastValue; } }
 		public void ClearInputState() { clearedFrame = InputManager.frame; }
 
 		float Read(bool last)
@@ -145,14 +143,12 @@ namespace InControl
 	public abstract class PlayerActionSet
 	{
 		internal readonly List<PlayerAction> actions = new List<PlayerAction>();
-		public ReadOnlyCollection<PlayerAction> Actions { get; private set; }
 		// Device the actions read; null means InputManager.ActiveDevice.
-		public InputDevice Device { get; set; }
+		public InputDevice Device { get; }
 		public BindingListenOptions ListenOptions { get; set; }
 
 		protected PlayerActionSet()
 		{
-			Actions = actions.AsReadOnly();
 			ListenOptions = new BindingListenOptions();
 		}
 

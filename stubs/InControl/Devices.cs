@@ -16,7 +16,6 @@ namespace InControl
 		public float LastValue { get { return last; } }
 		public bool IsPressed { get { return value != 0f; } }
 		public bool WasPressed { get { return value != 0f && last == 0f; } }
-		public bool WasReleased { get { return value == 0f && last != 0f; } }
 		public bool HasChanged { get { return value != last; } }
 	}
 
@@ -32,7 +31,6 @@ namespace InControl
 		public float Y { get { return Sides(down.value, up.value); } }
 		public Vector2 Vector { get { return new Vector2(X, Y); } }
 		public bool IsPressed { get { return X != 0f || Y != 0f; } }
-		public bool HasChanged { get { return X != Sides(left.last, right.last) || Y != Sides(down.last, up.last); } }
 
 		// The stronger side wins; equal sides cancel.
 		internal static float Sides(float negative, float positive)
@@ -46,7 +44,6 @@ namespace InControl
 	{
 		readonly Dictionary<InputControlType, InputControl> controls = new Dictionary<InputControlType, InputControl>();
 		public string Name { get; protected set; }
-		public float Vibration { get; private set; }
 
 		public InputDevice(string name) { Name = name; }
 
@@ -103,8 +100,8 @@ namespace InControl
 			}
 		}
 
-		public void Vibrate(float intensity) { Vibration = intensity; }
-		public void StopVibration() { Vibration = 0f; }
+		public void Vibrate(float intensity) { }
+		public void StopVibration() { }
 
 		internal IEnumerable<InputControl> Controls { get { return controls.Values; } }
 		internal bool AnyPressed { get { return AnyButton.IsPressed || LeftStick.IsPressed || RightStick.IsPressed || DPad.IsPressed; } }
@@ -154,17 +151,10 @@ namespace InControl
 			Engine.FrameEnded += Commit;
 		}
 
-		// A plain gamepad is active from the start; the start or a test may plug in another (e.g. a NativeInputDevice).
+		// A plain gamepad is active from the start.
 		public static InputDevice ActiveDevice
 		{
 			get { if (active == null) { active = new InputDevice("Gamepad"); devices.Add(active); } return active; }
-			set
-			{
-				if (value == null || value == active) return;
-				if (!devices.Contains(value)) devices.Add(value);
-				active = value;
-				if (OnActiveDeviceChanged != null) OnActiveDeviceChanged(value);
-			}
 		}
 
 		public static bool AnyKeyIsPressed
