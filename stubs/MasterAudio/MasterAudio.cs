@@ -17,7 +17,7 @@ namespace DarkTonic.MasterAudio
 
 	public class PlaySoundResult
 	{
-		public bool SoundPlayed, SoundScheduled;
+		public bool SoundPlayed;
 		public SoundGroupVariation ActingVariation;
 	}
 
@@ -45,23 +45,21 @@ namespace DarkTonic.MasterAudio
 
 	public class PlaylistController
 	{
-		public string PlaylistName { get; private set; }
 		public string CurrentPlaylistSongID { get; private set; }
-		public bool IsPlaying { get; private set; }
 		public bool ControllerIsReady { get { return true; } }
 
 		public void ChangePlaylist(string playlistName, bool playFirstClip = true)
 		{
-			PlaylistName = playlistName; CurrentPlaylistSongID = null; IsPlaying = playFirstClip;
+			CurrentPlaylistSongID = null;
 		}
 		public bool TriggerPlaylistClip(string clipName)
 		{
 			if (string.IsNullOrEmpty(clipName)) return false;
-			CurrentPlaylistSongID = clipName; IsPlaying = true;
+			CurrentPlaylistSongID = clipName;
 			return true;
 		}
-		public void StopPlaylist(bool onlyFadeOut = false) { IsPlaying = false; CurrentPlaylistSongID = null; }
-		public void ResumePlaylist() { IsPlaying = true; }
+		public void StopPlaylist(bool onlyFadeOut = false) { CurrentPlaylistSongID = null; }
+		public void ResumePlaylist() { }
 	}
 
 	public class MasterAudio : MonoBehaviour
@@ -72,8 +70,7 @@ namespace DarkTonic.MasterAudio
 		public static float SoundLength = 1f;
 		// Which bus each sound group is routed to, as the Master Audio prefab would say.
 		public static readonly Dictionary<string, string> GroupBuses = new Dictionary<string, string>();
-		// Every sound group started, in order, and the variations still playing.
-		public static readonly List<string> PlayedSounds = new List<string>();
+		// The variations still playing.
 		public static readonly List<SoundGroupVariation> Playing = new List<SoundGroupVariation>();
 
 		static readonly Dictionary<string, GroupBus> buses = new Dictionary<string, GroupBus>();
@@ -101,7 +98,6 @@ namespace DarkTonic.MasterAudio
 			string bus;
 			GroupBuses.TryGetValue(group, out bus);
 			SoundGroupVariation v = new SoundGroupVariation { GroupName = group, BusName = bus, VolumePercentage = volume, timeLeft = SoundLength, IsPlaying = true };
-			PlayedSounds.Add(group);
 			Playing.Add(v);
 			return new PlaySoundResult { SoundPlayed = true, ActingVariation = v };
 		}
