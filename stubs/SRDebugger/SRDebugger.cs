@@ -16,8 +16,7 @@ namespace SRDebugger
 	public class OptionsTabController
 	{
 		int m_selected = -1;
-		public bool SelectionModeEnabled { get; private set; }
-		public void SetSelectionModeEnabled(bool enabled) { SelectionModeEnabled = enabled; }
+		public void SetSelectionModeEnabled(bool enabled) { }
 		public int SelectedOption() { return m_selected; }
 		public void SelectFirstOption() { m_selected = 0; }
 		public void ToggleOptionPinned() { SRDebug.PinnedUI.TogglePinnedOption(m_selected); }
@@ -43,9 +42,9 @@ public static class SRDebug
 public class SROptions
 {
 	public static readonly SROptions Current = new SROptions();
-	public bool GodMode { get; set; }
-	public bool BulletProof { get; set; }
-	public bool PlayerInvisible { get; set; }
-	public bool UnlimitedShift { get; set; }
-	public bool LantarelStrength { get; set; }
+	public bool GodMode { get; }
+	public bool BulletProof { get; }
+	public bool PlayerInvisible { get; }
+	public bool UnlimitedShift { get; }
+	public bool LantarelStrength { get; }
 }
