@@ -151,7 +151,6 @@ namespace InControl
 	{
 		public KeyCombo Control { get; protected set; }
 		public KeyBindingSource(params Key[] keys) { Control = new KeyCombo(keys); }
-		public KeyBindingSource(KeyCombo keyCombo) { Control = keyCombo; }
 
 		public override string Name { get { return Control.ToString(); } }
 		public override string DeviceName { get { return "Keyboard"; } }

@@ -52,19 +52,6 @@ public class WaitForSecondsRealtime : CustomYieldInstruction
     }
 }
 
-public sealed class WaitUntil : CustomYieldInstruction
-{
-    readonly Func<bool> m_p;
-    public WaitUntil(Func<bool> predicate) { m_p = predicate; }
-    public override bool keepWaiting => !m_p();
-}
-public sealed class WaitWhile : CustomYieldInstruction
-{
-    readonly Func<bool> m_p;
-    public WaitWhile(Func<bool> predicate) { m_p = predicate; }
-    public override bool keepWaiting => m_p();
-}
-
 public class AsyncOperation : YieldInstruction
 {
     internal int m_readyFrame;

@@ -19,11 +19,7 @@ namespace UnityEngine.SocialPlatforms
     public enum UserScope { Global, FriendsOnly }
     public enum TimeScope { Today, Week, AllTime }
 
-    public struct Range
-    {
-        public int from, count;
-        public Range(int fromValue, int valueCount) { from = fromValue; count = valueCount; }
-    }
+    public struct Range { }
 
     public interface IUserProfile
     {
