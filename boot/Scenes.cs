@@ -241,6 +241,7 @@ public static partial class Scenes
 		var model = Wire.Make<EnemyModel>("EnemyModel");
 		Wire.Fill(model.gameObject);
 		model.m_aimIK.solver.transform = model.m_aimTarget;
+		GuardModel(model);
 		Wire.Set(enemy, "m_patrol", route, "m_nav", enemy.gameObject.AddComponent<NavMeshAgent>(), "m_modelPrefab", model);
 		Wire.Fill(level.gameObject);
 		MissionAndDialogTriggers(level, i);
@@ -378,7 +379,7 @@ public static partial class Scenes
 		HitBox(punch.gameObject, "Weapon", new Vector3(0f, 1f, 0.8f), new Vector3(1f, 1f, 1.2f)).enabled = false;
 		var off = (UnityAction<bool>)Delegate.CreateDelegate(typeof(UnityAction<bool>), punch.GetComponent<BoxCollider>(), "set_enabled");
 		((UnityEvent)Wire.Get(Wire.Get(punch, "m_attacking"), "m_idle")).AddPersistentListener(off, false);
-		Wire.Set(Wire.Get(punch, "m_attacking"), "m_damage", 2);
+		Wire.Set(Wire.Get(punch, "m_attacking"), "m_damage", 2, "m_attackTime", 0.3f);
 	}
 
 	static BoxCollider HitBox(GameObject go, string tag, Vector3 center, Vector3 size)
@@ -389,10 +390,11 @@ public static partial class Scenes
 		return b;
 	}
 
-	/// <summary>The level's enemy is on the Enemy layer, its body sending its triggers to it; the first level has a pit.</summary>
+	/// <summary>The level's enemy is an attack target on the EnemyTarget layer, its body sending its triggers to it; the first level has a pit.</summary>
 	static void EnemyBodyAndPit(Level level, Enemy enemy)
 	{
-		enemy.gameObject.layer = LayerMask.NameToLayer("Enemy");
+		enemy.gameObject.layer = LayerMask.NameToLayer("EnemyTarget");
+		enemy.gameObject.AddComponent<AttackTarget>();
 		Wire.Set(enemy.gameObject.AddComponent<CollisionSender>(), "m_receiver", enemy.gameObject);
 		if (level.name != Levels[0]) return;
 		// A pit behind the first level's start: a trigger on the PlayerDeath layer.
