@@ -250,6 +250,7 @@ public static partial class Scenes
 		Wire.Set(Wire.Get(enemy, "m_attacking"), "m_defaultWeaponGroup", Fists("EnemyFists"));
 		EnemySightAndFists(enemy, i);
 		if (i == 1) WorldObjects(level);
+		if (i == 0) Guards(level, enemy);
 	}
 
 	/// <summary>A weapon group prefab of one melee weapon, a character's default.</summary>

@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Issue 18: the guards that boot/jobs/play-guards.txt plays.</summary>
+public class LevelPartsJobsTests
+{
+    /// <summary>
+    /// Runs a job file through boot's runner; each comment after a command opens a section, and the check named by the
+    /// start of its comment runs when the section is over.
+    /// </summary>
+    static void RunSections(BootRun run, string file, params (string comment, Action check)[] checks)
+    {
+        string dir = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "boot", file)))
+        {
+            dir = Path.GetDirectoryName(dir);
+        }
+        Action pending = null;
+        bool commented = false;
+        foreach (string line in File.ReadLines(Path.Combine(dir, "boot", file)).Append("#"))
+        {
+            if (!line.StartsWith("#"))
+            {
+                run.Run(line);
+            }
+            else if (!commented)
+            {
+                pending?.Invoke();
+                pending = checks.FirstOrDefault(c => line.StartsWith(c.comment)).check;
+            }
+            commented = line.StartsWith("#");
+        }
+    }
+
+    static Transform Level => Game.Instance.LevelManager.CurrentLevel.transform;
+
+    static Enemy Guard(string name) => UnityEngine.Object.FindObjectsOfType<Enemy>().Single(e => e.name.StartsWith(name));
+
+    static string State(Enemy enemy)
+    {
+        var machine = Wire.Get(enemy, "m_movementState");
+        return machine.GetType().GetProperty("CurrentState").GetValue(machine) + "/" + enemy.AlertLevel;
+    }
+
+    static int Shots(Enemy enemy) => ((WeaponBase)Wire.Get(Wire.Get(enemy, "m_attacking"), "m_activeWeapon")).AttackCount;
+
+    [Fact]
+    public void GuardsWithGunsShootThePlayerASpawnedGuardPatrolsAnAlertGuardPressesTheAlarmAndTheSleeperWakes()
+    {
+        var run = new BootRun();
+        RunSections(run, "jobs/play-guards.txt",
+            ("# North", () =>
+            {
+                Assert.True(Game.Instance.Player.IsDead);
+                Assert.Equal("StandAndFire/ALERT", State(Guard("Gunner")));
+                Assert.True(Shots(Guard("Gunner")) > 0);
+                Assert.Equal(0, Shots(Guard("StationaryGunner")));
+            }),
+            ("# West from", () =>
+            {
+                Assert.True(Game.Instance.Player.IsDead);
+                var stationary = Guard("StationaryGunner");
+                Assert.Equal("StationaryFiring/ALERT", State(stationary));
+                Assert.Equal(new Vector3(-12f, 0f, -3f), stationary.transform.position);
+                Assert.True(Shots(stationary) > 0);
+                Assert.Equal(0, Shots(Guard("Gunner")));
+            }),
+            ("# West, then south", () =>
+            {
+                var spawned = Guard("Spawned");
+                Assert.Equal("Patrol/RELAXED", State(spawned));
+                Assert.InRange(spawned.transform.position.x, -14f, -9f);
+                Assert.Equal(-14f, spawned.transform.position.z, 2);
+                Assert.Contains(spawned.GetComponent<AttackTarget>(), Game.Instance.LevelManager.CurrentLevel.AttackTargets);
+                Assert.EndsWith("/ALERT", State(Guard("Alerted")));
+                Assert.Equal("Sleep/RELAXED", State(Guard("Sleeper")));
+                Assert.False(Game.Instance.LevelManager.CurrentLevel.IsAlarmSounding);
+            }),
+            ("# Finding nothing", () =>
+            {
+                Assert.True(Game.Instance.LevelManager.CurrentLevel.IsAlarmSounding);
+                Assert.Same(Level.Find("Alarm").GetComponent<AIVisible>(), Wire.Get(Guard("Alerted"), "m_currentInvestigateObj"));
+                Assert.Equal("MoveToInvestigate/ALERT", State(Guard("Sleeper")));
+                Assert.False(Game.Instance.Player.IsDead);
+            }));
+    }
+}
