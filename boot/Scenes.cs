@@ -251,6 +251,7 @@ public static partial class Scenes
 		EnemySightAndFists(enemy, i);
 		if (i == 1) WorldObjects(level);
 		if (i == 0) Guards(level, enemy);
+		Parts(level, i);
 	}
 
 	/// <summary>A weapon group prefab of one melee weapon, a character's default.</summary>
@@ -436,6 +437,7 @@ public static partial class Scenes
 			"m_drawOptions", new WeaponGroup.DrawOptions { m_mesh = mesh, m_attachBone = WeaponBase.WeaponBone.RightHand },
 			"m_dropOptions", new WeaponGroup.DropOptions { m_throwOnDrop = true, m_pickupPrefab = pickup });
 		Wire.Fill(bat.gameObject);
+		BatSwing(bat);
 		s_bat = bat;
 	}
 

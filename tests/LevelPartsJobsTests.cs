@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 18: the guards that boot/jobs/play-guards.txt plays.</summary>
+/// <summary>Issue 18: the guards and level parts that boot/jobs/play-guards.txt and play-parts.txt play.</summary>
 public class LevelPartsJobsTests
 {
     /// <summary>
@@ -85,6 +85,41 @@ public class LevelPartsJobsTests
                 Assert.Same(Level.Find("Alarm").GetComponent<AIVisible>(), Wire.Get(Guard("Alerted"), "m_currentInvestigateObj"));
                 Assert.Equal("MoveToInvestigate/ALERT", State(Guard("Sleeper")));
                 Assert.False(Game.Instance.Player.IsDead);
+            }));
+    }
+
+    [Fact]
+    public void TheBatBreaksACrateAndFellsTheGuardTheDragZoneStopsItTheHazardKillsTheFistsHitBoxGoesOffAndThePartsMove()
+    {
+        var run = new BootRun();
+        Collider Fists() => ((WeaponGroup)Wire.Get(Wire.Get(Game.Instance.Player, "m_attacking"), "m_currentWeaponGroup")).PrimaryWeapons[0].GetComponent<Collider>();
+        RunSections(run, "jobs/play-parts.txt",
+            ("# Up left", () =>
+            {
+                Assert.Equal("Bat", ((WeaponGroup)Wire.Get(Wire.Get(Game.Instance.Player, "m_attacking"), "m_currentWeaponGroupPrefab")).name);
+                Assert.Null(Level.Find("BatCrate"));
+            }),
+            ("# Up beside", () => Assert.Equal("Dead/RELAXED", State(Guard("Enemy")))),
+            ("# Throw", () =>
+            {
+                var bat = UnityEngine.Object.FindObjectsOfType<Debris>().Single(d => d.name == "BatMesh");
+                Assert.True(bat.Timeline.rigidbody.velocity.magnitude < 0.01f);
+                Assert.True(bat.GetComponent<Collider>().bounds.Intersects(Level.Find("DragZone").GetComponent<Collider>().bounds));
+            }),
+            ("# Right, into the hazard", () =>
+            {
+                Assert.True(Game.Instance.Player.IsDead);
+                Assert.True((Game.Instance.Player.transform.position - Level.Find("Hazard").position).magnitude < 2f);
+            }),
+            ("# A punch", () => Assert.False(Fists().enabled)),
+            ("# Right, into the second", () =>
+            {
+                Assert.Equal("Level2", Game.Instance.LevelManager.CurrentLevel.name.Replace("(Clone)", ""));
+                Assert.True(Quaternion.Angle(Quaternion.identity, Level.Find("Fan").rotation) > 10f);
+                Assert.InRange(Level.Find("Lift").position.y, 0.6f, 2.5f);
+                var laser = Level.Find("Laser");
+                var line = (Vector3[])Wire.Get(laser.Find("Line").GetComponent<LineRenderer>(), "m_positions");
+                Assert.True((laser.position + laser.forward * laser.Find("Beam").localScale.z - line[2]).magnitude < 0.01f);
             }));
     }
 }
