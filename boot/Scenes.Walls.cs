@@ -14,13 +14,13 @@ public static partial class Scenes
 	{
 		if (i != 0) return;
 		var l = level.transform;
-		var wall = Block("WestWall", l, -6f, 2f, 1f, false, "Walls");
-		wall.GetComponent<BoxCollider>().size = new Vector3(1f, 2f, 12f);
+		var wall = Block("WestWall", l, -6f, 3f, 1f, false, "Walls");
+		wall.GetComponent<BoxCollider>().size = new Vector3(1f, 2f, 4f);
 		var hit = With<CollisionTrigger>(wall, "m_applicableLayers", (LayerMask)LayerMask.GetMask("EnemyDeath"), "m_impactVelocitySquareToTrigger", 25f);
 		Wire.Fill(wall);
 		// The charge and its blast, and the fuse, off until the hit.
 		var charge = Engine.Prefab("Charge", l);
-		charge.transform.position = new Vector3(-5.3f, 0.5f, -2f);
+		charge.transform.position = new Vector3(-5.3f, 0.5f, 4.5f);
 		charge.AddComponent<Collider2D>().isTrigger = true;
 		var blast = Engine.Prefab("Blast");
 		blast.tag = "Explosion";
@@ -41,8 +41,8 @@ public static partial class Scenes
 		debris.AddComponent<Timeline>();
 		var dust = Wire.Make<ParticleSystem>("Dust", debris.transform);
 		On(With<Debris>(debris, "m_hitWalls", true), "m_onHit").AddPersistentListener<bool>(dust.Play, true);
-		var crate = Crate("WallCrate", l, -4.5f, 1.5f, 5);
-		var spawner = Spawner<GameObjectSpawner, GameObject>("DebrisSpawner", crate.transform, debris, "m_setVelocity", true, "m_startSpeed", 4f);
+		var crate = Crate("WallCrate", l, -3.2f, 1.5f, 3);
+		var spawner = Spawner<GameObjectSpawner, GameObject>("DebrisSpawner", crate.transform, debris, "m_setVelocity", true, "m_startSpeed", 8f);
 		spawner.transform.rotation = Quaternion.Euler(0f, -90f, 0f);
 		On(crate, "m_onDestroy").AddPersistentListener(spawner.Spawn);
 	}

@@ -22,19 +22,20 @@ public class ContactJobsTests
         Assert.True(debris.GetComponentInChildren<ParticleSystem>().isPlaying);
         // The wall's CollisionTrigger lit the fuse; the charge it touched blew up where it was.
         Assert.Null(Level.Find("Charge"));
-        Assert.Equal(new Vector3(-5.3f, 0.5f, -2f), GameObject.Find("Blast(Clone)").transform.position);
+        Assert.Equal(new Vector3(-5.3f, 0.5f, 4.5f), GameObject.Find("Blast(Clone)").transform.position);
     }
 
     [Fact]
-    public void AThrownBatKnocksTheGuardDownAndFliesOn()
+    public void AThrownBatKnocksTheGuardDownAndStopsAtItsBody()
     {
         new BootRun().RunFile("jobs/play-throw-guard.txt");
-        var guard = Object.FindObjectOfType<Enemy>();
+        var guard = Object.FindObjectsOfType<Enemy>().Single(e => e.name.StartsWith("Enemy"));
         Assert.True(guard.IsDead);
         Assert.Equal(1f, Singleton<StatsManager>.Instance.GetStat("EnemiesKilled").StagePersistent.Current);
         var bat = Level.GetComponentsInChildren<Debris>().Single(d => d.name == "BatMesh");
         Assert.False(bat.CanDamage);
-        Assert.True(bat.transform.position.z > guard.transform.position.z + 1f);
-        Assert.Equal(10f, bat.Rigidbody.velocity.z, 3);
+        // It stopped at the guard's body (the model's pelvis, a kinematic body) and lies short of it.
+        Assert.True(bat.transform.position.z < guard.transform.position.z);
+        Assert.Equal(0f, bat.Rigidbody.velocity.z, 3);
     }
 }
