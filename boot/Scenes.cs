@@ -370,7 +370,7 @@ public static partial class Scenes
 
 	// ---- the player's hit box and punch, the enemy's hit box ----
 
-	/// <summary>The player prefab's body sends its triggers to the player, and its fists' punch has a hit box, on only while it swings.</summary>
+	/// <summary>The player prefab's body sends its triggers to the player; its fists' punch has a hit box, on only while it swings, and aims at an attack target in reach.</summary>
 	static void PlayerHitBoxes(Player p)
 	{
 		p.gameObject.tag = "Player";
@@ -382,6 +382,7 @@ public static partial class Scenes
 		var off = (UnityAction<bool>)Delegate.CreateDelegate(typeof(UnityAction<bool>), punch.GetComponent<BoxCollider>(), "set_enabled");
 		((UnityEvent)Wire.Get(Wire.Get(punch, "m_attacking"), "m_idle")).AddPersistentListener(off, false);
 		Wire.Set(Wire.Get(punch, "m_attacking"), "m_damage", 2, "m_attackTime", 0.3f);
+		Wire.Set(Wire.Get(punch, "m_autoTargeting"), "m_autoTarget", true, "m_range", 2f);
 	}
 
 	static BoxCollider HitBox(GameObject go, string tag, Vector3 center, Vector3 size)

@@ -27,6 +27,9 @@ public class PlayJobsTests
         Assert.True(PlayerPos.z > 8f && PlayerPos.x < -2f);
         Assert.Equal(1f, Singleton<StatsManager>.Instance.GetStat("ShiftCount").StagePersistent.Current);
         Assert.True(enemy.IsDead);
+        // The punch aimed at the enemy's AttackTarget: the player turned to face it.
+        Vector3 toEnemy = enemy.transform.position - PlayerPos;
+        Assert.InRange(Vector3.Angle(((Component)Game.Instance.Player).transform.forward, new Vector3(toEnemy.x, 0f, toEnemy.z)), 0f, 3f);
 
         // Upgrades are read from PlayerPrefs when the player starts: faster movement walks further.
         run.Start();
