@@ -51,17 +51,9 @@ public static partial class Scenes
 	/// <summary>A guard's gun: a weapon group of one projectile weapon whose attack fires a bullet (on the Death layer) ahead.</summary>
 	static WeaponGroup Gun()
 	{
-		var shot = Engine.Prefab("GunShot");
-		shot.tag = "Bullet";
-		shot.layer = LayerMask.NameToLayer("Death");
-		shot.AddComponent<ImpactForceOverride>();
-		shot.AddComponent<Rigidbody>();
-		Wire.Set(shot.AddComponent<Timeline>(), "_globalClockKey", "Enemies");
-		var c = shot.AddComponent<SphereCollider>();
-		c.isTrigger = true; c.radius = 0.2f;
 		var gun = Wire.Make<WeaponGroup>("Gun");
 		var fire = Wire.Make<WeaponProjectile>("Fire", gun.transform);
-		var muzzle = Spawner<BulletSpawner, Bullet>("Muzzle", fire.transform, shot.AddComponent<Bullet>(), "m_weapon", fire, "m_setVelocity", true, "m_startSpeed", 8f,
+		var muzzle = Spawner<BulletSpawner, Bullet>("Muzzle", fire.transform, Shot("GunShot"), "m_weapon", fire, "m_setVelocity", true, "m_startSpeed", 8f,
 			"m_xOffset", new RandomRange(0f, 0f), "m_yOffset", new RandomRange(0.5f, 0.5f), "m_zOffset", new RandomRange(0.5f, 0.5f));
 		Wire.Set(gun, "m_primaryWeapons", new List<WeaponBase> { fire });
 		Wire.Fill(gun.gameObject);

@@ -444,6 +444,20 @@ public static partial class Scenes
 		s_bat = bat;
 	}
 
+	/// <summary>A shot prefab: a small trigger sphere on the Death layer, on the enemies' clock, that a spawner fires.</summary>
+	static Bullet Shot(string name)
+	{
+		var shot = Engine.Prefab(name);
+		shot.tag = "Bullet";
+		shot.layer = LayerMask.NameToLayer("Death");
+		shot.AddComponent<ImpactForceOverride>();
+		shot.AddComponent<Rigidbody>();
+		Wire.Set(shot.AddComponent<Timeline>(), "_globalClockKey", "Enemies");
+		var c = shot.AddComponent<SphereCollider>();
+		c.isTrigger = true; c.radius = 0.2f;
+		return shot.AddComponent<Bullet>();
+	}
+
 	/// <summary>
 	/// The first level's job-2 parts, off the stage's walks: the bat lying up left of the start; down right, a floor
 	/// trigger that makes a turret further down fire one shot (a Bullet on the Death layer) at whoever steps on it.
@@ -452,16 +466,8 @@ public static partial class Scenes
 	{
 		if (i != 0) return;
 		Wire.Set(Place(Wire.Make<WeaponPickup>("BatSpot", level.transform), -2f, 2f), "m_prefab", s_bat);
-		var shot = Engine.Prefab("Shot");
-		shot.tag = "Bullet";
-		shot.layer = LayerMask.NameToLayer("Death");
-		shot.AddComponent<ImpactForceOverride>();
-		shot.AddComponent<Rigidbody>();
-		Wire.Set(shot.AddComponent<Timeline>(), "_globalClockKey", "Enemies");
-		var c = shot.AddComponent<SphereCollider>();
-		c.isTrigger = true; c.radius = 0.2f;
 		var gun = Place(Wire.Make<BulletSpawner>("Turret", level.transform), 2.5f, -9f);
-		Wire.Set(gun, "m_prefab", shot.AddComponent<Bullet>(), "m_setVelocity", true, "m_startSpeed", 6f,
+		Wire.Set(gun, "m_prefab", Shot("Shot"), "m_setVelocity", true, "m_startSpeed", 6f,
 			"m_xOffset", new RandomRange(0f, 0f), "m_yOffset", new RandomRange(0.5f, 0.5f), "m_zOffset", new RandomRange(0f, 0f));
 		var zone = Place(Wire.Make<TriggerEvent>("TurretTrigger", level.transform), 2.5f, -2.5f);
 		zone.gameObject.AddComponent<BoxCollider>().isTrigger = true;
