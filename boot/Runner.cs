@@ -32,7 +32,7 @@ public static class Runner
 		while (!Engine.QuitRequested && (line = input.ReadLine()) != null) Run(line);
 	}
 
-	/// <summary>One command: click NAME, press CONTROL, hold CONTROL FRAMES, wait FRAMES, show NAME (a text, or an image's texture; focus: the selected object), quit.</summary>
+	/// <summary>One command: click NAME, press CONTROL, hold CONTROL FRAMES, wait FRAMES, show NAME or PARENT/NAME (a text, or an image's texture; focus: the selected object), quit.</summary>
 	public static void Run(string line)
 	{
 		var w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -55,14 +55,26 @@ public static class Runner
 			case "wait": Frames(int.Parse(w[1])); return;
 			case "show":
 				if (w[1] == "focus") { var f = EventSystem.current.currentSelectedGameObject; Out.WriteLine("focus: " + (f == null ? "" : f.name)); return; }
-				var t = UnityEngine.Object.FindObjectsOfType<Text>().FirstOrDefault(x => x.name == w[1]);
-				var r = UnityEngine.Object.FindObjectsOfType<RawImage>().FirstOrDefault(x => x.name == w[1]);
+				var t = UnityEngine.Object.FindObjectsOfType<Text>().FirstOrDefault(x => Named(x, w[1]));
+				var r = UnityEngine.Object.FindObjectsOfType<RawImage>().FirstOrDefault(x => Named(x, w[1]));
 				Out.WriteLine(t != null ? w[1] + ": " + t.text : r != null ? w[1] + ": " + (r.texture == null ? "" : r.texture.name) : "no active text " + w[1]);
 				return;
 			case "quit": Application.Quit(); return;
 			default: Out.WriteLine("unknown command " + w[0]); return;
 		}
 		Frames(FramesAfter);
+	}
+
+	/// <summary>Whether the object has that name, or that path of names up its parents (PARENT/NAME).</summary>
+	static bool Named(Component c, string path)
+	{
+		var t = c.transform;
+		foreach (var name in path.Split('/').Reverse())
+		{
+			if (t == null || t.name != name) return false;
+			t = t.parent;
+		}
+		return true;
 	}
 
 	/// <summary>Sets an InControl Key, Mouse button or InputControlType, or an engine KeyCode, by name.</summary>

@@ -32,7 +32,9 @@ public static partial class Scenes
 		With<Spinner>(Block("Fan", l, 6f, 6f, 1f, false), "m_speed", 90f);
 		With<PositionTween>(Block("Lift", l, 6f, 3f, 1f, false), "m_isOffset", true, "m_endPos", new Vector3(0f, 2f, 0f), "m_tweenTime", 2f,
 			"m_loopType", LeanTweenType.pingPong);
-		var laser = l.Find("Laser");
-		With<LaserLine>(laser.gameObject, "m_line", Wire.Make<LineRenderer>("Line", laser), "m_laserRaycastMask", (LayerMask)LayerMask.GetMask("Walls"));
+		// The line starts where the beam does, on the beam's body (a unit long, scaled to the laser's length), and goes off with it.
+		var start = Wire.Make<Transform>("LineStart", l.Find("Laser/Beam"));
+		start.localPosition = new Vector3(0f, 0f, -0.5f);
+		With<LaserLine>(start.gameObject, "m_line", Wire.Make<LineRenderer>("Line", start), "m_laserRaycastMask", (LayerMask)LayerMask.GetMask("Walls"));
 	}
 }

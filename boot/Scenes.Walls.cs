@@ -22,7 +22,8 @@ public static partial class Scenes
 		var charge = Engine.Prefab("Charge", l);
 		charge.transform.position = new Vector3(-5.3f, 0.5f, 4.5f);
 		charge.AddComponent<Collider2D>().isTrigger = true;
-		var blast = Engine.Prefab("Blast");
+		// Its blast lasts as level 2's explosion does; ContactExplosive instantiates it, so it is not pooled.
+		var blast = With<GameObjectDestroyer>(Engine.Prefab("Blast"), "m_time", 0.3f).gameObject;
 		blast.tag = "Explosion";
 		var sphere = blast.AddComponent<SphereCollider>();
 		sphere.isTrigger = true;

@@ -241,7 +241,12 @@ public static partial class Scenes
 		enemy.gameObject.AddComponent<CapsuleCollider>();
 		var model = Wire.Make<EnemyModel>("EnemyModel");
 		Wire.Fill(model.gameObject);
-		model.m_aimIK.solver.transform = model.m_aimTarget;
+		// The aim bone: its negative up axis (the aim src reads) ahead, turned by the AimIK at the aim target.
+		var aim = model.m_aimIK.solver;
+		aim.transform = model.m_aimIK.transform;
+		aim.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
+		aim.target = model.m_aimTarget;
+		aim.axis = Vector3.down;
 		GuardModel(model);
 		Wire.Set(enemy, "m_patrol", route, "m_nav", enemy.gameObject.AddComponent<NavMeshAgent>(), "m_modelPrefab", model);
 		Wire.Fill(level.gameObject);

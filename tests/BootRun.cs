@@ -12,6 +12,8 @@ public class BootRun
 {
     public readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
     public readonly StringWriter Output = new StringWriter();
+    /// <summary>What the game and the services log (Debug.Log), which the start prints among the output.</summary>
+    public readonly StringWriter Log = new StringWriter();
 
     public BootRun()
     {
@@ -31,6 +33,7 @@ public class BootRun
         Social.Active = null;
         Engine.DataPath = DataPath;
         Runner.Out = Output;
+        Console.SetOut(Log);
         Time.fixedDeltaTime = Engine.FrameStep;
         Scenes.Register();
         SceneManager.LoadScene(Scenes.First);

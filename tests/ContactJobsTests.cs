@@ -20,9 +20,12 @@ public class ContactJobsTests
         var debris = Level.GetComponentsInChildren<Debris>().Single(d => d.name == "Debris(Clone)");
         Assert.InRange(debris.MainCollider.bounds.min.x, -5.5f, -5.49f);
         Assert.True(debris.GetComponentInChildren<ParticleSystem>().isPlaying);
-        // The wall's CollisionTrigger lit the fuse; the charge it touched blew up where it was.
+        // The wall's CollisionTrigger lit the fuse; the charge it touched blew up. Its blast is gone: the player walked on
+        // through where it was (at z 4.5, by the wall) and lives.
         Assert.Null(Level.Find("Charge"));
-        Assert.Equal(new Vector3(-5.3f, 0.5f, 4.5f), GameObject.Find("Blast(Clone)").transform.position);
+        Assert.Null(GameObject.Find("Blast(Clone)"));
+        Assert.True(((Component)Game.Instance.Player).transform.position.z > 5f);
+        Assert.False(Game.Instance.Player.IsDead);
     }
 
     [Fact]

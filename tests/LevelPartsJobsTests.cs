@@ -65,6 +65,8 @@ public class LevelPartsJobsTests
                 var stationary = Guard("StationaryGunner");
                 Assert.Equal("StationaryFiring/ALERT", State(stationary));
                 Assert.Equal(new Vector3(-12f, 0f, -3f), stationary.transform.position);
+                var bearing = Game.Instance.Player.transform.position - stationary.transform.position;
+                Assert.InRange(Mathf.Abs(Mathf.DeltaAngle(stationary.transform.eulerAngles.y, Mathf.Atan2(bearing.x, bearing.z) * Mathf.Rad2Deg)), 5f, 20f);
                 Assert.True(Shots(stationary) > 0);
                 Assert.Equal(0, Shots(Guard("Gunner")));
             }),
@@ -118,8 +120,10 @@ public class LevelPartsJobsTests
                 Assert.True(Mathf.Abs(Mathf.DeltaAngle(0f, Level.Find("Fan").eulerAngles.y)) > 10f);
                 Assert.InRange(Level.Find("Lift").position.y, 0.6f, 2.5f);
                 var laser = Level.Find("Laser");
-                var line = (Vector3[])Wire.Get(laser.Find("Line").GetComponent<LineRenderer>(), "m_positions");
+                var line = (Vector3[])Wire.Get(laser.Find("Beam/LineStart/Line").GetComponent<LineRenderer>(), "m_positions");
+                Assert.True((laser.position - line[0]).magnitude < 0.01f);
                 Assert.True((laser.position + laser.forward * laser.Find("Beam").localScale.z - line[2]).magnitude < 0.01f);
-            }));
+            }),
+            ("# South onto the switch", () => Assert.False(Level.Find("Laser/Beam/LineStart/Line").gameObject.activeInHierarchy)));
     }
 }

@@ -37,8 +37,10 @@ public class MenuJobsTests
     [Fact]
     public void GraphicsOptionsAreApplied()
     {
-        new BootRun().RunFile("jobs/menu-graphics.txt");
+        var run = new BootRun().RunFile("jobs/menu-graphics.txt");
         int detected = int.Parse(PlayerPrefs.GetString("cacheQuality"));
+        string quality = QualitySettings.names[(detected + 1) % QualitySettings.names.Length];
+        Assert.Contains($"Quality/OptionText: {quality}\nResolution/OptionText: 1280x720\n", Out(run));
         Assert.Equal((detected + 1) % QualitySettings.names.Length, QualitySettings.GetQualityLevel());
         Assert.Equal(1280, Screen.width);
         Assert.Equal(720, Screen.height);

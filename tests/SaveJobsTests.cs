@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using GameAnalyticsSDK;
 using Steamworks;
 using UnityEngine;
 using Xunit;
@@ -54,7 +53,10 @@ public class SaveJobsTests
         SteamUserStats.Achievements.Clear();
         var run = new BootRun().RunFile("jobs/save-achievements.txt");
         string save = Path.Combine(run.DataPath, "save.json");
-        // Unlocked at the stage's end and reported before the reset; the save before it keeps it.
+        // Unlocked at the stage's end and reported (set, then stored) before the reset; the save before it keeps it.
+        string log = run.Log.ToString();
+        int set = log.IndexOf("Steam: achievement set: ACH_STAGE1");
+        Assert.True(set >= 0 && log.IndexOf("Steam: stats and achievements stored", set) > set);
         Assert.True(SocialManager.HasResetAchievements);
         Assert.False(SteamUserStats.Achievements["ACH_STAGE1"]);
         Assert.False(Game.Instance.SocialManager.GetAchievementAt(0).Passed);
@@ -81,10 +83,10 @@ public class SaveJobsTests
     [Fact]
     public void AnalyticsGetTheStagesStartFailureAndCompletion()
     {
-        GameAnalytics.Events.Clear();
-        new BootRun().RunFile("jobs/save-analytics.txt");
+        var run = new BootRun().RunFile("jobs/save-analytics.txt");
+        string[] events = run.Log.ToString().Replace("\r", "").Split('\n').Where(l => l.StartsWith("GameAnalytics: ")).Select(l => l.Substring(15)).ToArray();
         Assert.Equal(new[] { "Progression:Start:Stage0", "Design:PlayerDeaths:Stage0:Level0", "Design:PlayerDeaths:FirstTime:Stage0:Level0",
-            "Progression:Complete:Stage0:1" }, GameAnalytics.Events.Where(e => e.StartsWith("Progression") || e.StartsWith("Design:PlayerDeaths")));
-        Assert.Contains("Design:StageDeaths:FirstTime:Stage0:1", GameAnalytics.Events);
+            "Progression:Complete:Stage0:1" }, events.Where(e => e.StartsWith("Progression") || e.StartsWith("Design:PlayerDeaths")));
+        Assert.Contains("Design:StageDeaths:FirstTime:Stage0:1", events);
     }
 }

@@ -1,32 +1,35 @@
-// Stand-in for the GameAnalytics SDK's GameAnalytics class: nothing is sent, each event is recorded in GameAnalytics.Events.
-using System.Collections.Generic;
+// Stand-in for the GameAnalytics SDK's GameAnalytics class: nothing is sent, each event is logged as the service receives it.
 using System.Globalization;
+using UnityEngine;
 
 namespace GameAnalyticsSDK
 {
 	public static class GameAnalytics
 	{
-		// e.g. "Progression:Start:Stage1", "Progression:Complete:Stage1:3", "Design:StageTime:Stage1:42.5".
-		public static readonly List<string> Events = new List<string>();
+		// e.g. "GameAnalytics: Progression:Start:Stage1", "GameAnalytics: Design:StageTime:Stage1:42.5".
+		static void Receive(string gaEvent)
+		{
+			Debug.Log("GameAnalytics: " + gaEvent);
+		}
 
 		public static void NewProgressionEvent(GAProgressionStatus progressionStatus, string progression01)
 		{
-			Events.Add("Progression:" + progressionStatus + ":" + progression01);
+			Receive("Progression:" + progressionStatus + ":" + progression01);
 		}
 
 		public static void NewProgressionEvent(GAProgressionStatus progressionStatus, string progression01, int score)
 		{
-			Events.Add("Progression:" + progressionStatus + ":" + progression01 + ":" + score);
+			Receive("Progression:" + progressionStatus + ":" + progression01 + ":" + score);
 		}
 
 		public static void NewDesignEvent(string eventName)
 		{
-			Events.Add("Design:" + eventName);
+			Receive("Design:" + eventName);
 		}
 
 		public static void NewDesignEvent(string eventName, float eventValue)
 		{
-			Events.Add("Design:" + eventName + ":" + eventValue.ToString(CultureInfo.InvariantCulture));
+			Receive("Design:" + eventName + ":" + eventValue.ToString(CultureInfo.InvariantCulture));
 		}
 	}
 }

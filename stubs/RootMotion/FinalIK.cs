@@ -1,4 +1,4 @@
-// Stand-in for Final IK (namespaces RootMotion, RootMotion.FinalIK): plain components that hold their solver settings and bone references; no pose is solved.
+// Stand-in for Final IK (namespaces RootMotion, RootMotion.FinalIK): plain components that hold their solver settings and bone references; only the aim is solved, by turning the aim transform itself.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -21,14 +21,29 @@ namespace RootMotion.FinalIK
 	public class IKSolver
 	{
 		public float IKPositionWeight = 1f;
-		public void Update() { }
+		public virtual void Update() { }
 	}
 
 	[System.Serializable]
 	public class IKSolverAim : IKSolver
 	{
 		public Transform transform;
+		public Transform target;
+		public Vector3 axis = Vector3.forward;
 		public int maxIterations = 4;
+		Transform m_posed;
+		Quaternion m_animated;
+
+		// From the pose the animation gives (the transform's local rotation when it was first solved), turns the transform so that its axis points at the target, by the weight.
+		public override void Update()
+		{
+			if (transform == null || target == null) return;
+			if (m_posed != transform) { m_posed = transform; m_animated = transform.localRotation; }
+			transform.localRotation = m_animated;
+			Vector3 aim = (transform.rotation * axis).normalized;
+			Vector3 to = Vector3.Lerp(aim, (target.position - transform.position).normalized, IKPositionWeight);
+			transform.rotation = Quaternion.FromToRotation(aim, to) * transform.rotation;
+		}
 	}
 
 	[System.Serializable]
@@ -40,6 +55,9 @@ namespace RootMotion.FinalIK
 	public class AimIK : MonoBehaviour
 	{
 		public IKSolverAim solver = new IKSolverAim();
+
+		// The IK solves after the scripts' Update.
+		void LateUpdate() { solver.Update(); }
 	}
 
 	public class FullBodyBipedIK : MonoBehaviour

@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.NET's SteamUserStats, SteamUser, SteamFriends and SteamUtils: one local signed-in user, achievements and stats kept in memory, no network.
+// Stand-in for Steamworks.NET's SteamUserStats, SteamUser, SteamFriends and SteamUtils: one local signed-in user, achievements and stats kept in memory and logged as set or stored, no network.
 using System.Collections.Generic;
 
 namespace Steamworks
@@ -19,6 +19,7 @@ namespace Steamworks
 
 		public static bool StoreStats()
 		{
+			UnityEngine.Debug.Log("Steam: stats and achievements stored");
 			SteamAPI.Post(new UserStatsStored_t { m_nGameID = GameID, m_eResult = EResult.k_EResultOK });
 			return true;
 		}
@@ -29,7 +30,12 @@ namespace Steamworks
 			return true;
 		}
 
-		public static bool SetAchievement(string pchName) { Achievements[pchName] = true; return true; }
+		public static bool SetAchievement(string pchName)
+		{
+			Achievements[pchName] = true;
+			UnityEngine.Debug.Log("Steam: achievement set: " + pchName);
+			return true;
+		}
 
 		// False once the achievement is unlocked, as the service refuses progress then.
 		public static bool IndicateAchievementProgress(string pchName, uint nCurProgress, uint nMaxProgress)
