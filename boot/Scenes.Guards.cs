@@ -60,6 +60,9 @@ public static partial class Scenes
 		Wire.Set(Wire.Get(fire, "m_attacking"), "m_cooldownTime", 0.5f);
 		Wire.Set(Wire.Get(fire, "m_animOptions"), "m_useIK", true);
 		fire.AimTransform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
+		// The muzzle is on the aim transform, facing down the barrel: the shot leaves where the AimIK aims it.
+		muzzle.transform.SetParent(fire.AimTransform, false);
+		muzzle.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
 		((UnityEvent)Wire.Get(Wire.Get(fire, "m_attacking"), "m_attacking")).AddPersistentListener(muzzle.Spawn);
 		return gun;
 	}
