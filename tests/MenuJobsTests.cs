@@ -39,9 +39,9 @@ public class MenuJobsTests
     {
         var run = new BootRun().RunFile("jobs/menu-graphics.txt");
         int detected = int.Parse(PlayerPrefs.GetString("cacheQuality"));
-        string quality = QualitySettings.names[(detected + 1) % QualitySettings.names.Length];
-        Assert.Contains($"Quality/OptionText: {quality}\nResolution/OptionText: 1280x720\n", Out(run));
-        Assert.Equal((detected + 1) % QualitySettings.names.Length, QualitySettings.GetQualityLevel());
+        int next = (detected + 1) % QualitySettings.names.Length;
+        Assert.Contains($"Quality/OptionText: {QualitySettings.names[next]}\nResolution/OptionText: 1280x720\n", Out(run));
+        Assert.Equal(next, QualitySettings.GetQualityLevel());
         Assert.Equal(1280, Screen.width);
         Assert.Equal(720, Screen.height);
         Assert.False(Screen.fullScreen);
