@@ -157,6 +157,11 @@ public class AttachTo : MonoBehaviour
     {
         // Stores the velocity each physics step, since by the time Attach runs the body may
         // already be kinematic.
-        m_lastVelocity = m_toStickRigidbody.velocity;
+        if (m_toStickRigidbody == null && m_toStickCollider != null) {
+            m_toStickRigidbody = m_toStickCollider.GetComponent<Rigidbody>();
+        }
+        if (m_toStickRigidbody != null) {
+            m_lastVelocity = m_toStickRigidbody.velocity;
+        }
     }
 }
