@@ -153,6 +153,10 @@ public abstract class BaseSpawner<T> : MonoBehaviour
 
 				// Reset spawn delay
 				m_spawnDelayTimer = m_spawnDelay;
+
+				// Endless spawning with no delay spawns once per frame
+				if (m_spawnCountNeeded == -1 && m_spawnDelayTimer <= 0)
+					break;
 			}
 			else
 			{
