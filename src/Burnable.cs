@@ -125,15 +125,16 @@ public class Burnable : MonoBehaviour
         enabled = true;
         m_burning = true;
         m_burnTimer = 0.0f;
+        // The fire spawns at the collider's centre, or at this object's position if there is no collider.
+        Vector3 firePosition = m_collider != null ? m_collider.bounds.center : transform.position;
         if (m_fireParticle.GetComponent<PooledObject>() != null)
         {
-            // m_collider is used here before the null check below, so Burn needs a collider.
-            m_fire = m_fireParticle.gameObject.FastInstantiate(m_collider.bounds.center, transform.rotation);
+            m_fire = m_fireParticle.gameObject.FastInstantiate(firePosition, transform.rotation);
         }
         else
         {
             Debug.LogWarning("Fire particle for burnable \"" + name + "\" was not pooled!");
-            m_fire = Instantiate(m_fireParticle.gameObject, m_collider.bounds.center, transform.rotation);
+            m_fire = Instantiate(m_fireParticle.gameObject, firePosition, transform.rotation);
         }
         // Parented to the level first, then to this object while keeping the world position.
         m_fire.transform.SetParent(Singleton<Game>.Instance.LevelManager.CurrentLevel.transform);
