@@ -140,11 +140,12 @@ public class CameraSnap : MonoBehaviour {
     }
 
     /// <summary>
-    /// Lets the return start early without waiting for the delay. The wait timer is not cleared, so
-    /// a pending WaitComplete can still fire later.
+    /// Lets the return start early without waiting for the delay. The wait timer is cleared, so a
+    /// pending WaitComplete does not fire later.
     /// </summary>
     public void ReturnToPlayer()
     {
+        m_waitTimer = 0.0f;
         m_isReturning = true;
         if (m_targetFadeInOutTime > 0.0f)
         {
