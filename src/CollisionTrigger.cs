@@ -53,15 +53,16 @@ public class CollisionTrigger : MonoBehaviour
 
     private void CollisionResponse(Collision col)
     {
-        // contacts[0] is read below. A collision with no contacts never fires.
-        if ((m_applicableLayers.value & (1 << col.gameObject.layer)) != 0 && col.contacts.Length > 0)
+        // contacts[0] is read below only when there are contacts. A collision with no contacts
+        // passes only when no sub-colliders are listed.
+        if ((m_applicableLayers.value & (1 << col.gameObject.layer)) != 0)
         {
             if (!m_usePhysicsIgnore && m_ignoreColliders.Contains(col.collider))
             {
                 return;
             }
             // The sub-collider is this side's collider from the first contact.
-            if (m_applicableColliders.Length == 0 || System.Array.FindIndex(m_applicableColliders, c => c == col.contacts[0].thisCollider) >= 0)
+            if (m_applicableColliders.Length == 0 || (col.contacts.Length > 0 && System.Array.FindIndex(m_applicableColliders, c => c == col.contacts[0].thisCollider) >= 0))
             {
                 if(m_impactVelocitySquareToTrigger <= col.relativeVelocity.sqrMagnitude)
                 {
