@@ -224,8 +224,9 @@ public class Debris : MonoBehaviour
       this.m_velocity = this.m_timeline.rigidbody.velocity;
     else
       this.m_velocity = this.m_rigidbody.velocity;
-    // Assumes an ImpactForceOverride on the same object. Without one, this line throws every step.
-    this.m_impactOverride.Direction = this.m_velocity;
+    // Passes the velocity to an ImpactForceOverride on the same object, when there is one.
+    if ((UnityEngine.Object) this.m_impactOverride != (UnityEngine.Object) null)
+      this.m_impactOverride.Direction = this.m_velocity;
     // Settling happens once, at rest, at normal time scale, and only with a timeline. The layer
     // change also marks the object as already settled.
     if (!this.m_settleDebris || !this.m_rigidbody.IsSleeping() || ((int) ((Component) this).gameObject.layer == LayerMask.NameToLayer("NoCharacterInteraction") || !((UnityEngine.Object) this.m_timeline != (UnityEngine.Object) null)) || (double) this.m_timeline.timeScale != 1.0)
@@ -357,7 +358,8 @@ public class Debris : MonoBehaviour
       this.m_rigidbody.AddForce(direction, ForceMode.Impulse);
     // Velocity still holds the value from the last FixedUpdate here, not the value after the
     // impulse.
-    this.m_impactOverride.Direction = this.Velocity;
+    if ((UnityEngine.Object) this.m_impactOverride != (UnityEngine.Object) null)
+      this.m_impactOverride.Direction = this.Velocity;
   }
 
   [Serializable]
