@@ -17,8 +17,8 @@ public class Decal : LevelSemiPermanent
   {
     System.Collections.Generic.List<Vector2> points = new System.Collections.Generic.List<Vector2>();
     System.Collections.Generic.List<Vector2> UVs = new System.Collections.Generic.List<Vector2>();
-    // Each edge is sampled decalAccuracy times. Example: accuracy 10 gives a step of 0.1 along the
-    // edge ray, measured from its origin.
+    // Each edge is sampled decalAccuracy times. Example: accuracy 10 gives a step of 0.1 of the
+    // edge length along the edge ray, measured from its origin.
     float span = 1f / (float) decalAccuracy;
     // The sprite's texture rect in 0 to 1 UVs with the vertical axis flipped. IterateSubdivisions
     // flips it back.
@@ -91,7 +91,7 @@ public class Decal : LevelSemiPermanent
       }
       else
         point2 = point1;
-      distance += span;
+      distance += span * (Mathf.Abs(sideRay.direction.x) * size.x + Mathf.Abs(sideRay.direction.y) * size.y);
       // UV is the point's offset from the top-left corner divided by the decal size, then mapped
       // into the sprite's rect.
       Vector2 vector2_1 = new Vector2(point2.x - topLeftForUVCalc.x, Mathf.Abs(point2.y - topLeftForUVCalc.y));

@@ -22,7 +22,7 @@ namespace UnityEngine
 
 
         public Vector2 origin { set => m_Origin = value; }
-        public Vector2 direction { set => m_Direction = value.normalized; }
+        public Vector2 direction { get => m_Direction; set => m_Direction = value.normalized; }
         public Vector2 GetPoint(float distance) => m_Origin + m_Direction * distance;
         public override string ToString() => string.Format("Origin: {0}, Dir: {1}", m_Origin, m_Direction);
     }
