@@ -114,6 +114,7 @@ public class DontGoThroughThings : MonoBehaviour, IFastPoolItem
 			if(hits > 0) {
 				// Hits are sorted so they are handled in order along the path.
 				Player.QuicksortRaycastHit(m_obstacles, 0, hits - 1);
+				bool repositioned = false;
 
 				for(int i = 0; i < hits; i++) {
 					RaycastHit h = m_obstacles[i];
@@ -125,9 +126,11 @@ public class DontGoThroughThings : MonoBehaviour, IFastPoolItem
 						return;
 					}
 					
-					if (repositionAllowed) {
-						myRigidbody.MovePosition(h.point);
-						transform.position = h.point;
+					if (repositionAllowed && !repositioned) {
+						Vector3 stopPoint = h.point - (movementThisStep / movementMagnitude) * partialExtent;
+						myRigidbody.MovePosition(stopPoint);
+						transform.position = stopPoint;
+						repositioned = true;
 					}
 					
 					if(h.collider.isTrigger || mainCollider.isTrigger)
