@@ -63,7 +63,7 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave 
                 }
             }
 
-            if (m_visibleTargets.Count > 0) {
+            if (enemyDist.Count > 0) {
                 enemyDist.Sort((a, b) => a.Value.CompareTo(b.Value));
                 m_nav.SetDestination(enemyDist[0].Key.transform.position);
             }
@@ -740,7 +740,7 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave 
             m_nav.ResetPath();
         }
         m_attacking.m_isAiming = m_attacking.m_isLaserSightActive = true;
-        (m_attacking.m_activeWeapon as WeaponProjectile).IsAiming = true;
+        if (m_attacking.m_activeWeapon is WeaponProjectile) { (m_attacking.m_activeWeapon as WeaponProjectile).IsAiming = true; }
         m_model.m_aimTarget.position = AimStartPos + transform.forward * 3;
     }
 
@@ -789,7 +789,7 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave 
 
     void StandForceAimingExit(AIState obj) {
         m_attacking.m_isAiming = m_attacking.m_isLaserSightActive = false;
-        (m_attacking.m_activeWeapon as WeaponProjectile).IsAiming = false;
+        if (m_attacking.m_activeWeapon is WeaponProjectile) { (m_attacking.m_activeWeapon as WeaponProjectile).IsAiming = false; }
     }
     #endregion
 
