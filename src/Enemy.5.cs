@@ -313,6 +313,9 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
 
                     var allRBs = gameObject.GetComponentsInChildren<Rigidbody>();
                     foreach (Rigidbody child in allRBs) {
+                        if (child == rb) {
+                            continue;
+                        }
                         var forceDir = child.transform.position - pos;
                         forceDir.y = 0f;
                         forceDir = forceDir.normalized * explosion.ImpulseForce * m_death.m_explosionReactionScaler;
