@@ -600,9 +600,8 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
                 selectedTarget = m_visibleTargets[0];
             }
 
-            // This compares the EnemyTarget with a Transform, so it holds only when both are null
-            // references.
-            if (m_target == Game.Instance.Player.transform && Game.Instance.Player.JustShifted)
+            // This holds when the current target is the player and the player has just shifted.
+            if (m_target != null && m_target == Game.Instance.Player.EnemyTarget && Game.Instance.Player.JustShifted)
             {
                 if(m_visibleTargets.Count > 0)
                 {
@@ -825,7 +824,7 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
             m_attacking.m_attackTimer = 0;
 
             // GetWeapon may return null when no primary weapon can attack, and SwitchWeapon then
-            // calls EquipWeapon on it.
+            // leaves the enemy without an active weapon.
             SwitchWeapon(GetWeapon(), 0, false);
 
             WeaponProjectile proj = m_attacking.m_activeWeapon as WeaponProjectile;
@@ -975,7 +974,8 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
             m_attacking.m_activeWeapon.UnequipWeapon(this);
         }
         m_attacking.m_activeWeapon = switchTo;
-        m_attacking.m_activeWeapon.EquipWeapon(this);
+        if (m_attacking.m_activeWeapon != null)
+            m_attacking.m_activeWeapon.EquipWeapon(this);
         m_attacking.m_attackReloadTimer = 0;
         m_attacking.m_isReloading = false;
         m_attacking.m_attackTimer = 0;
