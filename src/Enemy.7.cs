@@ -355,9 +355,9 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave
 						timeline.rigidbody.useGravity = true;
 					}
 					var wp = weapon.GetComponentInChildren<WeaponPickup>();
-					// A weapon with no pickup is turned into settling debris so it comes to rest
+					// A weapon with a timeline but no pickup is turned into settling debris so it comes to rest
 					// and stays put, reusing existing components where present.
-					if (wp == null)
+					if (wp == null && timeline != null)
 					{
 						var debris = weapon.GetComponent<Debris>();
 						if (debris == null)
