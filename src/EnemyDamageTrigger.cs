@@ -29,12 +29,12 @@ public class EnemyDamageTrigger : MonoBehaviour
 	/// </summary>
 	public void OnDamage(int healthRemaining)
 	{
-		// m_triggered is set after every firing, so the event fires at most once whatever
-		// m_triggerOnceOnly says.
+		// m_triggered is set after firing only when m_triggerOnceOnly is enabled, so the event
+		// fires at most once in that case.
 		if (!m_triggered && m_damageTrigger >= healthRemaining)
 		{
 			m_event.Invoke();
-			m_triggered = true;
+			m_triggered = m_triggerOnceOnly;
 		}
 	}
 }
