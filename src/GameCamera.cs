@@ -121,6 +121,7 @@ public class GameCamera : MonoBehaviour {
 			{
 				LeanTween.cancel(this.gameObject, m_panTweenId);
 				LeanTween.cancel(this.gameObject, m_shakeTween);
+				ShakeTweenComplete();
 				LeanTween.cancel(this.gameObject, m_zoomTween);
 
 				m_gameColorCorrect.saturation = 1.0f;
