@@ -33,6 +33,7 @@ public class HUDMissionBar : MonoBehaviour
 		m_isCompleting = false;
         // Snaps to the hidden pose with no transition, so a cleared bar never animates out.
         m_animator.Play("missionReminderOutIdle");
+        m_isShowing = false;
 
 		for (int i = 0; i < m_missionDesc.Length; i++) {
 			m_missionDesc[i].text = "!NO MISSION ACTIVE!";
