@@ -69,13 +69,13 @@ public class Impulse : MonoBehaviour
         // Each component is drawn on its own between min and max; when min equals max, as with the
         // forward defaults, the direction is fixed.
         Vector3 dirToApply = new Vector3(Random.Range(m_directionMin.x, m_directionMax.x), Random.Range(m_directionMin.y, m_directionMax.y), Random.Range(m_directionMin.z, m_directionMax.z));//Remember, local space position (We assume we're sending impulse FROM the recipient.)
-        if (m_relativeToParentRotation) {
+        if (m_relativeToParentRotation || m_relativity == RelativeForce.PARENT || m_relativity == RelativeForce.FORWARD) {
             dirToApply = transform.rotation * dirToApply;
         }
 
-        // The offset is passed to AddForceAtPosition as a world position, not relative to the
-        // body.
-        Vector3 offset = new Vector3(Random.Range(m_offsetMin.x, m_offsetMax.x), Random.Range(m_offsetMin.y, m_offsetMax.y), Random.Range(m_offsetMin.z, m_offsetMax.z));
+        // The offset is converted from the recipient's local space to a world position for
+        // AddForceAtPosition.
+        Vector3 offset = m_sendTo.transform.TransformPoint(new Vector3(Random.Range(m_offsetMin.x, m_offsetMax.x), Random.Range(m_offsetMin.y, m_offsetMax.y), Random.Range(m_offsetMin.z, m_offsetMax.z)));
 
         Timeline clock = m_sendTo.GetComponent<Timeline>();
         if (clock != null && clock.rigidbody != null) {
@@ -132,7 +132,7 @@ public class Impulse : MonoBehaviour
 
         Vector3 offset = new Vector3(Random.Range(m_offsetMin.x, m_offsetMax.x), Random.Range(m_offsetMin.y, m_offsetMax.y), Random.Range(m_offsetMin.z, m_offsetMax.z));
         //This only really applies to sending our impulse to enemies, and creates better hit feelings.
-        offset += m_sendTo.centerOfMass;
+        offset = m_sendTo.transform.TransformPoint(offset + m_sendTo.centerOfMass);
 
         // An ImpactForceOverride on the sender replaces any direction worked out above.
         if (m_useImpactForceOverride) { //Override the force to hard-set direction
@@ -183,7 +183,7 @@ public class Impulse : MonoBehaviour
                 dirToApply = toSpecific.transform.InverseTransformDirection(dirToApply.normalized);
             }
 
-            Vector3 offset = new Vector3(Random.Range(m_offsetMin.x, m_offsetMax.x), Random.Range(m_offsetMin.y, m_offsetMax.y), Random.Range(m_offsetMin.z, m_offsetMax.z));
+            Vector3 offset = toSpecific.attachedRigidbody.transform.TransformPoint(new Vector3(Random.Range(m_offsetMin.x, m_offsetMax.x), Random.Range(m_offsetMin.y, m_offsetMax.y), Random.Range(m_offsetMin.z, m_offsetMax.z)));
 
             Timeline clock = toSpecific.GetComponent<Timeline>();
             if (clock != null && clock.rigidbody != null) {
