@@ -209,6 +209,17 @@ public class Laser : Hazard, CollisionReceiver
     {
         PlaySoundResult result;
 
+        if (laserTrans.burnVariation != null)
+        {
+            laserTrans.burnVariation.Stop(false);
+            laserTrans.burnVariation = null;
+        }
+        if (laserTrans.humVariation != null)
+        {
+            laserTrans.humVariation.Stop(false);
+            laserTrans.humVariation = null;
+        }
+
         // endParticle is used without a check here, so doSFX lasers need one. The result can be
         // null. The stored variations are what VisualsAndSoundsOff stops.
         result = MasterAudio.PlaySound3DFollowTransform(m_burnSound, laserTrans.endParticle.transform);
