@@ -15,8 +15,8 @@ public class Level : MonoBehaviour
 	private string m_alarmSFX;
 
 	/// <summary>
-	/// Both are keyed by casing pool ID. There is one baked MeshFilter per pool for the life of
-	/// this Level.
+	/// Both are keyed by casing pool ID. There is one baked MeshFilter per pool, recreated if it
+	/// has been destroyed.
 	/// </summary>
 	private Dictionary<int, MeshFilter> m_bakedBulletShells = new Dictionary<int, MeshFilter>(6);
 	private Dictionary<int, List<MeshFilter>> m_casingsToCombine = new Dictionary<int, List<MeshFilter>>(5);
@@ -208,7 +208,7 @@ public class Level : MonoBehaviour
 
 		var enemies = transform.GetComponentsInChildren<Enemy>();
 		// Enemies, attack targets and alarms are rebuilt on each call. Enemy targets and AI
-		// visibles below are appended to any existing list instead.
+		// visibles below are appended to any existing list instead, skipping those already in it.
 		m_enemies = new List<Enemy>(enemies.Length);
 		for (int i = 0; i < enemies.Length; i++)
 		{
@@ -230,7 +230,8 @@ public class Level : MonoBehaviour
 		var enemyTargets = transform.GetComponentsInChildren<EnemyTarget>();
 		for (int i = 0; i < enemyTargets.Length; i++)
 		{
-			m_enemyTargets.Add(enemyTargets[i]);
+			if (!m_enemyTargets.Contains(enemyTargets[i]))
+				m_enemyTargets.Add(enemyTargets[i]);
 			enemyTargets[i].MarkAdded();
 		}
 		m_alarms = new List<Alarm>(transform.GetComponentsInChildren<Alarm>());
@@ -242,7 +243,7 @@ public class Level : MonoBehaviour
 		}
 		else
 		{
-			m_activeAIVisibles.AddRange(new List<AIVisible>(allAIVisibles.Where((vis) => { return vis.isActiveAndEnabled; })));
+			m_activeAIVisibles.AddRange(new List<AIVisible>(allAIVisibles.Where((vis) => { return vis.isActiveAndEnabled && !m_activeAIVisibles.Contains(vis); })));
 		}
 
 		var weaponGroups = transform.GetComponentsInChildren<WeaponGroup>();
@@ -437,7 +438,7 @@ public class Level : MonoBehaviour
 				if (casingList.Count > 0)
 				{
 					MeshFilter bakedBulletShell;
-					if (!m_bakedBulletShells.TryGetValue(currentEntry.Key, out bakedBulletShell))
+					if (!m_bakedBulletShells.TryGetValue(currentEntry.Key, out bakedBulletShell) || bakedBulletShell == null)
 					{
 						var newMFGO = new GameObject();
 						// Parented under the current level with LevelSemiPermanent, so
@@ -453,15 +454,17 @@ public class Level : MonoBehaviour
 					}
 
 					var instanceCombine = new List<CombineInstance>(casingList.Count + 1);
+					int vertexTotal = bakedBulletShell.mesh.vertexCount;
 					for (int i = 0; i < casingList.Count; i++)
 					{
 						var bulletCasing = casingList[i];
-						// Stays under the 65535-vertex limit of a 16-bit index buffer. Only the
-						// baked mesh's existing count is added to each casing. Once a casing is
-						// refused, the rest of the list is not merged, and the Clear below drops
-						// them.
-						if (bakedBulletShell.mesh.vertexCount + bulletCasing.mesh.vertexCount < 65535)
+						// Stays under the 65535-vertex limit of a 16-bit index buffer. The baked
+						// mesh's count plus all casings accepted so far is added to each casing.
+						// Once a casing is refused, the rest of the list is not merged, and the
+						// Clear below drops them.
+						if (vertexTotal + bulletCasing.mesh.vertexCount < 65535)
 						{
+							vertexTotal += bulletCasing.mesh.vertexCount;
 							instanceCombine.Add(new CombineInstance()
 							{
 								mesh = bulletCasing.mesh,
