@@ -301,9 +301,11 @@ public class LevelManager : MonoBehaviour, Parsable, Savable {
 		// Additive loading keeps the player and managers alive; LoadLevel with additive set
 		// disables the current level object instead of unloading it.
 		LoadLevel(path, true, false);
-		// If the scene is still loading asynchronously, this flag is cleared here before
-		// SetUpLevel runs, and SetUpLevel clears it again.
-		m_isInitialisingLevel = false;
+		// If the scene is still loading asynchronously, SetUpLevel clears this flag once the
+		// level is ready.
+		if (m_loadingHandle == null) {
+			m_isInitialisingLevel = false;
+		}
 
 		return true;
 	}
@@ -641,9 +643,8 @@ public class LevelManager : MonoBehaviour, Parsable, Savable {
 
 				entry.Value.DestroyRuntimeCreations();
 
-				// Receives the Level component rather than its GameObject; the whole cache is then
-				// cleared below.
-				GameObject.DestroyImmediate(entry.Value);
+				// Receives the Level's GameObject; the whole cache is then cleared below.
+				GameObject.DestroyImmediate(entry.Value.gameObject);
 			}
 		}
 
