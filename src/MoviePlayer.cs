@@ -32,6 +32,7 @@ public class MoviePlayer : MonoBehaviour
     private void OnEnable()
     {
         m_timer = m_waitTime;
+        m_loadingMovieHandle = null;
         m_image.texture = null;
         Color newColor = m_image.color;
         newColor.a = 0;
