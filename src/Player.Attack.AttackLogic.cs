@@ -131,15 +131,21 @@ public partial class Player
         
 		System.Collections.ObjectModel.ReadOnlyCollection<WeaponBase> allWeapons = null;
 
-        // Special and shift types leave allWeapons null, so the foreach throws; AttackCheck calls
-        // this with Special when both buttons are pressed.
+        // Shift types use their base set; Special, from both buttons pressed, draws from both sets.
         switch(attackType)
         {
             case AttackType.Primary:
+            case AttackType.ShiftPrimary:
 				allWeapons = m_attacking.m_currentWeaponGroup.PrimaryWeapons;
                 break;
             case AttackType.Secondary:
+            case AttackType.ShiftSecondary:
 				allWeapons = m_attacking.m_currentWeaponGroup.SecondaryWeapons;
+                break;
+            case AttackType.Special:
+                List<WeaponBase> bothWeapons = new List<WeaponBase>(m_attacking.m_currentWeaponGroup.PrimaryWeapons);
+                bothWeapons.AddRange(m_attacking.m_currentWeaponGroup.SecondaryWeapons);
+                allWeapons = bothWeapons.AsReadOnly();
                 break;
         }
 
