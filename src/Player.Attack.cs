@@ -58,7 +58,7 @@ public partial class Player
         {
             // Knockback bends toward the player's move input by at most m_inputModAngle; its
             // length is unchanged.
-            return Vector3.RotateTowards(knockbackDir.normalized, moveDir, Mathf.Deg2Rad * m_attacking.m_inputModAngle, 1.0f) * knockbackDir.magnitude;
+            return Vector3.RotateTowards(knockbackDir.normalized, moveDir, Mathf.Deg2Rad * m_attacking.m_inputModAngle, 0.0f) * knockbackDir.magnitude;
         }
 
         return knockbackDir;
