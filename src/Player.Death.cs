@@ -190,9 +190,9 @@ public partial class Player
             else if (other.CompareTag("Explosion"))
             {
                 ExplosionOnTouch explosion = other.GetComponent<ExplosionOnTouch>();
-                // gameObject.layer is a layer index, but it is ANDed directly with AffectedLayers
-                // rather than shifted into a bit mask.
-                if (explosion != null && (gameObject.layer & explosion.AffectedLayers) != 0)
+                // gameObject.layer is a layer index, so it is shifted into a bit mask before being
+                // ANDed with AffectedLayers.
+                if (explosion != null && ((1 << gameObject.layer) & explosion.AffectedLayers) != 0)
                 {
                     // Only explosions still smaller than PlayerSafeScale push and damage the
                     // player.
