@@ -733,7 +733,7 @@ public partial class Player
 
                     // Rejects a spot too close to a wall, one with no floor beneath, or one inside
                     // a blocker.
-                    if (r.distance < rangeFactoring + bulletProofSize || Physics.Raycast(backwardOffset + ballParkOffset, new Vector3(0, -1, 0), Mathf.Infinity, m_floorMask) == false || Physics.OverlapSphereNonAlloc(desiredShiftPos, c.radius, m_shiftCheckResults, m_shiftBlockMask) > 0)
+                    if (r.distance < rangeFactoring + bulletProofSize || Physics.Raycast(backwardOffset + ballParkOffset, new Vector3(0, -1, 0), Mathf.Infinity, m_floorMask) == false || Physics.OverlapSphereNonAlloc(backwardOffset, c.radius, m_shiftCheckResults, m_shiftBlockMask) > 0)
                     {
                         // On the first pass the landing may nudge forward by radius minus hit
                         // distance if that spot is clear.
