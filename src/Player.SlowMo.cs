@@ -78,6 +78,7 @@ public partial class Player
     float m_sloMoRechargeCooldownTimer = 0.0f;
     float m_fullTimer = 0.0f;
     int m_slowmoKillCount = 0;
+    bool m_slowmoDeactivatePending = false;
     public float SlowmoRechargeCooldownTimer { get { return m_sloMoRechargeCooldownTimer; } }
     SlowMoFillState m_slowMoFillState = SlowMoFillState.Usable;
 
@@ -334,7 +335,11 @@ public partial class Player
         else
         {
             m_dangerTimeLast = 0.0f;
-            SlowmoDeactivated();
+            if (m_slowmoDeactivatePending)
+            {
+                m_slowmoDeactivatePending = false;
+                SlowmoDeactivated();
+            }
             m_slowmo.m_slowField.localTimeScale = 1.0f;
         }
 
@@ -439,6 +444,7 @@ public partial class Player
     void SlowmoActivated()
     {
         m_animator.SetBool("Slowmo", true);
+        m_slowmoDeactivatePending = true;
         // Punches play at the inverse of the slow factor; 0.02 gives 50×, so punch speed looks
         // normal.
         m_animator.SetFloat("PunchSpeedOverride", 1.0f / m_slowmo.m_playerSpeed);
