@@ -150,6 +150,7 @@ public partial class Player : WeaponHolder, CollisionReceiver
         // Clears any pause or slowdown left on the shared Root clock by a previous life before
         // this player starts.
         Chronos.Singleton<Chronos.Timekeeper>.instance.Clock("Root").localTimeScale = 1.0f;
+        Chronos.Singleton<Chronos.Timekeeper>.instance.Clock("Root").paused = false;
 
         SetUpSlowmo();
 
