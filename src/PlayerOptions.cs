@@ -445,6 +445,11 @@ public class PlayerOptions : Singleton<PlayerOptions>, Savable
 
     void OnActiveDeviceChanged(InputDevice inputDevice)
     {
+        if (m_buttonGraphicsOverridden)
+        {
+            return;
+        }
+
         // Defaults to Xbox icons; only a native device whose profile name contains "PlayStation",
         // in any case, switches to the PS4 set.
         UseXboxButtonGraphics = true;
