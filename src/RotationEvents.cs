@@ -18,10 +18,10 @@ public class RotationEvents : MonoBehaviour
 
 	void CheckRotation()
 	{
-		// eulerAngles.y is floored to whole degrees, so m_yRot must be a whole number to match,
-		// e.g. 89.7 becomes 89.
+		// eulerAngles.y is rounded to whole degrees, so m_yRot must be a whole number to match,
+		// e.g. 89.7 becomes 90.
 		float yRot = this.transform.eulerAngles.y % 360;
-		yRot = Mathf.Floor(yRot);
+		yRot = Mathf.Round(yRot) % 360;
 		if(yRot < 0)
 			yRot = 360 - yRot;
 
