@@ -122,8 +122,11 @@ public class RotationTween : MonoBehaviour, ICopyable<RotationTween>
 
         m_onComplete.Invoke();
 
-        // Cleared after each completion, including loop repeats, which stops Update from feeding
-        // time to a looping tween.
-        m_tween = null;
+        // Cleared only after a single-run tween completes; looping tweens keep their reference so
+        // Update keeps feeding them time.
+        if (m_loopType == LeanTweenType.once)
+        {
+            m_tween = null;
+        }
     }
 }
