@@ -77,6 +77,8 @@ public class ShiftSwapper : MonoBehaviour
             return;
         }    
         
+        foreach (ParticleSystem particle in m_particles)
+            DestoryParticle(particle);
         m_particles.Clear();
 
         if (m_group1Active)
