@@ -230,6 +230,7 @@ public class Shockwave : MonoBehaviour, IFastPoolItem
             Material[] echoMat = new Material[submeshEndVertices.Count];
 
             Material[] prevMat = m_mainMeshRenderer.materials;
+            Material[] prevEchoMat = m_echoMeshRenderer.materials;
 
             for (int i = 0; i < propagatedMat.Length; ++i)
             {
@@ -253,6 +254,11 @@ public class Shockwave : MonoBehaviour, IFastPoolItem
                 m_mainMeshRenderer.materials[j].color = m_mainMeshRenderer.materials[0].color;
             }
 
+            foreach (Material oldMat in prevMat)
+            {
+                Destroy(oldMat);
+            }
+
             m_echoMeshRenderer.materials = echoMat;
 
             // The echo copies the main layer's colors slot by slot; both renderers always have the
@@ -260,6 +266,11 @@ public class Shockwave : MonoBehaviour, IFastPoolItem
             for (j = 0; j < m_echoMeshRenderer.materials.Length; ++j)
             {
                 m_echoMeshRenderer.materials[j].color = m_mainMeshRenderer.materials[j].color;
+            }
+
+            foreach (Material oldEchoMat in prevEchoMat)
+            {
+                Destroy(oldEchoMat);
             }
 
             List<Vector3> vertices = new List<Vector3>(mainPoints.Count);
