@@ -120,8 +120,11 @@ public class Stage {
 		}
 		if (data.HasField("missions")) {
 			m_completedOptionalMissions.Clear();
-			// An empty saved string splits into a single empty entry rather than an empty list.
-			m_completedOptionalMissions.AddRange(data.GetField("missions").AsString.Split(','));
+			string missions = data.GetField("missions").AsString;
+			// An empty saved string would split into a single empty entry, so it is skipped.
+			if (!string.IsNullOrEmpty(missions)) {
+				m_completedOptionalMissions.AddRange(missions.Split(','));
+			}
 		}
 	}
 }

@@ -25,6 +25,8 @@ public class SaveJobsTests
         run.Start();
         Assert.True(Stage1.IsCompleted);
         Assert.Equal(best, Stage1.BestTime);
+        // No optional mission was done, and none reads as done after loading.
+        Assert.Empty(Stage1.CompletedOptionalMissions);
         Assert.Equal(0.9f, DarkTonic.MasterAudio.MasterAudio.GrabBusByName("SFX").volume, 3);
         SaveManager.Save();
         Assert.Equal(saved, File.ReadAllText(save));
