@@ -175,7 +175,7 @@ public partial class Enemy
 			NavMeshPath pathToTest = new NavMeshPath();
 			m_nav.CalculatePath(investigatePosition, pathToTest);
 			//If the path completes, or its end is close enough to the player.
-			if(pathToTest.status == NavMeshPathStatus.PathComplete || (pathToTest.corners[pathToTest.corners.Length - 1] - investigateGhostPosition).sqrMagnitude <= Mathf.Pow(m_nav.radius, 2f))
+			if(pathToTest.status == NavMeshPathStatus.PathComplete || (pathToTest.corners.Length > 0 && (pathToTest.corners[pathToTest.corners.Length - 1] - investigateGhostPosition).sqrMagnitude <= Mathf.Pow(m_nav.radius, 2f)))
 			{
 				//Successfully guessed where the player was.
 				CreateInvestigateGhost(investigatePosition, m_lastKnownTargetRot);
