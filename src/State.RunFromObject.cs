@@ -19,7 +19,10 @@ public partial class Enemy
 		Vector3 disp = transform.position - alertObject.transform.position;
 		Vector3 runPos = alertObject.transform.position + (disp.normalized * alertObject.AcceptableDistance);
 
-		m_nav.SetDestination(runPos);
+		if(m_nav != null)
+		{
+			m_nav.SetDestination(runPos);
+		}
 		alertObject.RegisterInterest(this);
 
 		if(alertObject.SeeVOOnlyWhenNoneAlerted)
@@ -66,8 +69,11 @@ public partial class Enemy
 		}
 
 		// Faces the movement direction; unlike MoveToInvestigateUpdate, zero velocity here snaps
-		// the heading to 0.
-		m_desiredAngle = Mathf.Atan2(m_nav.velocity.x, m_nav.velocity.z)*Mathf.Rad2Deg;
+		// the heading to 0. Without an agent the heading is kept.
+		if(m_nav != null)
+		{
+			m_desiredAngle = Mathf.Atan2(m_nav.velocity.x, m_nav.velocity.z)*Mathf.Rad2Deg;
+		}
 
 		float newAngle = Mathf.MoveTowardsAngle(
 			transform.eulerAngles.y, 
@@ -78,6 +84,9 @@ public partial class Enemy
 
 	void RunFromObjectExit(AIState nextState)
 	{
-		m_mostRecentSeen.Investigate(this);
+		if(m_mostRecentSeen != null)
+		{
+			m_mostRecentSeen.Investigate(this);
+		}
 	}
 }
