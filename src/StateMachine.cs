@@ -28,6 +28,9 @@ public class StateMachine<TState> where TState : struct
         }
 
         State state = m_states[m_currentState];
+        // A state entered before this update no longer counts as just entered.
+        state.enteredThisFrame = false;
+        m_states[m_currentState] = state;
         if (state.update != null)
         {
             state.update();
@@ -67,9 +70,10 @@ public class StateMachine<TState> where TState : struct
                 currentState.enter();
             }
 
-            // State is a struct and this is a copy, so the stored flag never changes and
-            // JustStateChanged stays false.
+            // State is a struct and this is a copy, so it is stored back after setting the flag,
+            // under its own key in case enter changed the state. The next Update clears it.
             currentState.enteredThisFrame = true;
+            m_states[value] = currentState;
         }
 
         get { return m_currentState; }
