@@ -10,7 +10,7 @@ using UnityEngine.SocialPlatforms;
 class SteamManager : MonoBehaviour, ISocialPlatform
 {
     /// <summary>
-    /// Stats callbacks are handled only when their game ID equals this value.
+    /// Not used for matching; stats callbacks are compared with the running app's ID.
     /// </summary>
     private const int s_gameID = 0;
     
@@ -285,7 +285,7 @@ class SteamManager : MonoBehaviour, ISocialPlatform
     
     private void OnUserStatsStored(UserStatsStored_t param)
     {
-        if (param.m_nGameID == s_gameID)
+        if (param.m_nGameID == (uint)SteamUtils.GetAppID())
         {
             if (m_resetAchievementsEvent != null)
             {
@@ -353,6 +353,7 @@ class SteamManager : MonoBehaviour, ISocialPlatform
             }
 
             avatar.SetPixels32(pixColors);
+            avatar.Apply();
             m_localUser.image = avatar;
         }
     }
@@ -366,7 +367,7 @@ class SteamManager : MonoBehaviour, ISocialPlatform
         if (!Initialized)
             return;
 
-        if (pCallback.m_nGameID != s_gameID)
+        if (pCallback.m_nGameID != (uint)SteamUtils.GetAppID())
             return;
 
         if (pCallback.m_eResult == EResult.k_EResultOK)

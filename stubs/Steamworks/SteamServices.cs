@@ -5,7 +5,7 @@ namespace Steamworks
 {
 	public static class SteamUserStats
 	{
-		// The stand-in runs as game id 0; achievements and leaderboards are created when first asked for.
+		// The stand-in runs as app and game id 0; achievements and leaderboards are created when first asked for.
 		internal const ulong GameID = 0;
 		public static readonly Dictionary<string, bool> Achievements = new Dictionary<string, bool>();
 		public static readonly Dictionary<string, float> Stats = new Dictionary<string, float>();
@@ -124,5 +124,7 @@ namespace Steamworks
 		}
 
 		public static bool GetImageRGBA(int iImage, byte[] pubDest, int nDestBufferSize) { return false; }
+
+		public static AppId_t GetAppID() { return new AppId_t((uint)SteamUserStats.GameID); }
 	}
 }

@@ -29,6 +29,13 @@ namespace Steamworks
 		public static bool operator !=(HAuthTicket a, HAuthTicket b) { return a.m_HAuthTicket != b.m_HAuthTicket; }
 	}
 
+	public struct AppId_t
+	{
+		public uint m_AppId;
+		public AppId_t(uint value) { m_AppId = value; }
+		public static explicit operator uint(AppId_t that) { return that.m_AppId; }
+	}
+
 	public struct SteamLeaderboard_t
 	{
 		public ulong m_SteamLeaderboard;

@@ -27,6 +27,9 @@ namespace UnityEngine
 		{
 			System.Array.Copy(colors, m_pixels, System.Math.Min(colors.Length, m_pixels.Length));
 		}
+
+		// There is no GPU to upload the pixels to.
+		public void Apply() { }
 	}
 
 	public class RenderTexture : Texture
