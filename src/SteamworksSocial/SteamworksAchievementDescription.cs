@@ -74,6 +74,7 @@ namespace SteamworksSocial
 					}
 					// Set pixels
 					image.SetPixels32(pixels);
+					image.Apply();
 					return image;
 				}
 				return null;
