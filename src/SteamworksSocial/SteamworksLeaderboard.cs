@@ -5,7 +5,7 @@ using Steamworks;
 
 namespace SteamworksSocial
 {
-    // title is read from the achievement display attributes
+    // title is read from the Steam leaderboard name
     internal class SteamworksLeaderboard : ILeaderboard
     {
         private SteamLeaderboard_t m_steamLB;
@@ -60,9 +60,8 @@ namespace SteamworksSocial
 
         public string title
         {
-            // Title lookup goes through the achievement display attributes using this handle
-            // string as the key.
-            get { return SteamUserStats.GetAchievementDisplayAttribute(id, "name"); }
+            // Title lookup asks Steam for the name of the leaderboard behind this handle.
+            get { return SteamUserStats.GetLeaderboardName(m_steamLB); }
         }
 
         public UserScope userScope

@@ -64,6 +64,12 @@ namespace Steamworks
 
 		public static int GetAchievementIcon(string pchName) { return 0; }
 
+		public static string GetLeaderboardName(SteamLeaderboard_t hSteamLeaderboard)
+		{
+			int index = (int)hSteamLeaderboard.m_SteamLeaderboard - 1;
+			return index >= 0 && index < s_leaderboards.Count ? s_leaderboards[index] : "";
+		}
+
 		public static SteamAPICall_t FindLeaderboard(string pchLeaderboardName)
 		{
 			if (!s_leaderboards.Contains(pchLeaderboardName)) s_leaderboards.Add(pchLeaderboardName);
