@@ -110,6 +110,8 @@ namespace SteamworksSocial
 			m_authTicket = SteamUser.GetAuthSessionTicket(byteArr, byteArr.Length, out size);
 			// Registered after the ticket request, so it relies on the response arriving on a
 			// later Steam callback run rather than inside this call.
+			if (m_authCallback != null)
+				m_authCallback.Dispose();
 			m_authCallback = Callback<GetAuthSessionTicketResponse_t>.Create(OnAuthCallback);
 
 			if (m_authTicket != HAuthTicket.Invalid && size != 0)
