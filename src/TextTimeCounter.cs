@@ -24,6 +24,7 @@ public class TextTimeCounter : MonoBehaviour, UnityEngine.EventSystems.IEventSys
 
 	private float m_current;
 	private float m_target;
+	private float m_shownValue;
 
 	private Chronos.Timeline m_timeline;
 
@@ -48,6 +49,7 @@ public class TextTimeCounter : MonoBehaviour, UnityEngine.EventSystems.IEventSys
 	{
 		m_current = value;
 		m_target = value;
+		m_shownValue = value;
 
 		System.TimeSpan timeSpan = System.TimeSpan.FromSeconds(m_current);
 
@@ -79,7 +81,7 @@ public class TextTimeCounter : MonoBehaviour, UnityEngine.EventSystems.IEventSys
 
 	public float GetValue()
 	{
-		return float.Parse(m_text.text);
+		return m_shownValue;
 	}
 
 	public float GetTarget()
@@ -112,6 +114,7 @@ public class TextTimeCounter : MonoBehaviour, UnityEngine.EventSystems.IEventSys
 			// Lerp clamps its factor to 0..1, so once the timer passes the duration the value
 			// stays at the target.
 			float val = Mathf.Lerp(m_current, m_target, m_timer / m_time);
+			m_shownValue = val;
 
 			System.TimeSpan timeSpan = System.TimeSpan.FromSeconds(val);
 
