@@ -156,6 +156,14 @@ public class UIBackground : MonoBehaviour
 			Destroy(m_renderTextureFront);
 			m_renderTextureFront = null;
 		}
+
+		// Disabling stops the loading pause coroutine, so the pause it set is lifted here.
+		if (m_loadingPaused)
+		{
+			m_loadingPaused = false;
+			FastPoolManager.Instance.LoadingPaused = false;
+			MasterAudio.SoundLoadingPaused = false;
+		}
 	}
 
 	bool m_artActive = false;
@@ -394,8 +402,11 @@ public class UIBackground : MonoBehaviour
 		}
 	}
 
+	private bool m_loadingPaused = false;
+
 	private IEnumerator DisableLoading(float time)
 	{
+		m_loadingPaused = true;
 		FastPoolManager.Instance.LoadingPaused = true;
 		MasterAudio.SoundLoadingPaused = true;
 
@@ -403,5 +414,6 @@ public class UIBackground : MonoBehaviour
 
 		FastPoolManager.Instance.LoadingPaused = false;
 		MasterAudio.SoundLoadingPaused = false;
+		m_loadingPaused = false;
 	}
 }
