@@ -63,7 +63,7 @@ public class UIBaseMenu : MonoBehaviour
 			OnLoadComplete();
 		}
 
-		if (Game.Instance.UIController.PromptActive || !Game.Instance.IsDebugAllowed || SRDebug.Instance.IsDebugPanelVisible)
+		if (Game.Instance.UIController.PromptActive || (Game.Instance.IsDebugAllowed && SRDebug.Instance.IsDebugPanelVisible))
 		{
 			return;
 		}
@@ -103,22 +103,25 @@ public class UIBaseMenu : MonoBehaviour
 
 			if (trigger != null)
 			{
-				// Existing trigger entries are reused by type, but they are added to the list
-				// again after each call.
+				// Existing trigger entries are reused by type, and are only added to the list
+				// when not already present.
 				EventTrigger.Entry entry1 = GetEventTriggerEntry(trigger, EventTriggerType.Select);
 				UnityEngine.Events.UnityAction<BaseEventData> tempData1 = new UnityEngine.Events.UnityAction<BaseEventData>(OnSelect);
+				entry1.callback.RemoveListener(tempData1);
 				entry1.callback.AddListener(tempData1);
-				trigger.triggers.Add(entry1);
+				if (!trigger.triggers.Contains(entry1)) trigger.triggers.Add(entry1);
 
 				EventTrigger.Entry entry2 = GetEventTriggerEntry(trigger, EventTriggerType.Submit);
 				UnityEngine.Events.UnityAction<BaseEventData> tempData2 = new UnityEngine.Events.UnityAction<BaseEventData>(OnSubmit);
+				entry2.callback.RemoveListener(tempData2);
 				entry2.callback.AddListener(tempData2);
-				trigger.triggers.Add(entry2);
+				if (!trigger.triggers.Contains(entry2)) trigger.triggers.Add(entry2);
 
 				EventTrigger.Entry entry3 = GetEventTriggerEntry(trigger, EventTriggerType.PointerUp);
 				UnityEngine.Events.UnityAction<BaseEventData> tempData3 = new UnityEngine.Events.UnityAction<BaseEventData>(OnPointerUp);
+				entry3.callback.RemoveListener(tempData3);
 				entry3.callback.AddListener(tempData3);
-				trigger.triggers.Add(entry3);
+				if (!trigger.triggers.Contains(entry3)) trigger.triggers.Add(entry3);
 			}
 		}
 	}

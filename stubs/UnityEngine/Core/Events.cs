@@ -70,6 +70,7 @@ public class UnityEvent : UnityEventBase
 public abstract class UnityEvent<T0> : UnityEventBase
 {
     public void AddListener(UnityAction<T0> call) => m_Calls.Add(call);
+    public void RemoveListener(UnityAction<T0> call) => m_Calls.Remove(call);
     public void AddPersistentListener(UnityAction<T0> call) => AddPersistent(call);
     public void AddPersistentListener(UnityAction call) => AddPersistent(call);
     public void Invoke(T0 arg0) => InvokeAll(new object[] { arg0 }, d => ((UnityAction<T0>)d)(arg0));
