@@ -537,7 +537,7 @@ public class UIController : MonoBehaviour
 
 		// A running fade is cancelled before the new one starts, so only the latest fade updates
 		// the colour; the callbacks queued for it are kept.
-		LeanTween.cancel(gameObject, m_fadeTweenId);
+		LeanTween.cancel(m_fade.gameObject, m_fadeTweenId);
 
 		LTDescr t = LeanTween.value(m_fade.gameObject, m_fade.color, color, time);
 		m_fadeTweenId = t.uniqueId;
