@@ -81,6 +81,10 @@ public class UIMainMenu : UIBaseMenu
   protected override void Update () {
     base.Update();
 
+    if (Game.InstanceNoCreate == null || !Game.Instance.IsLoaded) {
+      return;
+    }
+
     // Progress can change while the menu is open. Navigation is rebuilt only when interactability
     // actually changes, not every frame.
     bool continueInteractable = m_continue.interactable;
