@@ -44,10 +44,11 @@ public class UIOptionButton : MonoBehaviour
             if (value < 0 || value >= m_options.Length)
                 return;
 
-            if (m_currentIdx != value && OnOptionChanged != null)
-                OnOptionChanged();
-
+            int prevIdx = m_currentIdx;
             m_currentIdx = value;
+
+            if (prevIdx != m_currentIdx && OnOptionChanged != null)
+                OnOptionChanged();
             if (!m_translated) { m_optionText.text = m_options[m_currentIdx]; }
             else { m_optionText.text = ScriptLocalization.Get(m_options[m_currentIdx]); }
         }
