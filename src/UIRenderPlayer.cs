@@ -59,6 +59,11 @@ public class UIRenderPlayer : MonoBehaviour, IEventSystemHandler
     private RenderTexture m_texture;
 
     /// <summary>
+    /// Floor object created in Load.
+    /// </summary>
+    private GameObject m_floor;
+
+    /// <summary>
     /// Occurs when object is activated in Hierarchy.
     /// </summary>
     private void OnEnable() 
@@ -93,6 +98,7 @@ public class UIRenderPlayer : MonoBehaviour, IEventSystemHandler
                 
         // Create floor
         GameObject floor = new GameObject();
+        m_floor = floor;
         floor.transform.position = Vector3.zero;
         floor.AddComponent<BoxCollider>();
         BoxCollider boxColl = floor.GetComponent<BoxCollider>();
@@ -123,6 +129,10 @@ public class UIRenderPlayer : MonoBehaviour, IEventSystemHandler
         if (m_player != null)
         {
             GameObject.Destroy(m_player.gameObject);
+        }
+        if (m_floor != null)
+        {
+            GameObject.Destroy(m_floor);
         }
 
         // Release render texture
