@@ -131,7 +131,10 @@ public class WeaponPickup : MonoBehaviour
 			{
 				if (m_shineParticle.GetComponent<PooledObject>() != null)
 				{
-					m_shineParticle.GetComponent<PooledObject>().Pool.FastDestroy(m_shineParticle);
+					if (m_shineParticle.GetComponent<PooledObject>().InUse)
+					{
+						m_shineParticle.GetComponent<PooledObject>().Pool.FastDestroy(m_shineParticle);
+					}
 				}
 				else
 				{
