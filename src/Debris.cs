@@ -148,7 +148,7 @@ public class Debris : MonoBehaviour
   {
     get
     {
-      if ((double) this.DamageScale <= 0.0)
+      if (this.DamageScale <= 0.0)
         return 0.0f;
       // At scale 0.5 with the default range 5 to 15.075, damage is about 10.04. Any speed at or
       // below the minimum gives 0, not the minimum damage.
@@ -208,43 +208,43 @@ public class Debris : MonoBehaviour
 
   private void Awake()
   {
-    this.m_timeline = ((Component) this).gameObject.GetComponent<Chronos.Timeline>();
-    this.m_impactOverride = ((Component) this).GetComponent<ImpactForceOverride>();
-    if ((UnityEngine.Object) this.m_rigidbody == (UnityEngine.Object) null)
-      this.m_rigidbody = ((Component) this).GetComponent<Rigidbody>();
-    if (!((UnityEngine.Object) this.m_mainCollider == (UnityEngine.Object) null))
+    this.m_timeline = gameObject.GetComponent<Chronos.Timeline>();
+    this.m_impactOverride = GetComponent<ImpactForceOverride>();
+    if (this.m_rigidbody == null)
+      this.m_rigidbody = GetComponent<Rigidbody>();
+    if (this.m_mainCollider != null)
       return;
-    this.m_mainCollider = ((Component) this).GetComponent<Collider>();
+    this.m_mainCollider = GetComponent<Collider>();
   }
 
   public void FixedUpdate()
   {
     // Prefers the Chronos timeline velocity so that speed, and so damage, follows time scaling.
-    if ((UnityEngine.Object) this.m_timeline != (UnityEngine.Object) null && (UnityEngine.Object) this.m_timeline.rigidbody.component != (UnityEngine.Object) null)
+    if (this.m_timeline != null && this.m_timeline.rigidbody.component != null)
       this.m_velocity = this.m_timeline.rigidbody.velocity;
     else
       this.m_velocity = this.m_rigidbody.velocity;
     // Passes the velocity to an ImpactForceOverride on the same object, when there is one.
-    if ((UnityEngine.Object) this.m_impactOverride != (UnityEngine.Object) null)
+    if (this.m_impactOverride != null)
       this.m_impactOverride.Direction = this.m_velocity;
     // Settling happens once, at rest, at normal time scale, and only with a timeline. The layer
     // change also marks the object as already settled.
-    if (!this.m_settleDebris || !this.m_rigidbody.IsSleeping() || ((int) ((Component) this).gameObject.layer == LayerMask.NameToLayer("NoCharacterInteraction") || !((UnityEngine.Object) this.m_timeline != (UnityEngine.Object) null)) || (double) this.m_timeline.timeScale != 1.0)
+    if (!this.m_settleDebris || !this.m_rigidbody.IsSleeping() || (gameObject.layer == LayerMask.NameToLayer("NoCharacterInteraction") || this.m_timeline == null) || this.m_timeline.timeScale != 1.0)
       return;
     this.m_onSettle.Invoke();
-    ((Component) this).gameObject.layer = LayerMask.NameToLayer("NoCharacterInteraction");
-    if (!this.m_settlePermanent || !((UnityEngine.Object) this.m_rigidbody != (UnityEngine.Object) null))
+    gameObject.layer = LayerMask.NameToLayer("NoCharacterInteraction");
+    if (!this.m_settlePermanent || this.m_rigidbody == null)
       return;
     // Both the plain and the timeline rigidbody are made kinematic, so Chronos does not bring
     // physics back.
     this.m_rigidbody.isKinematic = true;
     this.m_timeline.rigidbody.isKinematic = true;
-    Collider[] componentsInChildren1 = ((Component) this).gameObject.GetComponentsInChildren<Collider>();
-    for (int index = 0; index < componentsInChildren1.Length; ++index)
-      componentsInChildren1[index].enabled = false;
-    Renderer[] componentsInChildren2 = ((Component) this).gameObject.GetComponentsInChildren<Renderer>();
-    for (int index = 0; index < componentsInChildren2.Length; ++index)
-      componentsInChildren2[index].shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+    Collider[] colliders = gameObject.GetComponentsInChildren<Collider>();
+    for (int index = 0; index < colliders.Length; ++index)
+      colliders[index].enabled = false;
+    Renderer[] renderers = gameObject.GetComponentsInChildren<Renderer>();
+    for (int index = 0; index < renderers.Length; ++index)
+      renderers[index].shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
   }
 
   /// <summary>
@@ -256,15 +256,15 @@ public class Debris : MonoBehaviour
     float damageScale = this.DamageScale;
     float magnitude = Mathf.Lerp(this.m_shakeAmount.Min, this.m_shakeAmount.Max, damageScale);
     float rumbleAmount = Mathf.Lerp(this.m_rumbleAmount.Min, this.m_rumbleAmount.Max, damageScale);
-    if ((double) damageScale > 0.0 && (double) magnitude > 0.0)
+    if (damageScale > 0.0 && magnitude > 0.0)
       Singleton<Game>.Instance.Camera.Shake(magnitude * 0.5f, magnitude, 0.1f, rumbleAmount, false);
-    if ((double) this.DamageScale > 0.0)
+    if (this.DamageScale > 0.0)
     {
-      if ((UnityEngine.Object) this.m_mainCollider != (UnityEngine.Object) null)
+      if (this.m_mainCollider != null)
       {
         Vector3 hit = this.m_mainCollider.ClosestPointOnBounds(other.transform.position);
         // The effect faces back along the velocity at the collider point nearest the other object.
-        Singleton<HitEffectManager>.Instance.SpawnHitEffect(((Component) this).gameObject.GetComponent<HitEffectType>(), other.gameObject.GetComponent<HitEffectType>(), hit, Quaternion.LookRotation(-this.Velocity));
+        Singleton<HitEffectManager>.Instance.SpawnHitEffect(gameObject.GetComponent<HitEffectType>(), other.gameObject.GetComponent<HitEffectType>(), hit, Quaternion.LookRotation(-this.Velocity));
       }
       this.m_onHitAtSpeed.Invoke();
       this.m_onHitColAtSpeed.Invoke(otherCollider);
@@ -275,18 +275,18 @@ public class Debris : MonoBehaviour
 
   private void OnTriggerEnter(Collider other)
   {
-    Vector3 vector3_1 = Vector3.zero;
+    Vector3 direction = Vector3.zero;
     float damage = 0.0f;
-    bool flag1 = false;
+    bool hitByWeapon = false;
     // Bullets only report the hit, and flame bullets set the object burning. Only weapons go on to
     // push the object.
     if (other.CompareTag("Bullet"))
     {
-      Bullet component = other.gameObject.GetComponent<Bullet>();
-      if ((UnityEngine.Object) component != (UnityEngine.Object) null)
+      Bullet bullet = other.gameObject.GetComponent<Bullet>();
+      if (bullet != null)
       {
-        component.NotifyHit(((Component) this).gameObject, this.m_mainCollider);
-        if (component.IsFlame) {
+        bullet.NotifyHit(gameObject, this.m_mainCollider);
+        if (bullet.IsFlame) {
             Burnable comp = GetComponent<Burnable>();
             if (comp != null) {
                 comp.Burn();
@@ -296,40 +296,39 @@ public class Debris : MonoBehaviour
     }
     else if (other.CompareTag("Weapon"))
     {
-      WeaponBase component = other.gameObject.GetComponent<WeaponBase>();
+      WeaponBase weapon = other.gameObject.GetComponent<WeaponBase>();
       // Falls back to the parent, for weapons whose collider sits on a child object.
-      if ((UnityEngine.Object) component == (UnityEngine.Object) null && (UnityEngine.Object) other.transform.parent != (UnityEngine.Object) null)
-        component = (WeaponBase) ((Component) other.transform.parent).gameObject.GetComponent<WeaponBase>();
-      if ((UnityEngine.Object) component != (UnityEngine.Object) null)
+      if (weapon == null && other.transform.parent != null)
+        weapon = other.transform.parent.gameObject.GetComponent<WeaponBase>();
+      if (weapon != null)
       {
-        flag1 = true;
-        component.NotifyHit(((Component) this).gameObject, this.m_mainCollider);
+        hitByWeapon = true;
+        weapon.NotifyHit(gameObject, this.m_mainCollider);
       }
     }
-    if (!flag1)
+    if (!hitByWeapon)
       return;
-    ImpactForceOverride component1 = ((Component) other).GetComponent<ImpactForceOverride>();
-    Collider mainCollider = this.m_mainCollider;
+    ImpactForceOverride impactForce = other.GetComponent<ImpactForceOverride>();
     // Impact point is where this collider's bounds are nearest the weapon collider's centre.
-    Vector3 impactPos = mainCollider.ClosestPointOnBounds(other.bounds.center);
-    if ((UnityEngine.Object) component1 != (UnityEngine.Object) null)
+    Vector3 impactPos = this.m_mainCollider.ClosestPointOnBounds(other.bounds.center);
+    if (impactForce != null)
     {
-      vector3_1 = component1.Direction;
-      damage = component1.Power;
+      direction = impactForce.Direction;
+      damage = impactForce.Power;
     }
-    else if (vector3_1 == Vector3.zero)
+    else if (direction == Vector3.zero)
     {
         if (damage == 0.0f)
         {
         // With no override, the push runs from the impact point towards this object's centre with
         // force 1. If the point is at the centre, the direction is zero and no force is applied.
-        vector3_1 = mainCollider.bounds.center - impactPos;
+        direction = this.m_mainCollider.bounds.center - impactPos;
         damage = 1f;
       }
     }
-    if (vector3_1 == Vector3.zero || (double) damage == 0.0)
+    if (direction == Vector3.zero || damage == 0.0)
       return;
-    this.AddForce(impactPos, vector3_1, damage);
+    this.AddForce(impactPos, direction, damage);
   }
 
   private void OnCollisionEnter(Collision collision)
@@ -348,17 +347,16 @@ public class Debris : MonoBehaviour
   public void AddForce(Vector3 impactPos, Vector3 direction, float force)
   {
     this.m_hasHit = false;
-    Collider mainCollider = this.m_mainCollider;
-    if (!((UnityEngine.Object) mainCollider != (UnityEngine.Object) null))
+    if (this.m_mainCollider == null)
       return;
     direction = direction.normalized * force * this.m_forceScale;
-    if ((UnityEngine.Object) this.m_timeline != (UnityEngine.Object) null)
+    if (this.m_timeline != null)
       this.m_timeline.rigidbody.AddForce(direction, ForceMode.Impulse);
     else
       this.m_rigidbody.AddForce(direction, ForceMode.Impulse);
     // Velocity still holds the value from the last FixedUpdate here, not the value after the
     // impulse.
-    if ((UnityEngine.Object) this.m_impactOverride != (UnityEngine.Object) null)
+    if (this.m_impactOverride != null)
       this.m_impactOverride.Direction = this.Velocity;
   }
 
