@@ -27,20 +27,20 @@ namespace Chronos
 		public override void CopyProperties(Animation source)
 		{
 			// With no states the base speed stays 1; otherwise the last state's speed is kept.
-			float first = 1f;
-			bool flag = false;
+			float lastSpeed = 1f;
+			bool anyState = false;
 			foreach (AnimationState state in source)
 			{
-				if (flag && first != state.speed)
+				if (anyState && lastSpeed != state.speed)
 				{
 					Debug.LogWarning("Different animation speeds per state are not supported.");
 				}
 
-				first = state.speed;
-				flag = true;
+				lastSpeed = state.speed;
+				anyState = true;
 			}
 
-			_speed = first;
+			_speed = lastSpeed;
 		}
 
 		public override void AdjustProperties(float timeScale)
