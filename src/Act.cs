@@ -43,29 +43,29 @@ public class Act
 
 	public JSONObject Save()
 	{
-		JSONObject jSONObject = new JSONObject();
-		int num = 0;
+		JSONObject data = new JSONObject();
+		int stageIdx = 0;
 		foreach (Stage stage in m_stages)
 		{
 			// Keys come from list position, not stage ID, so reordering m_stages (for example by
 			// SortStages) changes which saved entry loads into which stage.
-			jSONObject.AddField("Stage" + num, stage.Save());
-			num++;
+			data.AddField("Stage" + stageIdx, stage.Save());
+			stageIdx++;
 		}
-		return jSONObject;
+		return data;
 	}
 
 	public void Load(JSONObject data)
 	{
-		int num = 0;
+		int stageIdx = 0;
 		foreach (Stage stage in m_stages)
 		{
 			// A stage whose key is absent keeps its current state.
-			if (data.HasField("Stage" + num))
+			if (data.HasField("Stage" + stageIdx))
 			{
-				stage.Load(data.GetField("Stage" + num));
+				stage.Load(data.GetField("Stage" + stageIdx));
 			}
-			num++;
+			stageIdx++;
 		}
 	}
 }
