@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 17: solid contacts, boot/jobs/play-throw-wall.txt and play-throw-guard.txt.</summary>
+/// <summary>Solid contacts: boot/jobs/play-throw-wall.txt and play-throw-guard.txt.</summary>
 public class ContactJobsTests
 {
     static Transform Level => Game.Instance.LevelManager.CurrentLevel.transform;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 10, job 4: boot/jobs/play-enemies.txt played as a player would.</summary>
+/// <summary>The enemies: boot/jobs/play-enemies.txt played as a player would.</summary>
 public class EnemyJobsTests
 {
     /// <summary>Notes, each frame, the loaded level's enemy's movement state and alert level, and how far its patrol walks.</summary>

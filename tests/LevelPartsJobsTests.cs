@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 18: the guards and level parts that boot/jobs/play-guards.txt and play-parts.txt play.</summary>
+/// <summary>The guards and level parts that boot/jobs/play-guards.txt and play-parts.txt play.</summary>
 public class LevelPartsJobsTests
 {
     /// <summary>

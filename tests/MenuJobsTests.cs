@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The menus' jobs (issue 9), each run from boot/jobs/ as a player would.</summary>
+/// <summary>The menus' jobs, each run from boot/jobs/ as a player would.</summary>
 public class MenuJobsTests
 {
     static string Out(BootRun run) => run.Output.ToString().Replace("\r", "");

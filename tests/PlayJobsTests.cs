@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 10, jobs 1-3: boot/jobs/play-*.txt played as a player would.</summary>
+/// <summary>Continuing, moving and dying: boot/jobs/play-continue.txt, play-player.txt and play-death.txt played as a player would.</summary>
 public class PlayJobsTests
 {
     static Vector3 PlayerPos => ((Component)Game.Instance.Player).transform.position;

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 10, job 2's weapon and slow motion parts: boot/jobs/play-weapons.txt and play-slowmo.txt.</summary>
+/// <summary>The player's weapons and slow motion: boot/jobs/play-weapons.txt and play-slowmo.txt.</summary>
 public class PlayerJobsTests
 {
     static object Attacking => Wire.Get(Game.Instance.Player, "m_attacking");

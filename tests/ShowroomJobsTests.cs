@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The showroom build's attract mode (issue 15), run from boot/jobs/ as a player would.</summary>
+/// <summary>The showroom build's attract mode, run from boot/jobs/ as a player would.</summary>
 public class ShowroomJobsTests
 {
     [Fact]

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 10, jobs 4 to 8, each run from boot/ on its input file.</summary>
+/// <summary>Level exits, missions and dialog, each run from boot/ on its input file.</summary>
 public class WorldJobsTests
 {
     static Stage Stage1 => Game.Instance.LevelManager.GetAct(0).GetStage(0);

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 10, job 5: the second level's weapons, hazards, destructibles and shift spawners, set off by a walk.</summary>
+/// <summary>The second level's weapons, hazards, destructibles and shift spawners, set off by a walk.</summary>
 public class WorldObjectJobsTests
 {
     [Fact]
