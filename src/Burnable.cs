@@ -125,7 +125,8 @@ public class Burnable : MonoBehaviour
         enabled = true;
         m_burning = true;
         m_burnTimer = 0.0f;
-        // The fire spawns at the collider's centre, or at this object's position if there is no collider.
+        // The fire spawns at the collider's centre, or at this object's position if there is no
+        // collider.
         Vector3 firePosition = m_collider != null ? m_collider.bounds.center : transform.position;
         if (m_fireParticle.GetComponent<PooledObject>() != null)
         {

@@ -11,8 +11,8 @@ public class NamedArrayList<T, E> where E : struct, IConvertible, IComparable, I
     private T[]     m_list;
 
     /// <summary>
-    /// Allocates one new T per slot, sized by the largest enum value cast to int, plus one. An enum with
-    /// values 0, 1, 2 gives three slots.
+    /// Allocates one new T per slot, sized by the largest enum value cast to int, plus one. An enum
+    /// with values 0, 1, 2 gives three slots.
     /// </summary>
     public NamedArrayList()
     {
