@@ -38,14 +38,14 @@ public class DecalSpawner : MonoBehaviour
     if (!Physics.Raycast(position, new Vector3(0.0f, -1f, 0.0f), 1f, 1 << LayerMask.NameToLayer("Floor")))
       return;
     int index = UnityEngine.Random.Range(0, this.m_decalPrefabs.Length);
-    Decal component = this.m_decalPrefabs[index];
-    GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(((Component) component).gameObject);
-    gameObject.transform.SetParent(((Component) Singleton<Game>.Instance.LevelManager.CurrentLevel).transform, false);
-    gameObject.transform.position = position;
+    Decal decal = this.m_decalPrefabs[index];
+    GameObject decalObject = UnityEngine.Object.Instantiate<GameObject>(decal.gameObject);
+    decalObject.transform.SetParent(Singleton<Game>.Instance.LevelManager.CurrentLevel.transform, false);
+    decalObject.transform.position = position;
     // m_size becomes XY scale with z set to 0. Random rotation uses 0 to 360, not m_rotation.
-    gameObject.transform.localScale = (Vector3) this.m_size;
-    Vector3 eulerAngles = gameObject.transform.rotation.eulerAngles;
+    decalObject.transform.localScale = this.m_size;
+    Vector3 eulerAngles = decalObject.transform.rotation.eulerAngles;
     eulerAngles.z = UnityEngine.Random.Range(0f, 360f);
-    gameObject.transform.eulerAngles = eulerAngles;
+    decalObject.transform.eulerAngles = eulerAngles;
   }
 }

@@ -612,7 +612,7 @@ public partial class Enemy : WeaponHolder, CollisionReceiver, IRestOnLevelLeave 
         MasterAudio.PlaySound3DAtVector3AndForget(weapon.HitSFX, pos);
 
         // hit fx
-        HitEffectType hitType = (weapon.GetComponent<HitEffectType>() as HitEffectType);
+        HitEffectType hitType = weapon.GetComponent<HitEffectType>();
         Singleton<HitEffectManager>.Instance.SpawnHitEffect(hitType, 
             struck.GetComponent<HitEffectType>(), 
             pos, 

@@ -60,7 +60,7 @@ public class ShowroomBuild : MonoBehaviour
 
         // Moving less than 0.01 units in a frame counts as idle. For example, the default 10 s
         // wait at 60 fps is about 600 idle frames.
-        if(Vector3.Distance(((Component)gameInstance.Player).transform.position, m_oldPos) < 0.01f)
+        if(Vector3.Distance(gameInstance.Player.transform.position, m_oldPos) < 0.01f)
         {
             m_timer += Time.deltaTime;
 
@@ -78,7 +78,7 @@ public class ShowroomBuild : MonoBehaviour
         }
 
         // Stored every frame, so idle is measured against the previous frame's position.
-        m_oldPos = ((Component)Singleton<Game>.Instance.Player).transform.position;
+        m_oldPos = Singleton<Game>.Instance.Player.transform.position;
     }
 
     void ActivateAttract(Game gameInst)

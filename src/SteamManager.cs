@@ -339,8 +339,8 @@ class SteamManager : MonoBehaviour, ISocialPlatform
             return;
 
         // Steam returns 4 bytes (RGBA) per pixel, so a 64x64 avatar needs 16384 bytes.
-        byte[] avatarBytes = new byte[(int)(4 * param.m_iTall * param.m_iWide)];
-        bool res = SteamUtils.GetImageRGBA(param.m_iImage, avatarBytes, (int)(avatarBytes.Length * sizeof(byte)));
+        byte[] avatarBytes = new byte[4 * param.m_iTall * param.m_iWide];
+        bool res = SteamUtils.GetImageRGBA(param.m_iImage, avatarBytes, avatarBytes.Length * sizeof(byte));
         if (res)
         {
             var avatar = new Texture2D(param.m_iTall, param.m_iWide, TextureFormat.RGBA32, false);
@@ -407,7 +407,7 @@ class SteamManager : MonoBehaviour, ISocialPlatform
             }
 
             if (m_achievementsLoadedEvent != null)
-                m_achievementsLoadedEvent((IAchievement[]) m_achievements);
+                m_achievementsLoadedEvent(m_achievements);
             // Cleared even when nobody subscribed, so each subscriber is called at most once per
             // request.
             m_achievementsLoadedEvent = null;

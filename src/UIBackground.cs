@@ -368,7 +368,7 @@ public class UIBackground : MonoBehaviour
 			float spread =  Mathf.Lerp(spreadStart, spreadTarget, (timer / time));
 			// Flooring means iterations reach the target only on the final frame; 0 to 10 over 1
 			// second gives 5 at half time.
-			int iterations = Mathf.FloorToInt(Mathf.Lerp((float)iterationsStart, (float)iterationsTarget, (timer / time)));
+			int iterations = Mathf.FloorToInt(Mathf.Lerp(iterationsStart, iterationsTarget, (timer / time)));
 
 			// Blur is enabled before writing values and disabled after, so it is never left on
 			// with zero iterations.
