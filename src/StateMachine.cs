@@ -29,8 +29,11 @@ public class StateMachine<TState> where TState : struct
 
         State state = m_states[m_currentState];
         // A state entered before this update no longer counts as just entered.
-        state.enteredThisFrame = false;
-        m_states[m_currentState] = state;
+        if (state.enteredThisFrame)
+        {
+            state.enteredThisFrame = false;
+            m_states[m_currentState] = state;
+        }
         if (state.update != null)
         {
             state.update();
