@@ -386,6 +386,7 @@ class SteamManager : MonoBehaviour, ISocialPlatform
             for (int i = 0; i < achievMgr.AchievementCount; ++i)
             {
                 Achievement ach = Singleton<Game>.Instance.SocialManager.GetAchievementAt(i);
+                achievementDescriptions[i] = new SteamworksAchievementDescription { id = ach.m_id };
                 //Attempt to get the state of the achiev.
                 bool status;
                 bool ret = SteamUserStats.GetAchievement(ach.m_id, out status);
@@ -411,6 +412,9 @@ class SteamManager : MonoBehaviour, ISocialPlatform
             // Cleared even when nobody subscribed, so each subscriber is called at most once per
             // request.
             m_achievementsLoadedEvent = null;
+            if (m_achievementDescriptionsLoadedEvent != null)
+                m_achievementDescriptionsLoadedEvent(achievementDescriptions);
+            m_achievementDescriptionsLoadedEvent = null;
         }
         else
         {

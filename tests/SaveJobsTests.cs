@@ -68,6 +68,12 @@ public class SaveJobsTests
         run.Start();
         Assert.True(Game.Instance.SocialManager.GetAchievementAt(0).Passed);
         Assert.True(SteamUserStats.Achievements["ACH_STAGE1"]);
+
+        // Descriptions come with the next stats Steam delivers, one for each achievement.
+        UnityEngine.SocialPlatforms.IAchievementDescription[] descriptions = null;
+        Social.Active.LoadAchievementDescriptions(loaded => descriptions = loaded);
+        run.Run("wait 2");
+        Assert.Equal("ACH_STAGE1", descriptions.Single().id);
     }
 
     [Fact]
