@@ -23,14 +23,14 @@ public class ParticleHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// Only one delayed stop can be pending; further calls are ignored until it runs, so their
-    /// delay is not used.
+    /// Only one delayed stop can be pending; further calls only lift a cancel set by Play since,
+    /// so their delay is not used.
     /// </summary>
     public void Stop(float delay)
     {
+        m_cancelStop = false;
         if (!m_stopQueued) {
             m_stopQueued = true;
-            m_cancelStop = false;
             Invoke("StopInternal", delay);
         }
     }
