@@ -80,9 +80,9 @@ public partial class Player
     {
         get
         {
-            // Example: lapse 0.15 with 0.05 on the timer gives 0.667. Once the timer exceeds the
-            // lapse this is 0.
-            return Mathf.Max(0, m_attacking.m_comboLapseTime - m_comboTimer) / m_attacking.m_comboLapseTime;
+            // Example: lapse 0.15 with 0.05 on the timer gives 0.333. While the timer exceeds the
+            // lapse this is 1.
+            return Mathf.Min(m_attacking.m_comboLapseTime, m_comboTimer) / m_attacking.m_comboLapseTime;
         }
     }
 
