@@ -178,9 +178,8 @@ public class Impulse : MonoBehaviour
             if (m_relativeToParentRotation || m_relativity == RelativeForce.PARENT) {
                 dirToApply = transform.rotation * dirToApply.normalized;
             } else if (m_relativity == RelativeForce.RECIPIENT) {
-                // RECIPIENT here moves the direction into the recipient's local space, unlike the
-                // other methods.
-                dirToApply = toSpecific.transform.InverseTransformDirection(dirToApply.normalized);
+                // RECIPIENT turns the direction from the recipient's local space into world space.
+                dirToApply = toSpecific.transform.TransformDirection(dirToApply.normalized);
             }
 
             Vector3 offset = toSpecific.attachedRigidbody.transform.TransformPoint(new Vector3(Random.Range(m_offsetMin.x, m_offsetMax.x), Random.Range(m_offsetMin.y, m_offsetMax.y), Random.Range(m_offsetMin.z, m_offsetMax.z)));
